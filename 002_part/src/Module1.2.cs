@@ -1,0 +1,1110 @@
+using System;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+
+internal partial class Module1
+{
+	/// <summary>
+	/// Binds dialog controls and value fields to resource IDs; each control ID is bound once as a
+	/// control and, where it carries a value, once more as text, combo index or check.
+	/// </summary>
+	internal static unsafe void cik(CNodeParametersDialog* b, CDataExchange* pDX)
+	{
+		DDX_Control(pDX, 1010, (CWnd*)((nint)b + 148L));
+		DDX_Control(pDX, 1011, (CWnd*)((nint)b + 264L));
+		DDX_Control(pDX, 1012, (CWnd*)((nint)b + 408L));
+		DDX_Control(pDX, 1013, (CWnd*)((nint)b + 552L));
+		DDX_Control(pDX, 1014, (CWnd*)((nint)b + 696L));
+		DDX_Control(pDX, 1015, (CWnd*)((nint)b + 1992L));
+		DDX_Control(pDX, 1016, (CWnd*)((nint)b + 840L));
+		DDX_Control(pDX, 1004, (CWnd*)((nint)b + 984L));
+		DDX_Control(pDX, 1005, (CWnd*)((nint)b + 1128L));
+		DDX_Control(pDX, 1047, (CWnd*)((nint)b + 1848L));
+		DDX_Control(pDX, 1018, (CWnd*)((nint)b + 2108L));
+		DDX_Control(pDX, 1017, (CWnd*)((nint)b + 1272L));
+		DDX_Control(pDX, 1019, (CWnd*)((nint)b + 2224L));
+		DDX_Control(pDX, 1006, (CWnd*)((nint)b + 1416L));
+		DDX_Control(pDX, 1007, (CWnd*)((nint)b + 1560L));
+		DDX_Control(pDX, 1022, (CWnd*)((nint)b + 2340L));
+		DDX_Control(pDX, 1023, (CWnd*)((nint)b + 1704L));
+		DDX_Control(pDX, 1020, (CWnd*)((nint)b + 2456L));
+		DDX_Control(pDX, 1021, (CWnd*)((nint)b + 2572L));
+		DDX_Control(pDX, 1024, (CWnd*)((nint)b + 2688L));
+		ATL.ah* nameField = (ATL.ah*)((nint)b + 3268L);
+		DDX_Text(pDX, 1010, nameField);
+		// The node name is limited to 8 characters, the same limit the node validator enforces.
+		DDV_MaxChars(pDX, nameField, 8);
+		DDX_TextD(pDX, 1011, (double*)((nint)b + 3272L));
+		DDX_TextD(pDX, 1012, (double*)((nint)b + 3280L));
+		DDX_TextD(pDX, 1013, (double*)((nint)b + 3288L));
+		int* countField = (int*)((nint)b + 3296L);
+		DDX_TextI(pDX, 1014, countField);
+		// The count is checked as unsigned, so a negative entry wraps to a large value and fails
+		// the 0..50 range.
+		DDV_MinMaxUInt(pDX, (uint)(*countField), 0U, 50U);
+		DDX_CBIndex(pDX, 1015, (int*)((nint)b + 3300L));
+		DDX_TextD(pDX, 1016, (double*)((nint)b + 3304L));
+		DDX_TextD(pDX, 1004, (double*)((nint)b + 3312L));
+		DDX_TextD(pDX, 1005, (double*)((nint)b + 3320L));
+		DDX_TextD(pDX, 1047, (double*)((nint)b + 3384L));
+		DDX_CBIndex(pDX, 1018, (int*)((nint)b + 3328L));
+		DDX_TextD(pDX, 1017, (double*)((nint)b + 3336L));
+		DDX_CBIndex(pDX, 1019, (int*)((nint)b + 3344L));
+		DDX_TextD(pDX, 1006, (double*)((nint)b + 3352L));
+		DDX_TextD(pDX, 1007, (double*)((nint)b + 3360L));
+		DDX_CBIndex(pDX, 1022, (int*)((nint)b + 3368L));
+		DDX_TextD(pDX, 1023, (double*)((nint)b + 3376L));
+		DDX_Control(pDX, 1025, (CWnd*)((nint)b + 3392L));
+		DDX_Control(pDX, 1, (CWnd*)((nint)b + 3508L));
+		DDX_Control(pDX, 1026, (CWnd*)((nint)b + 2804L));
+		DDX_Control(pDX, 1027, (CWnd*)((nint)b + 2920L));
+		DDX_Control(pDX, 1028, (CWnd*)((nint)b + 3036L));
+		DDX_Control(pDX, 1029, (CWnd*)((nint)b + 3152L));
+		DDX_Check(pDX, 1033, (int*)((nint)b + 3624L));
+		DDX_Control(pDX, 1033, (CWnd*)((nint)b + 3636L));
+		DDX_Control(pDX, 1045, (CWnd*)((nint)b + 3752L));
+	}
+
+	internal static unsafe AFX_MSGMAP* cil(CNodeParametersDialog* b)
+	{
+		return cim();
+	}
+
+	internal static unsafe void ciq(CNodeParametersDialog* b)
+	{
+		cxd((CWnd*)b, 1);
+		// Combo index 0 at this field enables the dependent edit and its companion control; any
+		// other index disables both.
+		int enableFirst = ((*(int*)((nint)b + 3300) == 0) ? 1 : 0);
+		dgm((CWnd*)((nint)b + 1128), enableFirst);
+		int enableSecond = ((*(int*)((nint)b + 3300) == 0) ? 1 : 0);
+		dgm((CWnd*)((nint)b + 2804), enableSecond);
+	}
+
+	internal static unsafe void cir(CNodeParametersDialog* b)
+	{
+		cxd((CWnd*)b, 1);
+		// Only rupture-type index 1 enables the type-specific fields; the limiter-dependent ones
+		// also need limiter index 0.
+		int isSecondRuptureType = ((*(int*)((nint)b + 3328) == 1) ? 1 : 0);
+		int isFirstLimiter = ((*(int*)((nint)b + 3344) == 0) ? 1 : 0);
+		int enableLimiterFields = ((isSecondRuptureType != 0) && (isFirstLimiter != 0)) ? 1 : 0;
+		dgm((CWnd*)((nint)b + 2224), isSecondRuptureType);
+		dgm((CWnd*)((nint)b + 1416), enableLimiterFields);
+		dgm((CWnd*)((nint)b + 1560), isSecondRuptureType);
+		dgm((CWnd*)((nint)b + 2340), enableLimiterFields);
+		dgm((CWnd*)((nint)b + 2920), isSecondRuptureType);
+		dgm((CWnd*)((nint)b + 2688), enableLimiterFields);
+		dgm((CWnd*)((nint)b + 3036), isSecondRuptureType);
+		dgm((CWnd*)((nint)b + 3152), enableLimiterFields);
+		// Recomputes the break area before the inputs are pulled back, so a type change is
+		// reflected in the area field.
+		cjc(b);
+		int enableAutoArea = ((*(int*)((nint)b + 3328) != 0) ? 1 : 0);
+		dgm((CWnd*)((nint)b + 3636), enableAutoArea);
+		// For any rupture type other than index 1, the type-specific values are reset (limiter
+		// index 1, empty combo selection) and pushed back to the controls.
+		if (*(int*)((nint)b + 3328) != 1)
+		{
+			*(double*)((nint)b + 3360) = 0.0;
+			*(int*)((nint)b + 3344) = 1;
+			*(double*)((nint)b + 3352) = 0.0;
+			*(int*)((nint)b + 3368) = -1;
+			cxd((CWnd*)b, 0);
+		}
+	}
+
+	internal static unsafe void ciw(CNodeParametersDialog* b)
+	{
+		// The dialog closes only when the check passes; otherwise it stays open for correction.
+		if (civ(b))
+		{
+			dec((CDialog*)b);
+		}
+	}
+
+	internal static unsafe void ciz(CNodeParametersDialog* b)
+	{
+		cjc(b);
+		// While automatic area is checked, the manual area field and its label are disabled
+		// because the value is computed.
+		int enableAreaField = ((*(int*)((nint)b + 3624) == 0) ? 1 : 0);
+		dgm((CWnd*)((nint)b + 1272), enableAreaField);
+		int enableAreaLabel = ((*(int*)((nint)b + 3624) == 0) ? 1 : 0);
+		dgm((CWnd*)((nint)b + 2572), enableAreaLabel);
+	}
+
+	internal static unsafe void cja(CNodeParametersDialog* b)
+	{
+		cjc(b);
+	}
+
+	internal static unsafe void cjb(CNodeParametersDialog* b)
+	{
+		cjc(b);
+	}
+
+	/// <summary>
+	/// Computes the break area from the dialog's diameter and thickness when automatic area is
+	/// checked. Gives up without writing if either dimension is not positive or no rupture type is
+	/// selected.
+	/// </summary>
+	internal static unsafe void cjc(CNodeParametersDialog* b)
+	{
+		cxd((CWnd*)b, 1);
+		if (*(int*)((nint)b + 3624) == 0)
+		{
+			return;
+		}
+		double diameter = *(double*)((nint)b + 3272);
+		if (!(diameter > 2.220446049250313E-16))
+		{
+			return;
+		}
+		double thickness = *(double*)((nint)b + 3280);
+		if (!(thickness > 2.220446049250313E-16))
+		{
+			return;
+		}
+		int ruptureType = *(int*)((nint)b + 3328);
+		if (ruptureType < 0)
+		{
+			return;
+		}
+		// Bore = diameter minus two wall thicknesses.
+		double innerDiameter = diameter - thickness * 2.0;
+		// Type index 3 uses a slot area of bore * thickness / 4; the others use the full bore
+		// circle pi/4 * bore^2. Both are truncated to three decimals, e.g. bore 100 gives
+		// 7853.981.
+		if (ruptureType == 3)
+		{
+			*(double*)((nint)b + 3336) = (double)((ulong)(innerDiameter * 0.25 * thickness * 1000.0)) / 1000.0;
+		}
+		else
+		{
+			*(double*)((nint)b + 3336) = (double)((ulong)(cjk(innerDiameter, 2) * 0.7853981633974483 * 1000.0)) / 1000.0;
+		}
+		cxd((CWnd*)b, 0);
+	}
+
+	internal static unsafe void cjd(CNodeParametersDialog* b, INodeParametersFormListener* listener)
+	{
+		*(int*)((nint)b + 5648) = (int)(nint)listener;
+	}
+
+	internal static unsafe void cjf(CNodeParametersDialog* b)
+	{
+		DDEHtmlHelp((CWnd*)b, 319U);
+	}
+
+	internal static unsafe int cjg(CNodeParametersDialog* b, tagHELPINFO* pHelpInfo)
+	{
+		DDEHtmlHelp((CWnd*)b, 319U);
+		return dfz((CWnd*)b, pHelpInfo);
+	}
+
+	/// <summary>
+	/// Move-constructs: clears the target, then takes the source's contents and leaves the source
+	/// empty. Self-move leaves the object cleared.
+	/// </summary>
+	internal static unsafe std.ef* cji(std.ef* b, std.ef* _Right)
+	{
+		*(int*)b = 0;
+		*(int*)((nint)b + 4) = 0;
+		if ((nint)b != (nint)_Right)
+		{
+			*(int*)((nint)b + 4) = *(int*)((nint)_Right + 4);
+			*(int*)((nint)_Right + 4) = 0;
+			int previous = *(int*)b;
+			*(int*)b = *(int*)_Right;
+			*(int*)_Right = previous;
+		}
+		return b;
+	}
+
+	internal static unsafe void cjj(std.jt* A_0)
+	{
+	}
+
+	/// <summary>
+	/// Integer power by repeated squaring; a negative exponent returns the reciprocal. With _Y of 0
+	/// the loop runs once and returns 1.
+	/// </summary>
+	internal static double cjk(double _X, int _Y)
+	{
+		uint exponent;
+		if (_Y >= 0)
+		{
+			exponent = (uint)_Y;
+		}
+		else
+		{
+			exponent = (uint)(-_Y);
+		}
+		double product = 1.0;
+		while (true)
+		{
+			if ((exponent & 1U) != 0U)
+			{
+				product *= _X;
+			}
+			exponent >>= 1;
+			if (exponent == 0U)
+			{
+				break;
+			}
+			_X *= _X;
+		}
+		double result;
+		if (_Y < 0)
+		{
+			result = 1.0 / product;
+		}
+		else
+		{
+			result = product;
+		}
+		return result;
+	}
+
+	internal static unsafe std.ji* cjm(std.ji* b, std.jh* _Parg, std.je* _Al)
+	{
+		*(int*)b = 0;
+		*(int*)((nint)b + 4) = 0;
+		*(int*)b = cjl((std.jc*)b);
+		return b;
+	}
+
+	internal static unsafe std.jd* cjn(uint _Count, std.jd* __unnamed001)
+	{
+		void* buffer = null;
+		if (_Count != 0U)
+		{
+			// Above this count, _Count * 28 would overflow 32 bits; the error handler is called
+			// instead of allocating.
+			if (153391689U < _Count)
+			{
+				cyu();
+				return null;
+			}
+			buffer = @new(_Count * 28U);
+			if (buffer == null)
+			{
+				cyu();
+				return null;
+			}
+		}
+		return (std.jd*)buffer;
+	}
+
+	internal static unsafe void ckd(std.jl* b, std.jd** _Ptr)
+	{
+	}
+
+	internal static unsafe void cke(std.jg* b)
+	{
+		delete(*(int*)b);
+	}
+
+	internal static unsafe std.jo* ckt(std.jo* b, std.jd* _Pnode, std.jb* _Plist)
+	{
+		*(int*)b = (int)(nint)_Pnode;
+		return b;
+	}
+
+	internal static unsafe void ckv(CException* b)
+	{
+	}
+
+	internal static unsafe int clb(CNodes* b)
+	{
+		// Element count of an 8-byte-element range: (end - begin) / 8.
+		return *(int*)((nint)b + 16) - *(int*)((nint)b + 12) >> 3;
+	}
+
+	internal static unsafe double cll(CNodes* b)
+	{
+		return *(double*)((nint)b + 24);
+	}
+
+	internal static unsafe void clm(CNodes* b, double val)
+	{
+		*(double*)((nint)b + 24) = val;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static unsafe bool clt(CNodes* b)
+	{
+		// True when at least one of the three strings is non-empty.
+		bool allEmpty = cxu((ATL.ct*)((nint)b + 4)) && cxu((ATL.ct*)b) && cxu((ATL.ct*)((nint)b + 8));
+		return !allEmpty;
+	}
+
+	internal static unsafe GraphicDescription* clz(GraphicDescription* b)
+	{
+		*(int*)b = 0;
+		*(int*)((nint)b + 4) = 0;
+		*(int*)((nint)b + 8) = 0;
+		return b;
+	}
+
+	internal static unsafe void cma(GraphicDescription* b)
+	{
+		cof((std.dx*)b);
+	}
+
+	/// <summary>
+	/// Validates a node's stored parameters against fixed ranges; returns false at the first
+	/// violation.
+	/// </summary>
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static unsafe bool cmc(CNode* b)
+	{
+		ATL.ct* name = (ATL.ct*)((nint)b + 4);
+		if (cxu(name) || cxv(name) > 8)
+		{
+			return false;
+		}
+		double diameter = *(double*)((nint)b + 8);
+		if (diameter < 10.0 || diameter > 5000.0)
+		{
+			return false;
+		}
+		double thickness = *(double*)((nint)b + 16);
+		// Thickness must be below half the diameter so the bore stays positive.
+		if (thickness < 0.10000000149011612 || thickness >= diameter * 0.5)
+		{
+			return false;
+		}
+		double pressure = *(double*)((nint)b + 24);
+		if (pressure < 10.0 || pressure > 1000000.0)
+		{
+			return false;
+		}
+		int count = *(int*)((nint)b + 32);
+		if (count < 0 || count > 50)
+		{
+			return false;
+		}
+		int phase = *(int*)((nint)b + 36);
+		if (phase < 1 || phase > 2)
+		{
+			return false;
+		}
+		double flowParameter = *(double*)((nint)b + 40);
+		if (flowParameter < 0.10000000149011612 || flowParameter > 20.0)
+		{
+			return false;
+		}
+		double temperature = *(double*)((nint)b + 48);
+		if (temperature < 0.10000000149011612 || temperature > 600.0)
+		{
+			return false;
+		}
+		// Quality lies between 0 and 1 and is checked only for phase 1.
+		if (phase == 1)
+		{
+			double quality = *(double*)((nint)b + 56);
+			if (quality < 0.0 || quality > 1.0)
+			{
+				return false;
+			}
+		}
+		double roughness = *(double*)((nint)b + 64);
+		if (roughness < 0.0001 || roughness > 0.5)
+		{
+			return false;
+		}
+		int ruptureType = *(int*)((nint)b + 72);
+		if (ruptureType < 1 || ruptureType > 4)
+		{
+			return false;
+		}
+		double* breakArea = (double*)((nint)b + 80);
+		// For every type except 2, the area must be positive and no larger than the bore circle
+		// pi/4 * (D - 2t)^2.
+		if (ruptureType != 2)
+		{
+			double innerDiameter = diameter - thickness * 2.0;
+			double maxArea = cjk(innerDiameter, 2) * 0.7853981633974483;
+			if (*breakArea > maxArea)
+			{
+				return false;
+			}
+			if (*breakArea <= 0.0)
+			{
+				return false;
+			}
+		}
+		else
+		{
+			// Type 2 allows up to pi/2 * D^2, twice the outer circle.
+			double maxArea = cjk(diameter, 2) * 1.5707963267948966;
+			if (*breakArea > maxArea)
+			{
+				return false;
+			}
+			if (*breakArea <= 0.0)
+			{
+				return false;
+			}
+		}
+		// Flow limiter value 2 is rejected for type 2.
+		if (*(int*)((nint)b + 72) == 2)
+		{
+			int flowLimiter = *(int*)((nint)b + 88);
+			if (flowLimiter == 2)
+			{
+				return false;
+			}
+			if (flowLimiter == 1)
+			{
+				double innerDiameter = *(double*)((nint)b + 8) - *(double*)((nint)b + 16) * 2.0;
+				double innerSquared = cjk(innerDiameter, 2);
+				double outerLimit = *(double*)((nint)b + 8) * 1.25;
+				double outerLimitSquared = cjk(outerLimit, 2);
+				double outerDiameter = *(double*)((nint)b + 8);
+				double limitArea;
+				// The limiter area must be below the smaller of the bore circle and the ring
+				// between D and 1.25*D. For D = 100, t = 10 the bore gives 5026.5 and the ring
+				// 4417.9, so 4417.9 is the limit.
+				if (innerSquared * 0.7853981633974483 < (outerLimitSquared - cjk(outerDiameter, 2)) * 0.7853981633974483)
+				{
+					double bore = *(double*)((nint)b + 8) - *(double*)((nint)b + 16) * 2.0;
+					limitArea = cjk(bore, 2) * 0.7853981633974483;
+				}
+				else
+				{
+					double ringOuter = *(double*)((nint)b + 8) * 1.25;
+					double ringOuterSquared = cjk(ringOuter, 2);
+					double ringInner = *(double*)((nint)b + 8);
+					limitArea = (ringOuterSquared - cjk(ringInner, 2)) * 0.7853981633974483;
+				}
+				double limiterArea = *(double*)((nint)b + 96);
+				if (limiterArea >= limitArea)
+				{
+					return false;
+				}
+				if (limiterArea <= 0.0)
+				{
+					return false;
+				}
+			}
+			double ruptureWidth = *(double*)((nint)b + 104);
+			// Precedence makes this D - t*0.5 (2.0 * 0.25), not a quarter of the bore.
+			if (ruptureWidth <= 0.0 || ruptureWidth >= *(double*)((nint)b + 8) - *(double*)((nint)b + 16) * 2.0 * 0.25)
+			{
+				return false;
+			}
+		}
+		else if (Math.Abs(*(double*)((nint)b + 104)) > 2.220446049250313E-16)
+		{
+			return false;
+		}
+		double outletDiameter = *(double*)((nint)b + 120);
+		// A non-zero outlet diameter must exceed the equivalent diameter sqrt(4A/pi) of the
+		// limiter area when the limiter is 1, or of the break area when it is 0.
+		if (Math.Abs(outletDiameter) > 1.1920928955078125E-07)
+		{
+			int limiterKind = *(int*)((nint)b + 88);
+			if (limiterKind == 1)
+			{
+				if (outletDiameter <= Math.Sqrt(*(double*)((nint)b + 96) * 4.0 / 3.1415926535897931))
+				{
+					return false;
+				}
+			}
+			else if (limiterKind == 0 && outletDiameter <= Math.Sqrt(*breakArea * 4.0 / 3.1415926535897931))
+			{
+				return false;
+			}
+		}
+		return true;
+	}
+
+	/// <summary>
+	/// Maps stored phase to a combo index: 1 to 0, 2 to 1, anything else to -1.
+	/// </summary>
+	internal static unsafe int cmj(CNode* b)
+	{
+		int phase = *(int*)((nint)b + 36);
+		if (phase == 1)
+		{
+			return 0;
+		}
+		int index = 1;
+		if (phase != 2)
+		{
+			index = -index;
+		}
+		return index;
+	}
+
+	/// <summary>
+	/// Maps rupture types 1..4 to indices 0..3, anything else to -1.
+	/// </summary>
+	internal static unsafe int cmk(CNode* b)
+	{
+		int ruptureType = *(int*)((nint)b + 72);
+		int result;
+		if (ruptureType == 1)
+		{
+			result = 0;
+		}
+		else if (ruptureType == 2)
+		{
+			result = 1;
+		}
+		else if (ruptureType == 3)
+		{
+			result = 2;
+		}
+		else
+		{
+			int index;
+			if (ruptureType == 4)
+			{
+				index = 3;
+			}
+			else
+			{
+				index = -1;
+			}
+			result = index;
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// The limiter mapping swaps values: 0 gives index 1, 1 gives 0, anything else gives -1 (~0).
+	/// </summary>
+	internal static unsafe int cml(CNode* b)
+	{
+		int flowLimiter = *(int*)((nint)b + 88);
+		if (flowLimiter == 0)
+		{
+			return 1;
+		}
+		int index = 0;
+		if (flowLimiter != 1)
+		{
+			index = ~index;
+		}
+		return index;
+	}
+
+	internal static unsafe int cmm(CNode* b)
+	{
+		int jetBleed = *(int*)((nint)b + 112);
+		if (jetBleed == 1)
+		{
+			return 0;
+		}
+		int index = 1;
+		if (jetBleed != 2)
+		{
+			index = -index;
+		}
+		return index;
+	}
+
+	/// <summary>
+	/// Inverse of the index mappings; an unknown index stores 0, or 2 for the limiter, and those
+	/// values fail validation.
+	/// </summary>
+	internal static unsafe void cmn(CNode* b, int a_phase, int a_ruptureType, int a_flowLimiter, int a_jetBleed)
+	{
+		switch (a_phase)
+		{
+		case 0:
+			*(int*)((nint)b + 36) = 1;
+			break;
+		case 1:
+			*(int*)((nint)b + 36) = 2;
+			break;
+		default:
+			*(int*)((nint)b + 36) = 0;
+			break;
+		}
+		switch (a_ruptureType)
+		{
+		case 0:
+			*(int*)((nint)b + 72) = 1;
+			break;
+		case 1:
+			*(int*)((nint)b + 72) = 2;
+			break;
+		case 2:
+			*(int*)((nint)b + 72) = 3;
+			break;
+		case 3:
+			*(int*)((nint)b + 72) = 4;
+			break;
+		default:
+			*(int*)((nint)b + 72) = 0;
+			break;
+		}
+		switch (a_flowLimiter)
+		{
+		case 0:
+			*(int*)((nint)b + 88) = 1;
+			break;
+		case 1:
+			*(int*)((nint)b + 88) = 0;
+			break;
+		default:
+			*(int*)((nint)b + 88) = 2;
+			break;
+		}
+		switch (a_jetBleed)
+		{
+		case 0:
+			*(int*)((nint)b + 112) = 1;
+			break;
+		case 1:
+			*(int*)((nint)b + 112) = 2;
+			break;
+		default:
+			*(int*)((nint)b + 112) = 0;
+			break;
+		}
+	}
+
+	internal static unsafe void cmo(CNode* b, [MarshalAs(UnmanagedType.U1)] bool a_checkFlag)
+	{
+		int nodeState;
+		if (!a_checkFlag)
+		{
+			nodeState = 0;
+		}
+		else
+		{
+			nodeState = 1;
+		}
+		*(int*)((nint)b + 132) = nodeState;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static unsafe bool cmp(CNode* b)
+	{
+		return *(int*)((nint)b + 132) == 1;
+	}
+
+	internal static unsafe GraphicDescription* cms(CNode* b, int graphicNum)
+	{
+		// Graphic descriptions are 12-byte entries starting at offset 232.
+		return (GraphicDescription*)((nint)b + graphicNum * 12 + 232);
+	}
+
+	internal static unsafe Helper.CItemLineParam* cmt(CNode* b)
+	{
+		return (Helper.CItemLineParam*)((nint)b + 292);
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static unsafe bool cmu(CNode* b)
+	{
+		bool result;
+		// Exact match, within machine epsilon, of diameter 630 and thickness 25.
+		if (Math.Abs(*(double*)((nint)b + 8) - 630.0) < 2.220446049250313E-16 && Math.Abs(*(double*)((nint)b + 16) - 25.0) < 2.220446049250313E-16)
+		{
+			result = true;
+		}
+		else
+		{
+			result = false;
+		}
+		return result;
+	}
+
+	internal static unsafe Helper.CItemLineParam* cmv(CNode* b)
+	{
+		return (Helper.CItemLineParam*)((nint)b + 292);
+	}
+
+	internal static unsafe JetThrustResult* cmx(JetThrustResult* jetThrust)
+	{
+		*(double*)jetThrust = 0.0;
+		*(double*)((nint)jetThrust + 8) = 0.0;
+		*(double*)((nint)jetThrust + 16) = 0.0;
+		*(double*)((nint)jetThrust + 24) = 0.0;
+		*(double*)((nint)jetThrust + 32) = 0.0;
+		*(double*)((nint)jetThrust + 40) = 0.0;
+		*(double*)((nint)jetThrust + 48) = 0.0;
+		*(double*)((nint)jetThrust + 56) = 0.0;
+		return jetThrust;
+	}
+
+	[SpecialName]
+	internal static unsafe JetThrustResult* cmx(JetThrustResult* b, JetThrustResult* p)
+	{
+		*(double*)b = *(double*)p;
+		*(double*)((nint)b + 8) = *(double*)((nint)p + 8);
+		*(double*)((nint)b + 16) = *(double*)((nint)p + 16);
+		*(double*)((nint)b + 24) = *(double*)((nint)p + 24);
+		*(double*)((nint)b + 32) = *(double*)((nint)p + 32);
+		*(double*)((nint)b + 40) = *(double*)((nint)p + 40);
+		*(double*)((nint)b + 48) = *(double*)((nint)p + 48);
+		*(double*)((nint)b + 56) = *(double*)((nint)p + 56);
+		return b;
+	}
+
+	internal static unsafe void cnb(JetThrustResult* jetThrust)
+	{
+		*(double*)jetThrust = 0.0;
+		*(double*)((nint)jetThrust + 8) = 0.0;
+		*(double*)((nint)jetThrust + 16) = 0.0;
+		*(double*)((nint)jetThrust + 24) = 0.0;
+		*(double*)((nint)jetThrust + 32) = 0.0;
+		*(double*)((nint)jetThrust + 40) = 0.0;
+		*(double*)((nint)jetThrust + 48) = 0.0;
+		*(double*)((nint)jetThrust + 56) = 0.0;
+	}
+
+	[SpecialName]
+	internal static unsafe JetImpactResult* cnc(JetImpactResult* b, JetImpactResult* p)
+	{
+		*(double*)b = *(double*)p;
+		*(double*)((nint)b + 8) = *(double*)((nint)p + 8);
+		*(double*)((nint)b + 16) = *(double*)((nint)p + 16);
+		*(double*)((nint)b + 24) = *(double*)((nint)p + 24);
+		return b;
+	}
+
+	internal static unsafe void cng(std.jy* b)
+	{
+		std.jy* bleedAreas = (std.jy*)((nint)b + 104);
+		cnu(bleedAreas);
+		dho((std.kd*)bleedAreas);
+	}
+
+	internal static unsafe PointF* cnk(PointF* b, int a_x, int a_y)
+	{
+		*(double*)b = (double)a_x;
+		*(double*)((nint)b + 8) = (double)a_y;
+		return b;
+	}
+
+	internal static unsafe PointF* cnk(PointF* b, double a_x, double a_y)
+	{
+		*(double*)b = a_x;
+		*(double*)((nint)b + 8) = a_y;
+		return b;
+	}
+
+	[SpecialName]
+	internal static unsafe PointF* cnk(PointF* b, PointF* p)
+	{
+		*(double*)b = *(double*)p;
+		*(double*)((nint)b + 8) = *(double*)((nint)p + 8);
+		return b;
+	}
+
+	internal static unsafe void cnl(PointF* b)
+	{
+	}
+
+	internal static unsafe PointF* cnm(PointF* b, PointF* p)
+	{
+		*(double*)b = *(double*)p;
+		*(double*)((nint)b + 8) = *(double*)((nint)p + 8);
+		return b;
+	}
+
+	internal static unsafe void cno(std.dx* b)
+	{
+		cyv((std._Container_base0*)b);
+		*(int*)((nint)b + 4) = *(int*)b;
+	}
+
+	internal static unsafe uint cnp(std.dt* b)
+	{
+		return (uint)(*(int*)((nint)b + 4) - *(int*)b >> 3);
+	}
+
+	internal static unsafe void cnq(std.dt* b, std.du* _Val)
+	{
+		uint last = (uint)(*(int*)((nint)b + 4));
+		// When the value lives inside this vector, its index is captured before a possible
+		// reallocation, then the value is re-read from the new storage.
+		bool isInside = !((nuint)(nint)_Val >= last) && !((uint)(*(int*)b) > (nuint)(nint)_Val);
+		if (isInside)
+		{
+			nint index = (nint)_Val - *(int*)b >> 3;
+			if ((int)last == *(int*)((nint)b + 8))
+			{
+				coh(b, 1U);
+			}
+			std.du* source = (std.du*)(index * 8 + *(int*)b);
+			std.du* target = (std.du*)(*(int*)((nint)b + 4));
+			bool constructed = false;
+			try
+			{
+				if (target != null)
+				{
+					*(int*)target = 0;
+					*(int*)((nint)target + 4) = 0;
+					bod((std.ef*)target, (std.ef*)source);
+				}
+				constructed = true;
+			}
+			finally
+			{
+				if (!constructed)
+				{
+					// If copying fails, the slot is released before the exception propagates.
+					delete((void*)target, (void*)target);
+				}
+			}
+			*(int*)((nint)b + 4) += 8;
+		}
+		else
+		{
+			if ((int)last == *(int*)((nint)b + 8))
+			{
+				coh(b, 1U);
+			}
+			std.du* target = (std.du*)(*(int*)((nint)b + 4));
+			if (target != null)
+			{
+				*(int*)target = 0;
+				*(int*)((nint)target + 4) = 0;
+				bod((std.ef*)target, (std.ef*)_Val);
+			}
+			*(int*)((nint)b + 4) += 8;
+		}
+	}
+
+	internal static unsafe ushort cnx(std.ka* b, ushort _Meta)
+	{
+		if (dhj((std.kc*)b) != null && (nuint)(nint)dhj((std.kc*)b) > (nuint)(nint)dgq((std.kc*)b))
+		{
+			if (_Meta != 65535)
+			{
+				char* previous = (char*)((nint)dhj((std.kc*)b) - 2);
+				// When the put-back character differs from the one before the cursor, it is
+				// refused if flag 2 is set.
+				if (_Meta != *(ushort*)previous && (*(int*)((nint)b + 60) & 2) != 0)
+				{
+					return ushort.MaxValue;
+				}
+			}
+			// Steps the read position back one character; the end-of-file value (65535) only moves
+			// it back and reports 0.
+			dhi((std.kc*)b, -1);
+			if (_Meta != 65535)
+			{
+				*(ushort*)dhj((std.kc*)b) = _Meta;
+			}
+			int result;
+			if (_Meta != 65535)
+			{
+				result = _Meta;
+			}
+			else
+			{
+				result = 0;
+			}
+			return (ushort)result;
+		}
+		return ushort.MaxValue;
+	}
+
+	internal static unsafe ushort cny(std.ka* b)
+	{
+		if (dhj((std.kc*)b) == null)
+		{
+			return ushort.MaxValue;
+		}
+		if ((nuint)(nint)dhj((std.kc*)b) < (nuint)(nint)dgs((std.kc*)b))
+		{
+			return *(ushort*)dhj((std.kc*)b);
+		}
+		// When reading past the current end, the end is extended up to the high-water mark of
+		// written data, unless flag 4 forbids it.
+		if ((*(int*)((nint)b + 60) & 4) == 0 && dhl((std.kc*)b) != null)
+		{
+			if ((nuint)(nint)dhl((std.kc*)b) > (nuint)(nint)dhj((std.kc*)b) || (uint)(*(int*)((nint)b + 56)) > (nuint)(nint)dhj((std.kc*)b))
+			{
+				if ((uint)(*(int*)((nint)b + 56)) < (nuint)(nint)dhl((std.kc*)b))
+				{
+					*(int*)((nint)b + 56) = (int)(nint)dhl((std.kc*)b);
+				}
+				dgt((std.kc*)b, dgq((std.kc*)b), dhj((std.kc*)b), *(int*)((nint)b + 56));
+				return *(ushort*)dhj((std.kc*)b);
+			}
+		}
+		return ushort.MaxValue;
+	}
+
+	internal static unsafe uint cod(std.fx* b, char* _Ptr, uint _Off, uint _Count)
+	{
+		// An empty pattern matches at _Off while _Off does not pass the length.
+		if (_Count == 0U && _Off <= (uint)(*(int*)((nint)b + 16)))
+		{
+			return _Off;
+		}
+		uint size = (uint)(*(int*)((nint)b + 16));
+		if (_Off < size)
+		{
+			uint remaining = size - _Off;
+			if (_Count <= remaining)
+			{
+				// Number of start positions where the whole pattern fits: size - _Off - _Count +
+				// 1.
+				remaining = 1U - _Count + remaining;
+				char* data;
+				// Capacity 8 or more means heap storage; below that the characters sit inline.
+				if (8U <= (uint)(*(int*)((nint)b + 20)))
+				{
+					data = (char*)(*(int*)b);
+				}
+				else
+				{
+					data = (char*)b;
+				}
+				char* start = (char*)((int)(_Off * 2U) + (nint)data);
+				while (remaining != 0U)
+				{
+					uint scanCount = remaining;
+					char* match = start;
+					ushort firstChar = *(ushort*)_Ptr;
+					while (*(ushort*)match != firstChar)
+					{
+						match = (char*)((nint)match + 2);
+						scanCount--;
+						if (scanCount == 0U)
+						{
+							return uint.MaxValue;
+						}
+					}
+					if (match == null)
+					{
+						return uint.MaxValue;
+					}
+					if (cpo(match, _Ptr, _Count) == 0)
+					{
+						char* origin;
+						if (8U <= (uint)(*(int*)((nint)b + 20)))
+						{
+							origin = (char*)(*(int*)b);
+						}
+						else
+						{
+							origin = (char*)b;
+						}
+						return (uint)(int)((nint)match - (nint)origin >> 1);
+					}
+					// Skips the positions already scanned plus the failed match before searching
+					// again.
+					remaining = (uint)(int)(-1 - ((nint)match - (nint)start >> 1) + (int)remaining);
+					start = (char*)((nint)match + 2);
+				}
+			}
+		}
+		return uint.MaxValue;
+	}
+
+	internal static unsafe void cof(std.dx* b)
+	{
+		if (*(int*)b != 0)
+		{
+			cyv((std._Container_base0*)b);
+			delete(*(int*)b);
+			*(int*)b = 0;
+			*(int*)((nint)b + 4) = 0;
+			*(int*)((nint)b + 8) = 0;
+		}
+	}
+
+	internal static unsafe void cog(std.dt* b, std.dt* _Right)
+	{
+		dbl((std._Container_base0*)b, (std._Container_base0*)_Right);
+		*(int*)b = *(int*)_Right;
+		*(int*)((nint)b + 4) = *(int*)((nint)_Right + 4);
+		*(int*)((nint)b + 8) = *(int*)((nint)_Right + 8);
+		*(int*)_Right = 0;
+		*(int*)((nint)_Right + 4) = 0;
+		*(int*)((nint)_Right + 8) = 0;
+	}
+
+	internal static unsafe void coj(std.ka* b)
+	{
+		if ((*(int*)((nint)b + 60) & 1) != 0)
+		{
+			if (dhl((std.kc*)b) != null)
+			{
+				dgu((std.kc*)b);
+			}
+			else
+			{
+				dgs((std.kc*)b);
+			}
+			dgq((std.kc*)b);
+			delete((void*)dgq((std.kc*)b));
+		}
+		dgt((std.kc*)b, null, null, 0);
+		dgv((std.kc*)b, null, null);
+		*(int*)((nint)b + 56) = 0;
+		*(int*)((nint)b + 60) &= -2;
+	}
+
+	internal static unsafe int con(std.ka* b, int _Mode)
+	{
+		int state = 0;
+		int initial;
+		// Converts mode bits to buffer state flags; without the read bit, flag 4 is set, and
+		// without the write bit, flag 2.
+		if ((_Mode & 1) != 0)
+		{
+			initial = state;
+		}
+		else
+		{
+			initial = 4;
+		}
+		state = initial;
+		if ((_Mode & 2) == 0)
+		{
+			state |= 2;
+		}
+		if ((_Mode & 8) != 0)
+		{
+			state |= 8;
+		}
+		if ((_Mode & 4) != 0)
+		{
+			state |= 16;
+		}
+		return state;
+	}
+
+	internal static unsafe void cop(PointF* _First, PointF* _Last, std.kf* _Al)
+	{
+	}
+
+	internal static unsafe void coq(std.fx* b, uint _Newcap)
+	{
+		uint size = (uint)(*(int*)((nint)b + 16));
+		// Only reallocates when the new capacity differs and still holds the current contents,
+		// then restores the length and terminator.
+		if (size <= _Newcap && *(int*)((nint)b + 20) != (int)_Newcap)
+		{
+			uint savedSize = size;
+			if (bvc(b, _Newcap, true))
+			{
+				*(int*)((nint)b + 16) = (int)savedSize;
+				char* data;
+				if (8U <= (uint)(*(int*)((nint)b + 20)))
+				{
+					data = (char*)(*(int*)b);
+				}
+				else
+				{
+					data = (char*)b;
+				}
+				*(short*)((int)(savedSize * 2U) + (nint)data) = 0;
+			}
+		}
+	}
+}

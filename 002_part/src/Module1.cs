@@ -1,0 +1,1315 @@
+using System;
+using System.Diagnostics;
+using System.Runtime.InteropServices;
+
+internal partial class Module1
+{
+    /// <summary>
+    /// Inserts a copy of *_Val at the end of the vector of 4-byte elements. If _Val points into the
+    /// vector's own storage, its offset is saved first, because growing the buffer moves the
+    /// elements and would leave _Val dangling.
+    /// </summary>
+    internal static unsafe void @djx(std.gd* b, ATL.ah* _Val)
+    {
+        ATL.ah* _Tmp;
+        ATL.ah* _Ptr;
+        var _Mysize = (uint)(*(int*)((byte*)b + 4));
+        // True when _Val lies inside the vector's used range, from begin up to but not including
+        // the end pointer at offset 4.
+        var _S_st = (uint)_Val < _Mysize && (uint)(*(int*)b) <= (uint)_Val;
+        uint _Whichend;
+        if (_S_st)
+        {
+            _Whichend = 1;
+        }
+        else
+        {
+            _Whichend = 0;
+        }
+
+        if (_Whichend != 0)
+        {
+            // Element index of _Val, found by dividing the byte distance by the 4-byte element
+            // size.
+            var _Whereoff = (((byte*)_Val) - ((byte*)(*(int*)b))) >> 2;
+            // Capacity end (offset 8) equal to the used end means the vector is full, so it grows
+            // by one before the new element is built.
+            if ((*(int*)((byte*)b + 8)) == _Mysize)
+            {
+                buj(b, 1);
+            }
+            // Rebuilds the source pointer from the saved index against the begin pointer, which
+            // may have changed during growth.
+            var _Where = (ATL.ah*)(_Whereoff * 4 + (*(int*)b));
+            var _Tmp2 = (ATL.ah*)(*(int*)((byte*)b + 4));
+            _Ptr = _Tmp2;
+            var constructed = false;
+            try
+            {
+                if (_Tmp2 != null)
+                {
+                    cxi(_Tmp2, _Where);
+                }
+
+                constructed = true;
+            }
+            finally
+            {
+                // If the copy constructor throws, the slot is released and the end pointer is not
+                // moved, so the size stays the same.
+                if (!constructed)
+                {
+                    delete(_Ptr, _Tmp2);
+                }
+            }
+            (*(int*)((byte*)b + 4)) = (*(int*)((byte*)b + 4)) + 4;
+        }
+        else
+        {
+            if ((*(int*)((byte*)b + 8)) == _Mysize)
+            {
+                buj(b, 1);
+            }
+            var _Tmp1 = (ATL.ah*)(*(int*)((byte*)b + 4));
+            _Tmp = _Tmp1;
+            var constructed = false;
+            try
+            {
+                if (_Tmp1 != null)
+                {
+                    cxi(_Tmp1, _Val);
+                }
+
+                constructed = true;
+            }
+            finally
+            {
+                if (!constructed)
+                {
+                    delete(_Tmp, _Tmp1);
+                }
+            }
+            (*(int*)((byte*)b + 4)) = (*(int*)((byte*)b + 4)) + 4;
+        }
+
+    }
+
+    /// <summary>
+    /// Stores a new GCHandle with no target in the first field, so that a delegate can later be set
+    /// on it through bue.
+    /// </summary>
+    [DebuggerStepThrough]
+    [System.Security.SecuritySafeCritical]
+    internal static unsafe gg* buc(gg* b)
+    {
+        var t = (IntPtr)GCHandle.Alloc(null);
+        (*(int*)b) = (int)t;
+        return b;
+    }
+
+    /// <summary>
+    /// Frees the GCHandle and clears the field; calling this twice on the same object would free a
+    /// handle that no longer exists.
+    /// </summary>
+    [DebuggerStepThrough]
+    [System.Security.SecurityCritical]
+    internal static unsafe void bud(gg* b)
+    {
+        var handle = GCHandle.FromIntPtr(new IntPtr(*(int*)b));
+        handle.Free();
+        (*(int*)b) = 0;
+    }
+
+    /// <summary>
+    /// Points the existing handle at the delegate. The handle keeps the delegate alive while native
+    /// code holds a proxy to it.
+    /// </summary>
+    [System.Security.SecurityCritical]
+    [DebuggerStepThrough]
+    internal static unsafe gg* bue(gg* b, Controls.CTableCtrl.delegate_proxy_type t)
+    {
+        var handle = GCHandle.FromIntPtr(new IntPtr(*(int*)b));
+        handle.Target = t;
+        return b;
+    }
+
+    [System.Security.SecuritySafeCritical]
+    internal static unsafe Controls.CTableCtrl.delegate_proxy_type buf(gg* b)
+    {
+        var handle = GCHandle.FromIntPtr(new IntPtr(*(int*)b));
+        return (Controls.CTableCtrl.delegate_proxy_type)handle.Target;
+    }
+
+    [System.Security.SecuritySafeCritical]
+    internal static unsafe Controls.CTableCtrl.delegate_proxy_type bug(gg* b)
+    {
+        var handle = GCHandle.FromIntPtr(new IntPtr(*(int*)b));
+        return (Controls.CTableCtrl.delegate_proxy_type)handle.Target;
+    }
+
+    internal static unsafe void bui(std.fz* b)
+    {
+        // An empty vector has a null begin pointer and owns no buffer, so nothing is released and
+        // the three pointers are left as they are.
+        if ((*(int*)b) != 0)
+        {
+            cyv((std._Container_base0*)b);
+            delete((*(int*)b));
+            (*(int*)b) = 0;
+            (*(int*)((byte*)b + 4)) = 0;
+            (*(int*)((byte*)b + 8)) = 0;
+        }
+
+    }
+
+    /// <summary>
+    /// Destroys each element from begin to end before freeing the buffer, then clears begin, end
+    /// and capacity so the vector reads as empty.
+    /// </summary>
+    internal static unsafe void buk(std.gd* b)
+    {
+        if ((*(int*)b) != 0)
+        {
+            cyv((std._Container_base0*)b);
+            bum(b, (ATL.ah*)(*(int*)b), (ATL.ah*)(*(int*)((byte*)b + 4)));
+            delete((*(int*)b));
+            (*(int*)b) = 0;
+            (*(int*)((byte*)b + 4)) = 0;
+            (*(int*)((byte*)b + 8)) = 0;
+        }
+
+    }
+
+    /// <summary>
+    /// Destroys the 4-byte elements in [_First, _Last); an empty range does nothing.
+    /// </summary>
+    internal static unsafe void bum(std.gd* b, ATL.ah* _First, ATL.ah* _Last)
+    {
+        var _Ptr = _First;
+        if (_Ptr != _Last)
+        {
+            for (; ; )
+            {
+                cxj(_Ptr);
+                _Ptr = (ATL.ah*)((byte*)_Ptr + 4);
+                if (_Ptr == _Last)
+                {
+                    break;
+                }
+            }
+        }
+
+    }
+
+    internal static unsafe std.gf* buo(std.gf* b, ATL.ah* _Parg, std._Container_base0* _Pvector)
+    {
+        (*(int*)b) = (int)_Parg;
+        return b;
+    }
+
+    internal static unsafe DataLib.GridListCtrl bup(Microsoft.VisualC.MFC.fy* b)
+    {
+        // Gets the hosted Windows Forms control from the site pointer at offset 108. It is null
+        // when no control site exists, and the cast then yields null as well.
+        var _Control_site = (Microsoft.VisualC.MFC.CWinFormsControlSite*)(*(int*)((byte*)b + 108));
+        System.Windows.Forms.Control _Ctl = null;
+        if (_Control_site != null)
+        {
+            _Ctl = bsq(_Control_site);
+        }
+
+        return (DataLib.GridListCtrl)_Ctl;
+    }
+
+    internal static unsafe HWND__* bus(Microsoft.VisualC.MFC.fy* b)
+    {
+        var _Control_site = (Microsoft.VisualC.MFC.CWinFormsControlSite*)(*(int*)((byte*)b + 108));
+        System.Windows.Forms.Control _Ctl = null;
+        if (_Control_site != null)
+        {
+            _Ctl = bsq(_Control_site);
+        }
+
+        // Unlike bup, this reads Handle even when no control site exists, so the site must be
+        // present before it is called.
+        return (HWND__*)_Ctl.Handle.ToPointer();
+    }
+
+    internal static unsafe void bux(std.fx* b)
+    {
+        bvb(b, true, 0);
+    }
+
+    /// <summary>
+    /// Sets the string length (offset 16) and writes the terminating wide null. A capacity (offset
+    /// 20) of 8 or more means the text sits in a heap buffer; below 8 it is stored inline in the
+    /// object.
+    /// </summary>
+    internal static unsafe void bvd(std.fx* b, uint _Newsize)
+    {
+        (*(int*)((byte*)b + 16)) = (int)_Newsize;
+        char* _Tmp;
+        if (8 <= (uint)(*(int*)((byte*)b + 20)))
+        {
+            _Tmp = (char*)(*(int*)b);
+        }
+        else
+        {
+            _Tmp = (char*)b;
+        }
+
+        *(short*)((byte*)_Tmp + _Newsize * 2) = 0;
+    }
+
+    internal static unsafe AFX_MSGMAP* bve(CGFrcApp* b)
+    {
+        return bvf();
+    }
+
+    internal static unsafe void bvk(uint nEvent, uint __formal)
+    {
+    }
+
+    internal static unsafe void bvm(CommandLineKeysValues* b)
+    {
+        cxj((ATL.ah*)b);
+    }
+
+    internal static unsafe void bvn(CMyCommandLineInfo* b)
+    {
+        dcf((CCommandLineInfo*)b);
+    }
+
+    internal static unsafe int bvt(CGFrcApp* b, char* lpszSectionName, CFrameImpl* pFrameImpl)
+    {
+        return 1;
+    }
+
+    internal static unsafe CRuntimeClass* bvy()
+    {
+        return dbz();
+    }
+
+    internal static unsafe AFX_MSGMAP* bwc(CLinkCtrlEx* b)
+    {
+        return bwd();
+    }
+
+    internal static unsafe void bwe(CLinkCtrlEx* b, uint nFlags, CPoint point)
+    {
+        dbw((CMFCButton*)b, nFlags, point);
+    }
+
+    internal static unsafe void bwi(CAboutDlg* b, CDataExchange* pDX)
+    {
+        DDX_Control(pDX, 1031, (CWnd*)((byte*)b + 184));
+        DDX_Control(pDX, 1046, (CWnd*)((byte*)b + 2104));
+        DDX_Text(pDX, 1046, (ATL.ah*)((byte*)b + 2220));
+    }
+
+    internal static unsafe AFX_MSGMAP* bwj(CAboutDlg* b)
+    {
+        return bwk();
+    }
+
+    internal static unsafe void bwl(CAboutDlg* b)
+    {
+        dbv((CDialogEx*)b);
+    }
+
+    internal static unsafe void bwt(CWinAppEx* b)
+    {
+    }
+
+    internal static unsafe void bwu(CWinAppEx* b)
+    {
+    }
+
+    internal static unsafe void bwv(CWinAppEx* b)
+    {
+    }
+
+    internal static unsafe void bww(CWinAppEx* b)
+    {
+    }
+
+    internal static unsafe int bwx(CWinAppEx* b, CWnd* wndTopFrame)
+    {
+        return 0;
+    }
+
+    internal static unsafe uint bwy(CWinApp* b)
+    {
+        return 5000;
+    }
+
+    internal static unsafe void* bwz(CWinApp* b)
+    {
+        return null;
+    }
+
+    internal static unsafe uint bxa(CWinApp* b)
+    {
+        return 0;
+    }
+
+    /// <summary>
+    /// The six accessors below each test one bit of the flag word at offset 172 and return the
+    /// masked bit, not 0 or 1; bit 32, for example, returns 32 when set.
+    /// </summary>
+    internal static unsafe int bxb(CWinApp* b)
+    {
+        return (*(int*)((byte*)b + 172)) & 32;
+    }
+
+    internal static unsafe int bxc(CWinApp* b)
+    {
+        return (*(int*)((byte*)b + 172)) & 16;
+    }
+
+    internal static unsafe int bxd(CWinApp* b)
+    {
+        return (*(int*)((byte*)b + 172)) & 8;
+    }
+
+    internal static unsafe int bxe(CWinApp* b)
+    {
+        return (*(int*)((byte*)b + 172)) & 4;
+    }
+
+    internal static unsafe int bxf(CWinApp* b)
+    {
+        return (*(int*)((byte*)b + 172)) & 2;
+    }
+
+    internal static unsafe int bxg(CWinApp* b)
+    {
+        return (*(int*)((byte*)b + 172)) & 1;
+    }
+
+    internal static unsafe int MessageBox(HWND__* hWnd, char* lpText, char* lpCaption, uint uType)
+    {
+        return global::Module1.MessageBoxW(hWnd, lpText, lpCaption, uType);
+    }
+
+    /// <summary>
+    /// Fills the tooltip settings with fixed defaults: a maximum width of 200 and -1 in the five
+    /// colour slots.
+    /// </summary>
+    internal static unsafe CMFCToolTipInfo* bxh(CMFCToolTipInfo* b)
+    {
+        (*(int*)b) = 0;
+        (*(int*)((byte*)b + 4)) = 1;
+        (*(int*)((byte*)b + 8)) = 1;
+        (*(int*)((byte*)b + 12)) = 0;
+        (*(int*)((byte*)b + 16)) = 1;
+        (*(int*)((byte*)b + 20)) = 1;
+        (*(int*)((byte*)b + 24)) = 0x0;
+        (*(int*)((byte*)b + 28)) = 200;
+        (*(int*)((byte*)b + 32)) = -1;
+        (*(int*)((byte*)b + 36)) = -1;
+        (*(int*)((byte*)b + 40)) = -1;
+        (*(int*)((byte*)b + 44)) = -1;
+        (*(int*)((byte*)b + 48)) = -1;
+        return b;
+    }
+
+    /// <summary>
+    /// Creates a document for the runtime class. If the constructor throws, the raw 236-byte block
+    /// is freed through bkd; if the allocation returns null, null is returned.
+    /// </summary>
+    internal static unsafe CObject* bxi()
+    {
+        CGFrcDoc* _Tmp;
+        var _Ptr = (CGFrcDoc*)@new(236);
+        var constructed = false;
+        try
+        {
+            if (_Ptr != null)
+            {
+                _Tmp = bxo(_Ptr);
+            }
+            else
+            {
+                _Tmp = null;
+            }
+
+            constructed = true;
+        }
+        finally
+        {
+            if (!constructed)
+            {
+                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&bkd), _Ptr);
+            }
+        }
+        return (CObject*)_Tmp;
+    }
+
+    internal static unsafe CRuntimeClass* bxj()
+    {
+        return ddn();
+    }
+
+    internal static unsafe AFX_MSGMAP* bxm(CGFrcDoc* b)
+    {
+        return bxn();
+    }
+
+    /// <summary>
+    /// Resets the document through bym and always reports success, whatever the path is.
+    /// </summary>
+    internal static unsafe int bxv(CGFrcDoc* b, char* lpszPathName)
+    {
+        bym(b);
+        return 1;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool bxy(CGFrcDoc* b, ATL.ah* resFileName)
+    {
+        return clf((*(int*)((byte*)b + 216)), resFileName);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool bye(CGFrcDoc* b)
+    {
+        // A resource id of zero, or a null uo, counts as success without checking the resource.
+        uint resId = (uint)(*(int*)((byte*)b + 216));
+        if (resId == 0 || uo == null)
+        {
+            return true;
+        }
+
+        return clx(resId);
+    }
+
+    /// <summary>
+    /// Records the save/copy flag and then calls ddi with three zero arguments.
+    /// </summary>
+    internal static unsafe void byw(CGFrcDoc* b, SaveAndCopyFlags flag)
+    {
+        (*(int*)((byte*)b + 228)) = (int)flag;
+        ddi((CDocument*)b, 0, 0, 0);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool byy(CGFrcDoc* b)
+    {
+        int _Tmp;
+        var _Tmp2 = (*(int*)((byte*)b + 228));
+        // Only flag values 1 and 3 count as true; every other value, including 0 after bza, counts
+        // as false.
+        if (!((_Tmp2 == 1) || (_Tmp2 == 3)))
+        {
+            _Tmp = 0;
+        }
+        else
+        {
+            _Tmp = 1;
+        }
+
+        return _Tmp != 0;
+    }
+
+    internal static unsafe SaveAndCopyFlags byz(CGFrcDoc* b)
+    {
+        return (SaveAndCopyFlags)(*(int*)((byte*)b + 228));
+    }
+
+    internal static unsafe void bza(CGFrcDoc* b)
+    {
+        (*(int*)((byte*)b + 228)) = 0;
+    }
+
+    internal static unsafe void bzh(std.he* b)
+    {
+        bzj(b);
+    }
+
+    /// <summary>
+    /// Move constructor: takes over _Right's two fields and leaves _Right empty. A self-move leaves
+    /// both fields zero.
+    /// </summary>
+    internal static unsafe std.eg* bzm(std.eg* b, std.eg* _Right)
+    {
+        (*(int*)b) = 0;
+        (*(int*)((byte*)b + 4)) = 0;
+        if (b != _Right)
+        {
+            (*(int*)((byte*)b + 4)) = (*(int*)((byte*)_Right + 4));
+            (*(int*)((byte*)_Right + 4)) = 0;
+            var _Stemp = (*(int*)b);
+            (*(int*)b) = (*(int*)_Right);
+            (*(int*)_Right) = _Stemp;
+        }
+
+        return b;
+    }
+
+    /// <summary>
+    /// Scalar deleting destructor: cla always runs, and bit 1 of __flags decides whether the memory
+    /// is freed too. The returned pointer is no longer valid once the memory has been freed.
+    /// </summary>
+    internal static unsafe void* bzp(CNodes* b, uint __flags)
+    {
+        cla(b);
+        if ((__flags & 1) != 0)
+        {
+            delete(b);
+        }
+
+        return b;
+    }
+
+    internal static unsafe void bzq(std.hh* b)
+    {
+        var _Tmp = (CNodes*)(*(int*)((byte*)b + 12));
+        if (_Tmp != null)
+        {
+            cla(_Tmp);
+            delete(_Tmp);
+        }
+
+    }
+
+    internal static unsafe void caa(std.hi* b, CView** __formal0)
+    {
+        cci((CGraphicsForm*)(*(int*)__formal0));
+    }
+
+    internal static unsafe void* cac(std.hi* b)
+    {
+        return (void*)((byte*)b + 4);
+    }
+
+    internal static unsafe void cah(std.hj* b, CView** __formal0)
+    {
+        cua((*(int*)__formal0));
+    }
+
+    internal static unsafe void* caj(std.hj* b)
+    {
+        return (void*)((byte*)b + 4);
+    }
+
+    internal static unsafe void cao(std.hk* b, CView** __formal0)
+    {
+        cci((CGraphicsForm*)(*(int*)__formal0));
+    }
+
+    internal static unsafe void* caq(std.hk* b)
+    {
+        return (void*)((byte*)b + 4);
+    }
+
+    internal static unsafe void cav(CDocument* b)
+    {
+    }
+
+    internal static unsafe void caw(CDocument* b)
+    {
+    }
+
+    internal static unsafe void cax(CDocument* b)
+    {
+    }
+
+    internal static unsafe void cay(CDocument* b)
+    {
+    }
+
+    internal static unsafe void caz(CDocument* b)
+    {
+    }
+
+    internal static unsafe void cbg(CDocument* b)
+    {
+    }
+
+    internal static unsafe void* cbp(CDocument.CDocumentAdapter* b)
+    {
+        return (void*)(*(int*)((byte*)b + 8));
+    }
+
+    internal static unsafe int cbq(ATL.IDocument* b)
+    {
+        return global::Module1.InterlockedIncrement((int*)((byte*)b + 4));
+    }
+
+    internal static unsafe int cbs(CDocument* b)
+    {
+        return (*(int*)((byte*)b + 72));
+    }
+
+    internal static unsafe void cbt(CDocument* b, int bModified)
+    {
+        (*(int*)((byte*)b + 72)) = bModified;
+    }
+
+    /// <summary>
+    /// Runtime creation of the form in a 1876-byte block, with the same unwind-on-throw rule as
+    /// bxi.
+    /// </summary>
+    internal static unsafe CObject* cbu()
+    {
+        CGraphicsForm* _Tmp;
+        var _Ptr = (CGraphicsForm*)@new(1876);
+        var constructed = false;
+        try
+        {
+            if (_Ptr != null)
+            {
+                _Tmp = cby(_Ptr);
+            }
+            else
+            {
+                _Tmp = null;
+            }
+
+            constructed = true;
+        }
+        finally
+        {
+            if (!constructed)
+            {
+                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&bkd), _Ptr);
+            }
+        }
+        return (CObject*)_Tmp;
+    }
+
+    internal static unsafe CRuntimeClass* cbv()
+    {
+        return dea();
+    }
+
+    internal static unsafe void ccb(CGraphicsForm* b, CDataExchange* pDX)
+    {
+        DDX_Control(pDX, 1006, (CWnd*)((byte*)b + 192));
+        DDX_Control(pDX, 1009, (CWnd*)((byte*)b + 308));
+    }
+
+    internal static unsafe AFX_MSGMAP* ccc(CGraphicsForm* b)
+    {
+        return ccd();
+    }
+
+    internal static unsafe void ccg(CGraphicsForm* b)
+    {
+        // Message 0x131B asks the control whose handle is at offset 224 for its current selection
+        // index. Only indices 0 to 4 map to a graphic type; -1 (no selection) becomes a large
+        // value as uint and is skipped.
+        var nIndex = global::Module1.SendMessageW((*(int*)((byte*)b + 224)), 0x131B, 0, 0);
+        if ((uint)nIndex <= 4)
+        {
+            bmh((Controls.CGraphicCtrl*)((byte*)b + 308), (Controls.CGraphicCtrl.GraphicType)nIndex);
+        }
+
+        // Flags 0x105 invalidate and erase the graph window, and redraw it at once.
+        RedrawWindow((*(int*)((byte*)b + 340)), 0, 0, 0x105);
+    }
+
+    internal static unsafe void cci(CGraphicsForm* b)
+    {
+        RedrawWindow((*(int*)((byte*)b + 340)), 0, 0, 0x105);
+    }
+
+    internal static unsafe void ccj(CGraphicsForm* b, tagNMHDR* pNMHDR, int* pResult)
+    {
+        var nIndex = global::Module1.SendMessageW((*(int*)((byte*)b + 224)), 0x131B, 0, 0);
+        if ((uint)nIndex <= 4)
+        {
+            bmh((Controls.CGraphicCtrl*)((byte*)b + 308), (Controls.CGraphicCtrl.GraphicType)nIndex);
+        }
+
+        (*pResult) = 0;
+    }
+
+    internal static unsafe int cck(CFormView* b, int xLeft, int yTop, tagVARIANT* pvarChild)
+    {
+        return ddp((CWnd*)b, xLeft, yTop, pvarChild);
+    }
+
+    internal static unsafe int ccl(CFormView* b, int* pxLeft, int* pyTop, int* pcxWidth, int* pcyHeight, tagVARIANT varChild)
+    {
+        return ddq((CWnd*)b, varChild, pxLeft, pyTop, pcxWidth, pcyHeight);
+    }
+
+    internal static unsafe int ccm(CFormView* b, tagVARIANT varChild, char** pszName)
+    {
+        return ddr((CWnd*)b, varChild, pszName);
+    }
+
+    internal static unsafe int ccn(CFormView* b, tagVARIANT varChild, IDispatch** ppdispChild)
+    {
+        return dds((CWnd*)b, varChild, ppdispChild);
+    }
+
+    internal static unsafe int cco(CFormView* b, int* pcountChildren)
+    {
+        *pcountChildren = ddt((CWnd*)b);
+        return 0;
+    }
+
+    internal static unsafe CRuntimeClass* ccp()
+    {
+        return cxs();
+    }
+
+    internal static unsafe void ccu(CHelpDlg* b, CDataExchange* pDX)
+    {
+    }
+
+    internal static unsafe void cde(Helper.CGraphicPointsTooltip* b)
+    {
+        cdk((std.hx*)((byte*)b + 4));
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool cdj(Helper.GraphicPointDescription* b)
+    {
+        return (*(byte*)((byte*)b + 16)) != 0;
+    }
+
+    internal static unsafe void cdm(std.hz* b)
+    {
+        delete((*(int*)b));
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool cdn(std.hy* b, std.hy* _Right)
+    {
+        return (*(int*)b) == (*(int*)_Right);
+    }
+
+    internal static unsafe std.hw* cdo(std.hw* b, std.ia* _Pnode, std.ic* _Plist)
+    {
+        (*(int*)b) = (int)_Pnode;
+        return b;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool cef(Helper.CLegengOfGraph* b)
+    {
+        return (*(byte*)((byte*)b + 20)) != 0;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool ceg(Helper.CLegengOfGraph* b)
+    {
+        return (*(byte*)((byte*)b + 21)) != 0;
+    }
+
+    internal static unsafe void ceh(Helper.CLegengOfGraph* b, [MarshalAs(UnmanagedType.U1)] bool sel)
+    {
+        (*(bool*)((byte*)b + 20)) = sel;
+    }
+
+    internal static unsafe void cei(Helper.CLegengOfGraph* b, [MarshalAs(UnmanagedType.U1)] bool move)
+    {
+        (*(bool*)((byte*)b + 21)) = move;
+    }
+
+    internal static unsafe tagLOGFONTW* cej(Helper.CLegengOfGraph* b)
+    {
+        return (tagLOGFONTW*)((byte*)b + 32);
+    }
+
+    internal static unsafe void cek(Helper.CLegengOfGraph* b, int dX, int dY)
+    {
+        (*(int*)((byte*)b + 24)) = (*(int*)((byte*)b + 24)) + dX;
+        (*(int*)((byte*)b + 28)) = (*(int*)((byte*)b + 28)) + dY;
+    }
+
+    internal static unsafe void cem(Helper.CLegengOfGraph* b, int left, int top, int right, int bottom)
+    {
+        global::Module1.SetRect((tagRECT*)((byte*)b + 4), left, top, right, bottom);
+    }
+
+    /// <summary>
+    /// The line style word packs style in bits 0 to 3, thickness in bits 8 to 11 and marker in bits
+    /// 16 to 31. This getter returns the style nibble.
+    /// </summary>
+    internal static unsafe uint cet(Helper.CItemLineParam* b)
+    {
+        return (uint)((*(int*)((byte*)b + 4)) & 15);
+    }
+
+    internal static unsafe uint ceu(Helper.CItemLineParam* b)
+    {
+        return (uint)(*(int*)((byte*)b + 8));
+    }
+
+    internal static unsafe uint cev(Helper.CItemLineParam* b)
+    {
+        return (uint)(((*(int*)((byte*)b + 4)) >> 8) & 15);
+    }
+
+    internal static unsafe uint cew(Helper.CItemLineParam* b)
+    {
+        // Marker, taken from the upper 16 bits of the style word.
+        return (*(ushort*)((byte*)b + 6));
+    }
+
+    internal static unsafe uint cex(Helper.CItemLineParam* b)
+    {
+        return (uint)(*(int*)((byte*)b + 4));
+    }
+
+    internal static unsafe void cey(Helper.CItemLineParam* b)
+    {
+        (*(sbyte*)((byte*)b + 12)) = 0;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool cez(Helper.CItemLineParam* b)
+    {
+        return (*(byte*)((byte*)b + 12)) != 0;
+    }
+
+    /// <summary>
+    /// Clears the low byte only; a new_style wider than 8 bits would overwrite the thickness bits.
+    /// </summary>
+    internal static unsafe void cfa(Helper.CItemLineParam* b, uint new_style)
+    {
+        (*(int*)((byte*)b + 4)) = ((*(int*)((byte*)b + 4)) & unchecked((int)0xFFFFFF00)) | (int)new_style;
+    }
+
+    internal static unsafe void cfb(Helper.CItemLineParam* b, uint new_color)
+    {
+        (*(int*)((byte*)b + 8)) = (int)new_color;
+    }
+
+    /// <summary>
+    /// Places the thickness in bits 8 to 15; the getter cev reads back only the low 4 of those
+    /// bits, so 15 is the highest value that round-trips.
+    /// </summary>
+    internal static unsafe void cfc(Helper.CItemLineParam* b, uint new_thickness)
+    {
+        (*(int*)((byte*)b + 4)) = ((*(int*)((byte*)b + 4)) & unchecked((int)0xFFFF00FF)) | (int)(new_thickness << 8);
+    }
+
+    /// <summary>
+    /// Replaces the upper 16 bits with the marker and keeps style and thickness.
+    /// </summary>
+    internal static unsafe void cfd(Helper.CItemLineParam* b, uint new_marker)
+    {
+        (*(int*)((byte*)b + 4)) = (int)(new_marker << 16) | ((*(int*)((byte*)b + 4)) & 0xFFFF);
+    }
+
+    internal static unsafe void cfe(Helper.CItemLineParam* b, uint newStyles)
+    {
+        (*(int*)((byte*)b + 4)) = (int)newStyles;
+    }
+
+    internal static unsafe void cff(Helper.CItemLineParam* b, [MarshalAs(UnmanagedType.U1)] bool flag)
+    {
+        (*(bool*)((byte*)b + 12)) = flag;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool cfp(Helper.CStartParameters* b)
+    {
+        return (*(byte*)((byte*)b + 4)) != 0;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool cfr(Helper.CStartParameters* b)
+    {
+        return (*(byte*)((byte*)b + 32)) != 0;
+    }
+
+    internal static unsafe void cfs(Helper.CStartParameters* b)
+    {
+        (*(sbyte*)((byte*)b + 32)) = 0;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool cft(Helper.CStartParameters* b)
+    {
+        return !global::Module1.cxu((ATL.ct*)((byte*)b + 24));
+    }
+
+    internal static unsafe std.il* cfu(std.il* b)
+    {
+        (*(int*)b) = 0;
+        (*(int*)((byte*)b + 4)) = 0;
+        (*(int*)b) = (int)cfy((std.ip*)b, 0, null);
+        return b;
+    }
+
+    internal static unsafe void cfw(std.io* b)
+    {
+        delete((*(int*)b));
+    }
+
+    internal static unsafe CRuntimeClass* cgb()
+    {
+        return cxs();
+    }
+
+    internal static unsafe void cgg(CLineStyleSettingDialog* b, CDataExchange* pDX)
+    {
+        DDX_Control(pDX, 1035, (CWnd*)((byte*)b + 152));
+        DDX_Control(pDX, 1036, (CWnd*)((byte*)b + 2268));
+        DDX_Control(pDX, 1037, (CWnd*)((byte*)b + 2396));
+        DDX_CBIndex(pDX, 1036, (int*)((byte*)b + 2528));
+        DDX_CBIndex(pDX, 1037, (int*)((byte*)b + 2532));
+        DDX_Control(pDX, 1034, (CWnd*)((byte*)b + 2140));
+        DDX_CBIndex(pDX, 1034, (int*)((byte*)b + 2524));
+    }
+
+    internal static unsafe AFX_MSGMAP* cgh(CLineStyleSettingDialog* b)
+    {
+        return cgi();
+    }
+
+    /// <summary>
+    /// Redraw is switched off while the three combo boxes repaint and switched back on afterwards,
+    /// which avoids flicker between them.
+    /// </summary>
+    internal static unsafe void cgl(CLineStyleSettingDialog* b)
+    {
+        cxd((CWnd*)b, 1);
+        RedrawWindow((*(int*)((byte*)b + 2300)), 0, 0, 0x105);
+        RedrawWindow((*(int*)((byte*)b + 2428)), 0, 0, 0x105);
+        RedrawWindow((*(int*)((byte*)b + 2172)), 0, 0, 0x105);
+        cxd((CWnd*)b, 0);
+    }
+
+    /// <summary>
+    /// Copies the dialog's choices into the line parameter, then closes the dialog through dec.
+    /// </summary>
+    internal static unsafe void cgm(CLineStyleSettingDialog* b)
+    {
+        cxd((CWnd*)b, 1);
+        Helper.CItemLineParam* _Vec;
+        var _Vec3 = (CLineStyleSettingDialog*)((byte*)b + 2536);
+        _Vec = cmv((*(int*)_Vec3));
+        cfb(_Vec, (uint)(*(int*)((byte*)b + 2056)));
+        var _Val16 = global::Module1.SendMessageW((*(int*)((byte*)b + 2172)), 0x147, 0, 0);
+        // Combo index 0 means thickness 1, since 1 is added to the index. A selection of -1 (none)
+        // gives 0.
+        cfc(_Vec, (uint)(_Val16 + 1));
+        var _Val1 = global::Module1.SendMessageW((*(int*)((byte*)b + 2300)), 0x147, 0, 0);
+        cfa(_Vec, (uint)_Val1);
+        var _Val3 = global::Module1.SendMessageW((*(int*)((byte*)b + 2428)), 0x147, 0, 0);
+        cfd(_Vec, (uint)_Val3);
+        cgn((std.du*)_Vec3);
+        dec((CDialog*)b);
+    }
+
+    internal static unsafe CObject* cgo()
+    {
+        CMainFrame* _Tmp;
+        var _Ptr = (CMainFrame*)@new(5164);
+        var constructed = false;
+        try
+        {
+            if (_Ptr != null)
+            {
+                _Tmp = cgu(_Ptr);
+            }
+            else
+            {
+                _Tmp = null;
+            }
+
+            constructed = true;
+        }
+        finally
+        {
+            if (!constructed)
+            {
+                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&bkd), _Ptr);
+            }
+        }
+        return (CObject*)_Tmp;
+    }
+
+    internal static unsafe CRuntimeClass* cgp()
+    {
+        return dfw();
+    }
+
+    internal static unsafe AFX_MSGMAP* cgs(CMainFrame* b)
+    {
+        return cgt();
+    }
+
+    internal static unsafe int cgz(CMainFrame* b, tagCREATESTRUCTW* cs)
+    {
+        int _Tmp;
+        if (dfi((CFrameWndEx*)b, cs) != 0)
+        {
+            _Tmp = 1;
+        }
+        else
+        {
+            _Tmp = 0;
+        }
+
+        return _Tmp;
+    }
+
+    internal static unsafe HBITMAP__* LoadColorBitmap(char* lpszResourceName, HINSTANCE__* hInst, int* pNumcol)
+    {
+        if (hInst == null)
+        {
+            // With no instance given, the module that contains the bitmap resource (type 2,
+            // RT_BITMAP) is looked up.
+            hInst = global::Module1.AfxFindResourceHandle(lpszResourceName, 2);
+        }
+
+        HRSRC__* hRsrc;
+        ushort numColors;
+        tagBITMAPINFOHEADER* lpBitmap;
+        void* hGlobal;
+        // The name is cut to 16 bits, so only integer resource ids work here, not string names.
+        hRsrc = global::Module1.FindResourceW(hInst, (ushort)lpszResourceName, 2);
+        if (hRsrc != null)
+        {
+            hGlobal = global::Module1.LoadResource(hInst, hRsrc);
+            if (hGlobal != null)
+            {
+                lpBitmap = (tagBITMAPINFOHEADER*)global::Module1.LockResource(hGlobal);
+                if (!(lpBitmap == null))
+                {
+                    // biClrUsed at offset 32 gives the palette size when it is non-zero. Otherwise
+                    // the size is derived from biBitCount at offset 14: 1 bit gives 2, 4 bits give
+                    // 16, 8 bits give 256, and any higher depth gives 0, meaning no palette.
+                    var lpBitsColor = (uint)(*(int*)((byte*)lpBitmap + 32));
+                    if (lpBitsColor != 0)
+                    {
+                        numColors = (ushort)lpBitsColor;
+                    }
+                    else
+                    {
+                        var _Uty = (*(ushort*)((byte*)lpBitmap + 14));
+                        switch (_Uty)
+                        {
+                            case 1:
+                                numColors = 2;
+                                break;
+                            case 4:
+                                numColors = 16;
+                                break;
+                            case 8:
+                                numColors = 256;
+                                break;
+                            default:
+                                numColors = 0;
+                                break;
+                        }
+                    }
+
+                    if (pNumcol != null)
+                    {
+                        (*pNumcol) = numColors;
+                    }
+
+                    // The locked resource is only read for its colour count; the bitmap itself is
+                    // loaded again by LoadBitmapW.
+                    global::Module1.FreeResource(hGlobal);
+                    return global::Module1.LoadBitmapW(hInst, lpszResourceName);
+                }
+
+            }
+
+        }
+
+        return null;
+    }
+
+    internal static unsafe int che(CMainFrame* b, HDC__* dc, CRect* rt, int index)
+    {
+        // The image list handle is at offset 4628.
+        if (global::Module1.ImageList_GetImageCount((*(int*)((byte*)b + 4628))) >= index)
+        {
+            int _Tmp, _Tmp2;
+            _Tmp2 = (*(int*)((byte*)rt + 12));
+            _Tmp = (*(int*)rt);
+            // Centres an 18x18 image in rt: x = left + (width - 18) / 2, y = top + (height - 18) /
+            // 2. For a rect 0,0,40,30 the image lands at 11,6.
+            global::Module1.ImageList_Draw((*(int*)((byte*)b + 4628)), (index - 1), dc, ((((*(int*)((byte*)rt + 8)) - _Tmp) - 18) / 2 + _Tmp), (((_Tmp2 - (*(int*)((byte*)rt + 4))) - 18) / 2 + (*(int*)((byte*)rt + 4))), 1);
+            return 1;
+        }
+
+        return 0;
+    }
+
+    internal static unsafe int chp(CMainFrame* b, tagMSG* pMsg)
+    {
+        return dej((CFrameWndEx*)b, pMsg);
+    }
+
+    internal static unsafe void chq(CMainFrame* b, uint nType, int cx, int cy)
+    {
+        dei((CFrameWndEx*)b, nType, cx, cy);
+        int _Tmp;
+        var _Tmp2 = (uint)(*(int*)((byte*)b + 32));
+        // The counter at offset 5160 goes up on every resize that has a window handle and a
+        // non-zero client area; only the first such resize starts the 500 ms timer, and later ones
+        // only count.
+        if (_Tmp2 != 0 && cx > 0 && cy > 0)
+        {
+            _Tmp = (*(int*)((byte*)b + 5160));
+            var _Val4 = _Tmp;
+            (*(int*)((byte*)b + 5160)) = _Tmp + 1;
+            if (_Val4 == 0)
+            {
+                global::Module1.SetTimer(_Tmp2, 19770307, 500, 0);
+            }
+
+        }
+
+    }
+
+    internal static unsafe int chs(CFrameWndEx* b, CDockablePane* __formal0)
+    {
+        return 1;
+    }
+
+    internal static unsafe int cht(CFrameWndEx* b, CPaneFrameWnd* __formal0)
+    {
+        return 1;
+    }
+
+    internal static unsafe int chu(CFrameWndEx* b, CMFCPopupMenu* __formal0, CPane* __formal1)
+    {
+        return 1;
+    }
+
+    internal static unsafe void chv(CFrameWndEx* b, CDC* __formal0, CMFCPopupMenu* __formal1, CRect* __formal2)
+    {
+    }
+
+    internal static unsafe int chw(CFrameWndEx* b, CMFCToolBarButton* __formal0, ATL.ah* __formal1)
+    {
+        return 0;
+    }
+
+    internal static unsafe int chx(CFrameWndEx* b, CMFCToolBarButton* __formal0, tagTOOLINFOW* __formal1)
+    {
+        return 0;
+    }
+
+    internal static unsafe int chy(CFrameWndEx* b, CMFCPopupMenu* pMenuPane, uint uiToolbarID)
+    {
+        deh((CFrameImpl*)((byte*)b + 292), pMenuPane, uiToolbarID);
+        return 1;
+    }
+
+    internal static unsafe uint chz(CFrameWnd* b)
+    {
+        return (uint)(*(int*)((byte*)b + 200));
+    }
+
+    /// <summary>
+    /// Frees the BSTR and the buffer at offset 4 and zeroes both fields, so a second call does
+    /// nothing.
+    /// </summary>
+    internal static unsafe void cia(_bstr_t.Data_t* b)
+    {
+        uint _Tx;
+        var _Tmp = (uint)(*(int*)b);
+        if (_Tmp != 0)
+        {
+            global::Module1.SysFreeString(_Tmp);
+            (*(int*)b) = 0;
+        }
+
+        _Tx = (uint)(*(int*)((byte*)b + 4));
+        if (_Tx != 0)
+        {
+            cxo(_Tx);
+            (*(int*)((byte*)b + 4)) = 0;
+        }
+
+    }
+
+    /// <summary>
+    /// Drops one reference and frees the data block when the count reaches zero. The count returned
+    /// is the value after the decrement.
+    /// </summary>
+    internal static unsafe uint cib(_bstr_t.Data_t* b)
+    {
+        var _Tmp = (uint)global::Module1.InterlockedDecrement((int*)((byte*)b + 8));
+        if (_Tmp == 0)
+        {
+            if (b != null)
+            {
+                cia(b);
+                delete(b);
+            }
+
+        }
+
+        return _Tmp;
+    }
+
+    internal static unsafe void cic(_bstr_t* b)
+    {
+        var _Tmp = (uint)(*(int*)b);
+        if (_Tmp != 0)
+        {
+            cib((_bstr_t.Data_t*)_Tmp);
+            (*(int*)b) = 0;
+        }
+
+    }
+
+    internal static unsafe _bstr_t* cid(_bstr_t* b, char* s)
+    {
+        _bstr_t.Data_t* _Tmp;
+        // The 12-byte block holds the BSTR, a second buffer pointer and a reference count starting
+        // at 1.
+        var _Ptr = (_bstr_t.Data_t*)@new(12);
+        var constructed = false;
+        try
+        {
+            if (_Ptr != null)
+            {
+                (*(int*)((byte*)_Ptr + 4)) = 0;
+                (*(int*)((byte*)_Ptr + 8)) = 1;
+                var _Tmp3 = global::Module1.SysAllocString(s);
+                (*(int*)_Ptr) = (int)_Tmp3;
+                // A null result from a non-null string means the allocation failed; a null s
+                // legitimately gives a null BSTR.
+                if (_Tmp3 == null && s != null)
+                {
+                    // Raises the COM out-of-memory error, E_OUTOFMEMORY.
+                    global::Module1._com_issue_error(-2147024882);
+                }
+
+                _Tmp = _Ptr;
+            }
+            else
+            {
+                _Tmp = null;
+            }
+
+            constructed = true;
+        }
+        finally
+        {
+            if (!constructed)
+            {
+                delete(_Ptr);
+            }
+        }
+        (*(int*)b) = (int)_Tmp;
+        if (_Tmp == null)
+        {
+            global::Module1._com_issue_error(-2147024882);
+        }
+
+        return b;
+    }
+
+    internal static unsafe CRuntimeClass* cif()
+    {
+        return cxs();
+    }
+}

@@ -172,7 +172,7 @@ namespace DataLib
 
 		protected override void OnCellPainting(DataGridViewCellPaintingEventArgs e)
 		{
-			if ((e.RowIndex == -1) && (Table != null))
+			if ((e.RowIndex == -1) && (e.ColumnIndex >= 0) && (Table != null))
 			{
 				DataGridViewColumn col = Columns[e.ColumnIndex];
 				// Sort order None is 0, Ascending 1 and Descending 2, so adding it moves to the
@@ -479,6 +479,14 @@ namespace DataLib
 					if (Table.Columns.Count > 0)
 						_filters.AddRange(new string[Table.Columns.Count]);
 					break;
+			}
+			// Mono's grid does not regenerate its columns when the bound table's change; binding
+			// the table again does.
+			if (AutoGenerateColumns && Table != null && Columns.Count != Table.Columns.Count)
+			{
+				var table = Table;
+				DataSource = null;
+				DataSource = table;
 			}
 		}
 

@@ -53,7 +53,7 @@ namespace DataLib
             this.m_DataGridView.AllowUserToAddRows = false;
             this.m_DataGridView.MultiSelect = true;
             this.m_DataGridView.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.None;
-            this.dataGridView.ColumnHeadersDefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleCenter;
+            this.m_DataGridView.ColumnHeadersDefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleCenter;
             this.m_DataGridView.DoubleClick += new EventHandler(DataGridView_DoubleClick);
 
             // Assign DataTable to DataGridView Data Source
@@ -603,6 +603,9 @@ namespace DataLib
             this.ResumeLayout(false);
         }
     }
+
+    public delegate void GridListCtrlRowChangeEventHandler(object sender, GridListCtrlRowChangeEventArgs e);
+    public delegate void GridListCtrlCellDoubleClickEventHandler(object sender, GridListCtrlCellDoubleClickEventArgs e);
 
     /// <summary>
     /// Row-change arguments whose RowIndex looks up the row's position in its table each time it is

@@ -1,14 +1,15 @@
 // A window with a DataLib.GridListCtrl list and a DataLib.DataGridView on a DataTable, so the
-// header menus and filter dialogs can be tried by hand.
+// header menus and filter dialogs can be tried by hand. Argument: the DP5 database file.
 using System;
 using System.Data;
 using System.Drawing;
+using System.IO;
 using System.Windows.Forms;
 
 static class Program
 {
     [STAThread]
-    static void Main()
+    static void Main(string[] args)
     {
         var form = new Form { Text = "DataLib example", ClientSize = new Size(640, 420) };
 
@@ -17,11 +18,11 @@ static class Program
         form.Controls.Add(grid);
         form.Controls.Add(list);
         // Mono's grids generate their columns again when first shown, so the data comes after.
-        form.Shown += (s, e) => Fill(list, grid);
+        form.Shown += (s, e) => Fill(list, grid, args);
         Application.Run(form);
     }
 
-    static void Fill(DataLib.GridListCtrl list, DataLib.DataGridView grid)
+    static void Fill(DataLib.GridListCtrl list, DataLib.DataGridView grid, string[] args)
     {
         list.AddColumn("Key", typeof(int));
         list.AddColumn("Name", typeof(string));
@@ -35,13 +36,11 @@ static class Program
             list.SetItem(item, 2, rows[i, 1] ?? DBNull.Value);
         }
 
-        var table = new DataTable("Parts");
-        table.Columns.Add("Part", typeof(string));
-        table.Columns.Add("Count", typeof(int));
-        table.Rows.Add("Bolt", 12);
-        table.Rows.Add("Nut", 30);
-        table.Rows.Add("Washer", 12);
-        table.Rows.Add(null, 7);
+        // The grid shows the Pipes table of a DP5 database (made from stubs/jet/sample.sql).
+        var db = new DataLib.DP5Database();
+        if (!db.Open(Path.GetFullPath(args.Length > 0 ? args[0] : "sample.mdb"), false))
+            throw new InvalidDataException("Not a DP5 database");
+        var table = db.GetTable("Pipes");
         grid.Table = table;
     }
 }

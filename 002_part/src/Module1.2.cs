@@ -491,8 +491,8 @@ internal partial class Module1
 				}
 			}
 			double ruptureWidth = *(double*)((nint)b + 104);
-			// Precedence makes this D - t*0.5 (2.0 * 0.25), not a quarter of the bore.
-			if (ruptureWidth <= 0.0 || ruptureWidth >= *(double*)((nint)b + 8) - *(double*)((nint)b + 16) * 2.0 * 0.25)
+			// The width must stay below a quarter of the bore.
+			if (ruptureWidth <= 0.0 || ruptureWidth >= (*(double*)((nint)b + 8) - *(double*)((nint)b + 16) * 2.0) * 0.25)
 			{
 				return false;
 			}
@@ -982,7 +982,7 @@ internal partial class Module1
 					{
 						return uint.MaxValue;
 					}
-					if (cpo(match, _Ptr, _Count) == 0)
+					if (CompareChars(match, _Ptr, _Count) == 0)
 					{
 						char* origin;
 						if (8U <= (uint)(*(int*)((nint)b + 20)))

@@ -1075,7 +1075,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool HasLockObject()
 	{
-		return cwi() != null;
+		return GetLockHandle() != null;
 	}
 
 	/// <summary>

@@ -986,7 +986,7 @@ internal partial class Module1
         cxd((CWnd*)b, 1);
         Helper.CItemLineParam* _Vec;
         var _Vec3 = (CLineStyleSettingDialog*)((byte*)b + 2536);
-        _Vec = cmv((*(int*)_Vec3));
+        _Vec = cmv((CNode*)(*(int*)_Vec3));
         cfb(_Vec, (uint)(*(int*)((byte*)b + 2056)));
         var _Val16 = global::Module1.SendMessageW((*(int*)((byte*)b + 2172)), 0x147, 0, 0);
         // Combo index 0 means thickness 1, since 1 is added to the index. A selection of -1 (none)

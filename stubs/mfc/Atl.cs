@@ -1,0 +1,77 @@
+/*
+ * Stand-in for ATL/COM under the program's managed half: CString (4 bytes, the address of its
+ * characters in the arena; empty holds none), BSTRs and interlocked counts. Compiled into GFrc.
+ */
+using System.Runtime.InteropServices;
+
+internal partial class Module1
+{
+    private static unsafe char* EmptyChars;
+
+    /// <summary>CString assignment: a copy of the source's characters replaces the old ones.</summary>
+    internal static unsafe ATL.ah* cxe(ATL.ah* b, ATL.ah* source)
+    {
+        if (b != source)
+            SetCString(b, (char*)*(int*)source);
+        return b;
+    }
+
+    internal static unsafe void SetCString(ATL.ah* b, char* chars)
+    {
+        int old = *(int*)b;
+        *(int*)b = chars == null || *chars == 0 ? 0 : (int)ArenaString(new string(chars));
+        delete(old);
+    }
+
+    internal static unsafe string ManagedString(ATL.ah* b) => *(int*)b == 0 ? "" : new string((char*)*(int*)b);
+
+    internal static unsafe char* cxt(ATL.ct* b)
+    {
+        if (*(int*)b != 0)
+            return (char*)*(int*)b;
+        if (EmptyChars == null)
+            EmptyChars = ArenaString("");
+        return EmptyChars;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool cxu(ATL.ct* b) => *(int*)b == 0;
+
+    internal static unsafe int cxv(ATL.ct* b) => *(int*)b == 0 ? 0 : new string((char*)*(int*)b).Length;
+
+    /// <summary>CString copy construction.</summary>
+    internal static unsafe ATL.ah* cxi(ATL.ah* b, ATL.ah* source)
+    {
+        *(int*)b = 0;
+        return cxe(b, source);
+    }
+
+    internal static unsafe void cxj(ATL.ah* b)
+    {
+        delete(*(int*)b);
+        *(int*)b = 0;
+    }
+
+    internal static unsafe void cxo(uint p) => delete((int)p);
+
+    internal static unsafe char* SysAllocString(char* s) => s == null ? null : ArenaString(new string(s));
+    internal static unsafe void SysFreeString(char* s) => delete(s);
+    internal static unsafe void SysFreeString(uint s) => delete((int)s);
+
+    internal static unsafe int InterlockedIncrement(int* p) => System.Threading.Interlocked.Increment(ref *p);
+    internal static unsafe int InterlockedDecrement(int* p) => System.Threading.Interlocked.Decrement(ref *p);
+}
+
+namespace ATL
+{
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct ah { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct ct { }
+    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct IDocument { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CComBSTR { }
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct _bstr_t
+{
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct Data_t { }
+}

@@ -1,0 +1,267 @@
+/*
+ * Stand-in for the C++ standard library pieces under the program's managed half (32-bit MSVC
+ * layouts): vectors (begin +0, end +4, capacity end +8) growing from the arena, wide strings
+ * (8-char inline buffer or heap pointer +0, size +16, capacity +20), list and tree head nodes,
+ * shared_ptr counts (object +0, count block +4; uses +4, weaks +8 in the block) and the wide
+ * stream buffer's pointers. Compiled into GFrc.
+ */
+using System;
+using System.Runtime.InteropServices;
+
+internal partial class Module1
+{
+    /// <summary>Makes room for at least count more elements; elements move bitwise.</summary>
+    private static unsafe void GrowVector(void* vector, uint count, int elementSize)
+    {
+        int* v = (int*)vector;
+        uint size = (uint)(v[1] - v[0]) / (uint)elementSize, capacity = (uint)(v[2] - v[0]) / (uint)elementSize;
+        if (size + count <= capacity)
+            return;
+        if (size + count > int.MaxValue / (uint)elementSize)
+            cyu();
+        uint newCapacity = Math.Max(size + count, capacity + capacity / 2);
+        var buffer = (byte*)@new(newCapacity * (uint)elementSize);
+        if (v[0] != 0)
+            memmove(buffer, (void*)v[0], size * (uint)elementSize);
+        delete(v[0]);
+        v[0] = (int)buffer;
+        v[1] = (int)(buffer + size * elementSize);
+        v[2] = (int)(buffer + newCapacity * elementSize);
+    }
+
+    internal static unsafe void buj(std.gd* b, uint count) => GrowVector(b, count, 4);
+    internal static unsafe void buh(std.fz* b, uint count) => GrowVector(b, count, 4);
+    internal static unsafe void cqy(std.la* b, uint count) => GrowVector(b, count, 4);
+    internal static unsafe void coh(std.dt* b, uint count) => GrowVector(b, count, 8);
+
+    private static unsafe char* StringChars(std.fx* b) => 8 <= *(uint*)((byte*)b + 20) ? (char*)*(int*)b : (char*)b;
+
+    /// <summary>wstring tidy: frees a heap buffer (keeping newSize characters inline) and empties the capacity to 7.</summary>
+    internal static unsafe void bvb(std.fx* b, bool built, uint newSize)
+    {
+        if (built && 8 <= *(uint*)((byte*)b + 20))
+        {
+            char* heap = (char*)*(int*)b;
+            if (newSize > 0)
+                memmove(b, heap, newSize * 2);
+            delete(heap);
+        }
+        *(int*)((byte*)b + 20) = 7;
+        bvd(b, newSize);
+    }
+
+    /// <summary>wstring grow: room for newSize characters; false when the result is empty.</summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool bvc(std.fx* b, uint newSize, [MarshalAs(UnmanagedType.U1)] bool trim)
+    {
+        if (newSize > 0x7FFFFFFE)
+            cyu();
+        uint capacity = *(uint*)((byte*)b + 20), size = *(uint*)((byte*)b + 16);
+        if (capacity < newSize)
+        {
+            uint newCapacity = Math.Max(newSize | 7, capacity + capacity / 2);
+            var heap = (char*)@new((newCapacity + 1) * 2);
+            memmove(heap, StringChars(b), size * 2);
+            if (8 <= capacity)
+                delete(*(int*)b);
+            *(int*)b = (int)heap;
+            *(int*)((byte*)b + 20) = (int)newCapacity;
+            bvd(b, size);
+        }
+        else if (trim && newSize < 8)
+            bvb(b, true, Math.Min(newSize, size));
+        else if (newSize == 0)
+            bvd(b, 0);
+        return newSize > 0;
+    }
+
+    /// <summary>wstring assign of count characters.</summary>
+    internal static unsafe std.fx* buz(std.fx* b, char* source, uint count)
+    {
+        if (bvc(b, count, false))
+        {
+            memmove(StringChars(b), source, count * 2);
+            bvd(b, count);
+        }
+        return b;
+    }
+
+    internal static unsafe PointF* cox(PointF* first, PointF* last, PointF* dest, std.kf* allocator, std._Nonscalar_ptr_iterator_tag tag)
+    {
+        for (; first != last; first++, dest++)
+            ConstructPoint(allocator, dest, (double*)first, (double*)first + 1);
+        return dest;
+    }
+
+    internal static unsafe void cph(std.kh._Sentry_base* sentry) { }
+    internal static unsafe void dib(std.exception* e) { }
+    internal static void cyu() => throw new InvalidOperationException("vector<T> too long");
+
+    /// <summary>shared_ptr copy: one more use.</summary>
+    internal static unsafe void bod(std.ef* b, std.ef* right)
+    {
+        *(int*)b = *(int*)right;
+        *(int*)((byte*)b + 4) = *(int*)((byte*)right + 4);
+        if (*(int*)((byte*)b + 4) != 0)
+            InterlockedIncrement((int*)(*(int*)((byte*)b + 4) + 4));
+    }
+
+    /// <summary>shared_ptr release: at no uses the object goes, at no weaks the count block.</summary>
+    internal static unsafe void cgn(std.du* b)
+    {
+        int block = *(int*)((byte*)b + 4);
+        void* obj = (void*)*(int*)b;
+        *(int*)b = 0;
+        *(int*)((byte*)b + 4) = 0;
+        if (block == 0 || InterlockedDecrement((int*)(block + 4)) != 0)
+            return;
+        DestroyObject(obj);
+        if (InterlockedDecrement((int*)(block + 8)) == 0)
+            delete(block);
+    }
+
+    /// <summary>List head node, linked to itself.</summary>
+    internal static unsafe int cjl(std.jc* b)
+    {
+        var head = (int*)cjn(1, null);
+        head[0] = head[1] = (int)head;
+        return (int)head;
+    }
+
+    // Tree nodes: left +0, parent +4, right +8, colour +12, is-nil +13.
+    internal static unsafe void* cfy(std.ip* b, int unused, void* value)
+    {
+        var head = (byte*)@new(16);
+        *(int*)head = *(int*)(head + 4) = *(int*)(head + 8) = (int)head;
+        head[12] = 1;
+        head[13] = 1;
+        return head;
+    }
+
+    private static unsafe void FreeTree(byte* node)
+    {
+        if (node[13] != 0)
+            return;
+        FreeTree((byte*)*(int*)node);
+        FreeTree((byte*)*(int*)(node + 8));
+        delete(node);
+    }
+
+    internal static unsafe void bzj(std.he* b)
+    {
+        var head = (byte*)*(int*)b;
+        if (head == null)
+            return;
+        FreeTree((byte*)*(int*)(head + 4));
+        delete(head);
+        *(int*)b = *(int*)((byte*)b + 4) = 0;
+    }
+
+    internal static unsafe void cdk(std.hx* b)
+    {
+        int head = *(int*)b;
+        if (head == 0)
+            return;
+        for (int node = *(int*)head; node != head;)
+        {
+            int next = *(int*)node;
+            delete(node);
+            node = next;
+        }
+        delete(head);
+        *(int*)b = *(int*)((byte*)b + 4) = 0;
+    }
+
+    private static unsafe void FreeVector(int* v)
+    {
+        delete(v[0]);
+        v[0] = v[1] = v[2] = 0;
+    }
+
+    internal static unsafe void cnu(std.jy* b) => FreeVector((int*)b);
+    internal static unsafe void dho(std.kd* b) => FreeVector((int*)b);
+
+    // Iterator debugging is off: nothing to orphan or swap.
+    internal static unsafe void cyv(std._Container_base0* b) { }
+    internal static unsafe void dbl(std._Container_base0* b, std._Container_base0* right) { }
+
+    // Wide stream buffer: eback +4, gptr +8, egptr +12, pbase +16, pptr +20, epptr +24.
+    internal static unsafe char* dgq(std.kc* b) => (char*)*(int*)((byte*)b + 4);
+    internal static unsafe char* dhj(std.kc* b) => (char*)*(int*)((byte*)b + 8);
+    internal static unsafe char* dgs(std.kc* b) => (char*)*(int*)((byte*)b + 12);
+    internal static unsafe char* dhl(std.kc* b) => (char*)*(int*)((byte*)b + 20);
+    internal static unsafe char* dgu(std.kc* b) => (char*)*(int*)((byte*)b + 24);
+    internal static unsafe void dhi(std.kc* b, int count) => *(int*)((byte*)b + 8) += count * 2;
+
+    internal static unsafe void dgt(std.kc* b, char* first, char* next, int last)
+    {
+        *(int*)((byte*)b + 4) = (int)first;
+        *(int*)((byte*)b + 8) = (int)next;
+        *(int*)((byte*)b + 12) = last;
+    }
+
+    internal static unsafe void dgv(std.kc* b, char* first, char* last)
+    {
+        *(int*)((byte*)b + 16) = *(int*)((byte*)b + 20) = (int)first;
+        *(int*)((byte*)b + 24) = (int)last;
+    }
+}
+
+namespace std
+{
+    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct _Container_base0 { }
+    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct _Nonscalar_ptr_iterator_tag { }
+    // vectors
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct dt { }
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct dx { }
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct fz { }
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct gd { }
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct jy { }
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct kd { }
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct la { }
+    // shared_ptr
+    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct du { }
+    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct ef { }
+    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct eg { }
+    // wstring, exceptions
+    [StructLayout(LayoutKind.Sequential, Size = 24)] internal struct fx { }
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct exception { }
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct runtime_error { }
+    // lists, trees, their nodes, iterators and allocators
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct gf { }
+    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct he { }
+    [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct hh { }
+    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct hi { }
+    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct hj { }
+    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct hk { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct hw { }
+    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct hx { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct hy { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct hz { }
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct ia { }
+    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct ic { }
+    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct il { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct io { }
+    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct ip { }
+    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct jb { }
+    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct jc { }
+    [StructLayout(LayoutKind.Sequential, Size = 28)] internal struct jd { }
+    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct je { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct jg { }
+    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct jh { }
+    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct ji { }
+    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct jl { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct jo { }
+    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct jt { }
+    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct kf { }
+    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct ld { }
+    // wide streams
+    [StructLayout(LayoutKind.Sequential, Size = 64)] internal struct ka { }
+    [StructLayout(LayoutKind.Sequential, Size = 56)] internal struct kc { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct kw { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct kh
+    {
+        [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct _Sentry_base { }
+        [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct sentry { }
+    }
+}

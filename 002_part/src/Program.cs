@@ -7,70 +7,90 @@ using System;
 /// </summary>
 internal static unsafe class Program
 {
+    internal static c.LanguageSupport* Support;
+    internal static CGFrcDoc* Doc;
+    internal static CMainFrame* Frame;
+    internal static CNodesList* NodesList;
+    internal static CTablesForm* Tables;
+    internal static CGraphicsForm* Graphics;
+    internal static CViewResultListings* Listings;
+
+    private static CWnd*[] Views => new[] { (CWnd*)NodesList, (CWnd*)Tables, (CWnd*)Graphics, (CWnd*)Listings };
+
     [STAThread]
     internal static int Main()
     {
-        var support = (c.LanguageSupport*)Module1.@new(4);
-        Module1.ConstructLanguageSupport(support);
-        Module1.InitializeLanguageSupport(support);
+        if (!Start())
+            return 1;
+        Module1.RunMessageLoop();
+        Stop();
+        return 0;
+    }
+
+    internal static bool Start()
+    {
+        Support = (c.LanguageSupport*)Module1.@new(4);
+        Module1.ConstructLanguageSupport(Support);
+        Module1.InitializeLanguageSupport(Support);
         Module1.AfxApp = Module1.ConstructApp((CGFrcApp*)Module1.@new(256));
 
-        var doc = (CGFrcDoc*)Module1.bxi();
-        Module1.bxv(doc, null);
+        Doc = (CGFrcDoc*)Module1.bxi();
+        Module1.bxv(Doc, null);
 
-        var frame = (CMainFrame*)Module1.cgo();
+        Frame = (CMainFrame*)Module1.cgo();
         var cs = (tagCREATESTRUCTW*)Module1.@new(48);
-        if (Module1.cgz(frame, cs) == 0)
-            return 1;
+        if (Module1.cgz(Frame, cs) == 0)
+            return false;
         Module1.delete(cs);
-        Module1.CreateHostWindow((CWnd*)frame);
-        Module1.AfxMainFrame = frame;
-        Module1.Dispatch(frame, Module1.WM_SIZE, 0, 0, 0, 1024, 768);
+        Module1.CreateHostWindow((CWnd*)Frame);
+        Module1.AfxMainFrame = Frame;
+        Module1.Dispatch(Frame, Module1.WM_SIZE, 0, 0, 0, 1024, 768);
 
-        var nodesList = (CNodesList*)Module1.CreateNodesList();
-        var tables = (CTablesForm*)Module1.CreateTablesForm();
-        var graphics = (CGraphicsForm*)Module1.cbu();
-        var listings = Module1.ConstructResultListings((CViewResultListings*)Module1.@new(428));
-        var views = new[] { (CWnd*)nodesList, (CWnd*)tables, (CWnd*)graphics, (CWnd*)listings };
-        foreach (var view in views)
+        NodesList = (CNodesList*)Module1.CreateNodesList();
+        Tables = (CTablesForm*)Module1.CreateTablesForm();
+        Graphics = (CGraphicsForm*)Module1.cbu();
+        Listings = Module1.ConstructResultListings((CViewResultListings*)Module1.@new(428));
+        foreach (var view in Views)
         {
             Module1.CreateHostWindow(view);
-            Module1.AddView((CDocument*)doc, (CView*)view);
+            Module1.AddView((CDocument*)Doc, (CView*)view);
             Module1.cxd(view, 0);
         }
         // The computed texts come from the program's native half, which is not here.
         var texts = (ATL.ah*)Module1.@new(12);
-        foreach (var (index, text) in new[] { (0, "Results"), (1, "Listing"), (2, "Plot") })
-            fixed (char* chars = text)
-                Module1.SetCString(texts + index, chars);
-        Module1.ResultListingsSetTexts(listings, texts, texts + 1, texts + 2);
+        string[] placeholders = { "Results", "Listing", "Plot" };
+        for (int i = 0; i < 3; i++)
+            fixed (char* chars = placeholders[i])
+                Module1.SetCString(texts + i, chars);
+        Module1.ResultListingsSetTexts(Listings, texts, texts + 1, texts + 2);
         for (int i = 0; i < 3; i++)
             Module1.cxj(texts + i);
         Module1.delete(texts);
 
-        Module1.NodesListRefresh(nodesList);
-        Module1.TablesFormUpdateCurrentTable(tables);
-        Module1.ccg(graphics);
-        Module1.ResultListingsShowSelected(listings);
-        Module1.ActiveView = nodesList;
+        Module1.NodesListRefresh(NodesList);
+        Module1.TablesFormUpdateCurrentTable(Tables);
+        Module1.ccg(Graphics);
+        Module1.ResultListingsShowSelected(Listings);
+        Module1.ActiveView = NodesList;
+        return true;
+    }
 
-        Module1.RunMessageLoop();
-
-        Module1.SaveModified((CDocument*)doc);
-        foreach (var view in views)
+    internal static void Stop()
+    {
+        Module1.SaveModified((CDocument*)Doc);
+        foreach (var view in Views)
             Module1.DestroyHostWindow(view);
-        Module1.DestroyTableCtrls(tables);
-        Module1.DestroyResultListings(listings);
-        foreach (var view in views)
+        Module1.DestroyTableCtrls(Tables);
+        Module1.DestroyResultListings(Listings);
+        foreach (var view in Views)
             Module1.delete(view);
-        Module1.DestroyHostWindow((CWnd*)frame);
-        Module1.delete(frame);
-        Module1.DestroyDocument(doc);
-        Module1.delete(doc);
+        Module1.DestroyHostWindow((CWnd*)Frame);
+        Module1.delete(Frame);
+        Module1.DestroyDocument(Doc);
+        Module1.delete(Doc);
         Module1.delete(Module1.AfxApp);
         c.ModuleUninitializer._ModuleUninitializer.Uninitialize();
-        Module1.DestroyLanguageSupport(support);
-        Module1.delete(support);
-        return 0;
+        Module1.DestroyLanguageSupport(Support);
+        Module1.delete(Support);
     }
 }

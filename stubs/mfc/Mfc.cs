@@ -438,6 +438,8 @@ internal partial class Module1
     internal static unsafe void CreateManagedControl(Microsoft.VisualC.MFC.fy* ctrl, System.Windows.Forms.Control control, CWnd* parent, int id)
     {
         var site = (int*)@new(8);
+        // The site contains the control as a form would, so that it binds its data.
+        new Form().Controls.Add(control);
         site[0] = (int)GCHandle.ToIntPtr(GCHandle.Alloc(control));
         *(int*)((byte*)ctrl + 108) = (int)site;
         var w = NewWnd(ClassName(parent) + " " + id, null, id, control.GetType().Name);
@@ -451,7 +453,7 @@ internal partial class Module1
         if (site == null)
             return;
         var handle = GCHandle.FromIntPtr(new IntPtr(site[0]));
-        ((System.Windows.Forms.Control)handle.Target).Dispose();
+        ((System.Windows.Forms.Control)handle.Target).Parent.Dispose();
         handle.Free();
         delete(site);
         Windows.Remove(*(int*)((byte*)ctrl + 32));

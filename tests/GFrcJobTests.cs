@@ -131,14 +131,11 @@ namespace Tests
         }
 
         [Fact]
-        public void GraphTabSetsTheTypeThatItsMessageAnswers()
+        public void GraphTabSetsTheGraphType()
         {
             Assert.Contains("CGraphicsForm 1009 redrawn", _started);
-            var type = (int*)((byte*)Program.Graphics + 308 + 84);
-            *type = 4;
-            Run("CGraphicsForm select 1006 2");
-            // ccj asks with 0x131B, which no tab control knows: it answers 0.
-            Assert.Equal(0, *type);
+            Run("CGraphicsForm select 1006 3");
+            Assert.Equal(3, *(int*)((byte*)Program.Graphics + 308 + 84));
         }
 
         [Fact]

@@ -7,18 +7,17 @@ internal partial class Module1
     internal const uint ID_LINE_STYLE = 32771;
 
     /// <summary>
-    /// The controls of each window that are not edits, as the dialog templates give them: kind
-    /// and, for combos and tabs, the number of items.
+    /// The controls of each window that are not edits or buttons, as the dialog templates give
+    /// them: kind and, for combos and tabs, the number of items.
     /// </summary>
     internal static readonly string[] DialogTemplates =
     {
         "CNodesList 1000 list",
-        "CGraphicsForm 1006 tab 5, 1009 graph",
+        "CGraphicsForm 1006 tab 5",
         "CTablesForm 1006 tab 3",
         "CViewResultListings 1006 tab 3",
-        "CNodeParametersDialog 1015 combo 2, 1018 combo 4, 1019 combo 2, 1022 combo 2, 1033 check, 1 button, 2 button, 9 button",
-        "CLineStyleSettingDialog 1035 colour, 1034 combo 5, 1036 combo 5, 1037 combo 8, 1 button, 2 button",
-        "CAboutDlg 1031 link, 1 button",
+        "CNodeParametersDialog 1015 combo 2, 1018 combo 4, 1019 combo 2, 1022 combo 2, 1033 check",
+        "CLineStyleSettingDialog 1035 colour, 1034 combo 5, 1036 combo 5, 1037 combo 8",
     };
 
     internal static unsafe HINSTANCE__* uo;

@@ -697,10 +697,10 @@ internal partial class Module1
 
     internal static unsafe void ccg(CGraphicsForm* b)
     {
-        // Message 0x131B asks the control whose handle is at offset 224 for its current selection
-        // index. Only indices 0 to 4 map to a graphic type; -1 (no selection) becomes a large
-        // value as uint and is skipped.
-        var nIndex = global::Module1.SendMessageW((*(int*)((byte*)b + 224)), 0x131B, 0, 0);
+        // TCM_GETCURSEL (0x130B) asks the tab control whose handle is at offset 224 for its current
+        // selection index. Only indices 0 to 4 map to a graphic type; -1 (no selection) becomes a
+        // large value as uint and is skipped.
+        var nIndex = global::Module1.SendMessageW((*(int*)((byte*)b + 224)), 0x130B, 0, 0);
         if ((uint)nIndex <= 4)
         {
             bmh((Controls.CGraphicCtrl*)((byte*)b + 308), (Controls.CGraphicCtrl.GraphicType)nIndex);
@@ -717,7 +717,7 @@ internal partial class Module1
 
     internal static unsafe void ccj(CGraphicsForm* b, tagNMHDR* pNMHDR, int* pResult)
     {
-        var nIndex = global::Module1.SendMessageW((*(int*)((byte*)b + 224)), 0x131B, 0, 0);
+        var nIndex = global::Module1.SendMessageW((*(int*)((byte*)b + 224)), 0x130B, 0, 0);
         if ((uint)nIndex <= 4)
         {
             bmh((Controls.CGraphicCtrl*)((byte*)b + 308), (Controls.CGraphicCtrl.GraphicType)nIndex);

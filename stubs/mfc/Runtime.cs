@@ -81,29 +81,28 @@ internal partial class Module1
         return p;
     }
 
-    // atexit: _atexit_m registers with this domain, run by _app_exit_callback; the process list
-    // is run by _exit_callback and _cexit.
-    private static readonly List<IntPtr> DomainExitList = new List<IntPtr>(), ProcessExitList = new List<IntPtr>();
+    // What atexit registered, run once by whichever exit callback comes first.
+    private static readonly List<IntPtr> ExitList = new List<IntPtr>();
 
     internal static unsafe int _atexit_m(delegate*<void> fn)
     {
-        DomainExitList.Add((IntPtr)fn);
+        ExitList.Add((IntPtr)fn);
         return 0;
     }
 
-    private static unsafe void RunExitList(List<IntPtr> list)
+    private static unsafe void RunExitList()
     {
-        for (int i = list.Count - 1; i >= 0; i--)
+        for (int i = ExitList.Count - 1; i >= 0; i--)
         {
-            var fn = (delegate*<void>)list[i];
-            list.RemoveAt(i);
+            var fn = (delegate*<void>)ExitList[i];
+            ExitList.RemoveAt(i);
             fn();
         }
     }
 
-    internal static void _app_exit_callback() => RunExitList(DomainExitList);
-    internal static void _exit_callback() => RunExitList(ProcessExitList);
-    internal static void _cexit() => RunExitList(ProcessExitList);
+    internal static void _app_exit_callback() => RunExitList();
+    internal static void _exit_callback() => RunExitList();
+    internal static void _cexit() => RunExitList();
 
     internal static void _com_issue_error(int hr) => throw new COMException("COM error", hr);
 

@@ -85,8 +85,6 @@ namespace System.Data.OleDb
         private readonly SqliteCommand _inner = new SqliteCommand();
         private OleDbConnection _connection;
 
-        public OleDbCommand() { }
-
         public OleDbCommand(string cmdText, OleDbConnection connection)
         {
             CommandText = cmdText;

@@ -117,7 +117,6 @@ internal partial class Module1
     /// <summary>The start-up stages: the default domain, the unload events, then the module's globals.</summary>
     internal static unsafe void cvr(c.LanguageSupport* support)
     {
-        bik = c.Progress.State.Started;
         InitializeDefaultDomain(support);
         RegisterUnloadEvents(support);
         __native_startup_state = __enative_startup_state.__initialized;
@@ -125,7 +124,6 @@ internal partial class Module1
         ConstructGlobals();
         bie = 1;
         bin = true;
-        bik = c.Progress.State.Finished;
     }
 
     internal static unsafe void cvd() => DefaultDomainCallback(null);
@@ -164,12 +162,7 @@ namespace c
 
     internal class ModuleLoadExceptionHandlerException : ModuleLoadException
     {
-        public ModuleLoadExceptionHandlerException(string message, Exception inner, Exception nested) : base(message, inner)
-        {
-            NestedException = nested;
-        }
-
-        public Exception NestedException { get; }
+        public ModuleLoadExceptionHandlerException(string message, Exception inner, Exception nested) : base(message, inner) { }
     }
 
     /// <summary>Runs the module's unload handlers when the domain unloads or the process exits.</summary>

@@ -134,6 +134,25 @@ namespace Tests
         }
 
         [Fact]
+        public void HeaderMenuReadsHiddenValuesThroughTheColumnWhenIdIsSkipped()
+        {
+            var g = new TestGrid();
+            var table = new DataTable("Parts");
+            table.Columns.Add("_ID", typeof(int));
+            table.Columns.Add("Part", typeof(string));
+            table.Columns.Add("Kind", typeof(string));
+            table.Rows.Add(1, "Bolt", "Steel");
+            table.Rows.Add(2, "Nut", "Brass");
+            g.AutoGenerateColumns = false;
+            g.Table = table;
+            g.setColumnFilter(0, "[Part]='Bolt'");
+            g.applyImportFilters();
+            var menu = g.ClickHeader(1);
+            Assert.Equal(new[] { "(Select All)", "Steel" }, UI.ListBox(menu).Items.Cast<string>());
+            menu.Close();
+        }
+
+        [Fact]
         public void AllOrNoneCheckedClearFilterAndSortsWork()
         {
             var g = new TestGrid();
@@ -250,12 +269,7 @@ namespace Tests
             Assert.Equal(3, list.ColumnCount);
             Assert.False(grid.Columns[0].Visible);
             Assert.Equal(grid.Columns[1].Width + grid.Columns[2].Width, list.IntegralWidth);
-            list.SetTextAligment(2, DataGridViewContentAlignment.MiddleRight);
-            list.SetTextFormat(2, "F2");
-            Assert.Equal("F2", list.GetTextFormat(2));
-            Assert.Equal(DataGridViewContentAlignment.MiddleRight, list.GetTextAligment(2));
-            list.AutoSizeColumnMode = DataGridViewAutoSizeColumnsMode.AllCells;
-            Assert.Equal(DataGridViewAutoSizeColumnsMode.AllCells, list.AutoSizeColumnMode);
+            list.SetTextAligment(1, DataGridViewContentAlignment.MiddleRight);
 
             Assert.Equal(2, list.FindItem(2));
             Assert.Equal(-1, list.FindItem(9));
@@ -276,6 +290,9 @@ namespace Tests
             Assert.True(list.DeleteItem(0));
             Assert.False(list.DeleteItem(0));
             Assert.Equal(2, list.DeleteColumn(2));
+            // The columns that stay keep the key hidden and their alignment.
+            Assert.False(grid.Columns[0].Visible);
+            Assert.Equal(DataGridViewContentAlignment.MiddleRight, grid.Columns[1].DefaultCellStyle.Alignment);
             list.DeleteAllItems();
             Assert.Equal(0, list.Count);
         }

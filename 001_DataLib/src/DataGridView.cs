@@ -264,7 +264,7 @@ namespace DataLib
 			var rows = (filter != null ) ? Table.Select(filter) : Table.Select();
 			var values =
 				(from row in rows
-				 select row[this._clickedCol]).Where(obj => obj != null).Where(obj => !hashTable.Contains(obj));
+				 select row[Columns[this._clickedCol].DataPropertyName]).Where(obj => obj != null).Where(obj => !hashTable.Contains(obj));
 			foreach (var value in values)
 			{
 				hashTable.Add(value, null);
@@ -481,12 +481,19 @@ namespace DataLib
 					break;
 			}
 			// Mono's grid does not regenerate its columns when the bound table's change; binding
-			// the table again does.
+			// the table again does, and the columns that stay keep whether they show and their style.
 			if (AutoGenerateColumns && Table != null && Columns.Count != Table.Columns.Count)
 			{
+				var kept = Columns.Cast<DataGridViewColumn>().ToList();
 				var table = Table;
 				DataSource = null;
 				DataSource = table;
+				foreach (DataGridViewColumn col in Columns)
+					foreach (var old in kept.Where(c => c.DataPropertyName == col.DataPropertyName))
+					{
+						col.Visible = old.Visible;
+						col.DefaultCellStyle = old.DefaultCellStyle;
+					}
 			}
 		}
 

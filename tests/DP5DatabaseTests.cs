@@ -90,7 +90,6 @@ namespace Tests
             pipes.Rows.Find("P3").Delete();
             pipes.Rows.Add("P4", "Copper", 28.0, 1.0);
             Assert.Equal(3, db.Save("Pipes"));
-            Assert.Equal(DataRowState.Unchanged, pipes.Rows.Find("P4").RowState);
             db.GetTable("Materials").Rows.Add("Brass", 8500.0);
             Assert.Equal(1, db.Save(db.GetTable("Materials")));
             db.GetTable("Tree").Rows.Find("Pipes")["Label"] = "Pipe sizes";

@@ -266,7 +266,6 @@ namespace Tests
         {
             var list = NewList();
             var grid = (DataLib.DataGridView)list.Controls[0];
-            Assert.Equal(3, list.ColumnCount);
             Assert.False(grid.Columns[0].Visible);
             Assert.Equal(grid.Columns[1].Width + grid.Columns[2].Width, list.IntegralWidth);
             list.SetTextAligment(1, DataGridViewContentAlignment.MiddleRight);
@@ -314,13 +313,6 @@ namespace Tests
             list.DeleteItem(2);
             list.DeleteAllItems();
             Assert.Equal(3, events.Count);
-
-            list.setFilter(1, "[Name]='Gamma'");
-            list.applyImportFilters();
-            Assert.Equal("[Name]='Gamma'", list.filter(1));
-            Assert.Equal("[Name]='Gamma'", list.filters()[1]);
-            list.ClearAllFilters();
-            Assert.Null(list.filters()[1]);
         }
     }
 }

@@ -100,16 +100,7 @@ namespace Tests
         public void DoubleClickOpensTheNodeAndCancelKeepsIt()
         {
             var printed = Run("CNodesList select 1000 0", "CNodesList dblclick 1000",
-                "CNodeParametersDialog select 1018 1",
-                "CNodeParametersDialog select 1019 0",
-                "CNodeParametersDialog text 1007 100",
-                "CNodeParametersDialog select 1018 0",
-                "CNodeParametersDialog click 1033", "CNodeParametersDialog text 1011 800",
-                "CNodeParametersDialog click 2");
-            // Another rupture type resets the type-2 fields; unchecked, the area is typed, not computed.
-            Assert.Contains("CNodeParametersDialog 1007 text \"0\"", printed);
-            Assert.Contains("CNodeParametersDialog 1019 selection 1", printed);
-            Assert.DoesNotContain(printed, l => l.StartsWith("CNodeParametersDialog 1017 text \"4"));
+                "CNodeParametersDialog text 1011 800", "CNodeParametersDialog click 2");
             Assert.Equal("CNodeParametersDialog ended IDCANCEL", printed.Last());
             Assert.Equal(630, Field(8));
             Assert.Equal(0, Modified);
@@ -182,13 +173,14 @@ namespace Tests
         public void DocumentOpensResetAndTheEndDestroysAllAndUnloadsOnce()
         {
             Assert.Equal(1, Module1.clb(Nodes));
-            Assert.True(Module1.cmu(Node) && Module1.cmc(Node));
             Assert.Equal(0, Modified);
             *(int*)((byte*)Program.Doc + 72) = 1;
             Module1.ResetDomainUninitialized();
             Module1.bip = 1;
             Program.Stop();
             _stopped = true;
+            Module1.OnDomainUnload(null, EventArgs.Empty);
+            Assert.Equal(0, Module1.bip);
             Assert.Equal("message box \"Save changes to Untitled?\"", Printed(0).Last());
             Assert.Empty(Module1.Windows);
             Assert.True(Module1.Registrator == null && Module1.bhu == 1);

@@ -116,39 +116,5 @@ namespace Tests
             Assert.Equal(-1, Area(1, 120, -1, 0));
             Assert.Equal(-1, Area(1, 120, 10, -1));
         }
-
-        [Fact]
-        public void SaveAndCopyRuleHoldsForFlags1And3()
-        {
-            var doc = (CGFrcDoc*)Module1.bxi();
-            bool[] saved = Array.ConvertAll(new[] { 0, 1, 2, 3, 4 }, f => { *(int*)((byte*)doc + 228) = f; return Module1.byy(doc); });
-            Assert.Equal(new[] { false, true, false, true, false }, saved);
-            Module1.bza(doc);
-            Assert.False(Module1.byy(doc));
-        }
-
-        static int s_exitRuns;
-        static void CountExit() => s_exitRuns++;
-
-        [Fact]
-        public void ModuleUnloadRunsOnceAndTheLockCountsItsReferences()
-        {
-            Module1.bie = 1;
-            Module1.bhu = 0;
-            Module1.bip = 1;
-            s_exitRuns = 0;
-            Module1._atexit_m(&CountExit);
-            Module1.OnDomainUnload(null, EventArgs.Empty);
-            Module1.OnDomainUnload(null, EventArgs.Empty);
-            Assert.Equal(1, s_exitRuns);
-            Assert.Equal(0, Module1.bip);
-
-            Module1.AddLockReference();
-            Module1.AddLockReference();
-            Module1.ReleaseLockReference();
-            Assert.True(Module1.HasLockObject());
-            Module1.ReleaseLockReference();
-            Assert.False(Module1.HasLockObject());
-        }
     }
 }

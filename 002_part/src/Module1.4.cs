@@ -40,51 +40,87 @@ internal partial class Module1
     }
 
     // Message maps.
-    internal static unsafe AFX_MSGMAP* bvf() => s_bvf != null ? s_bvf : s_bvf = AFX_MSGMAP.Make(
-        AFX_MSGMAP.OnCommand<CGFrcApp>(BN_CLICKED, ID_APP_ABOUT, &OnAppAbout));
+    internal static unsafe AFX_MSGMAP* bvf()
+    {
+        return s_bvf != null ? s_bvf : s_bvf = AFX_MSGMAP.Make(
+            AFX_MSGMAP.OnCommand<CGFrcApp>(BN_CLICKED, ID_APP_ABOUT, &OnAppAbout));
+    }
 
-    internal static unsafe AFX_MSGMAP* bwd() => s_bwd != null ? s_bwd : s_bwd = AFX_MSGMAP.Make(
-        AFX_MSGMAP.OnLButtonUp<CLinkCtrlEx>(&bwe));
+    internal static unsafe AFX_MSGMAP* bwd()
+    {
+        return s_bwd != null ? s_bwd : s_bwd = AFX_MSGMAP.Make(
+            AFX_MSGMAP.OnLButtonUp<CLinkCtrlEx>(&bwe));
+    }
 
-    internal static unsafe AFX_MSGMAP* bwk() => s_bwk != null ? s_bwk : s_bwk = AFX_MSGMAP.Make();
+    internal static unsafe AFX_MSGMAP* bwk()
+    {
+        return s_bwk != null ? s_bwk : s_bwk = AFX_MSGMAP.Make();
+    }
 
-    internal static unsafe AFX_MSGMAP* bxn() => s_bxn != null ? s_bxn : s_bxn = AFX_MSGMAP.Make();
+    internal static unsafe AFX_MSGMAP* bxn()
+    {
+        return s_bxn != null ? s_bxn : s_bxn = AFX_MSGMAP.Make();
+    }
 
-    internal static unsafe AFX_MSGMAP* ccd() => s_ccd != null ? s_ccd : s_ccd = AFX_MSGMAP.Make(
-        AFX_MSGMAP.OnNotify<CGraphicsForm>(TCN_SELCHANGE, 1006, &ccj));
+    internal static unsafe AFX_MSGMAP* ccd()
+    {
+        return s_ccd != null ? s_ccd : s_ccd = AFX_MSGMAP.Make(
+            AFX_MSGMAP.OnNotify<CGraphicsForm>(TCN_SELCHANGE, 1006, &ccj));
+    }
 
-    internal static unsafe AFX_MSGMAP* cgi() => s_cgi != null ? s_cgi : s_cgi = AFX_MSGMAP.Make(
-        AFX_MSGMAP.OnCommand<CLineStyleSettingDialog>(BN_CLICKED, 1035, &cgl),
-        AFX_MSGMAP.OnCommand<CLineStyleSettingDialog>(BN_CLICKED, IDOK, &cgm));
+    internal static unsafe AFX_MSGMAP* cgi()
+    {
+        return s_cgi != null ? s_cgi : s_cgi = AFX_MSGMAP.Make(
+            AFX_MSGMAP.OnCommand<CLineStyleSettingDialog>(BN_CLICKED, 1035, &cgl),
+            AFX_MSGMAP.OnCommand<CLineStyleSettingDialog>(BN_CLICKED, IDOK, &cgm));
+    }
 
-    internal static unsafe AFX_MSGMAP* cgt() => s_cgt != null ? s_cgt : s_cgt = AFX_MSGMAP.Make(
-        AFX_MSGMAP.OnSize<CMainFrame>(&chq));
+    internal static unsafe AFX_MSGMAP* cgt()
+    {
+        return s_cgt != null ? s_cgt : s_cgt = AFX_MSGMAP.Make(
+            AFX_MSGMAP.OnSize<CMainFrame>(&chq));
+    }
 
-    internal static unsafe AFX_MSGMAP* cim() => s_cim != null ? s_cim : s_cim = AFX_MSGMAP.Make(
-        AFX_MSGMAP.OnCommand<CNodeParametersDialog>(CBN_SELCHANGE, 1015, &ciq),
-        AFX_MSGMAP.OnCommand<CNodeParametersDialog>(CBN_SELCHANGE, 1018, &cir),
-        AFX_MSGMAP.OnCommand<CNodeParametersDialog>(CBN_SELCHANGE, 1019, &cir),
-        AFX_MSGMAP.OnCommand<CNodeParametersDialog>(BN_CLICKED, IDOK, &ciw),
-        AFX_MSGMAP.OnCommand<CNodeParametersDialog>(BN_CLICKED, 1033, &ciz),
-        AFX_MSGMAP.OnCommand<CNodeParametersDialog>(EN_CHANGE, 1011, &cja),
-        AFX_MSGMAP.OnCommand<CNodeParametersDialog>(EN_CHANGE, 1012, &cjb),
-        AFX_MSGMAP.OnCommand<CNodeParametersDialog>(BN_CLICKED, IDHELP, &cjf),
-        AFX_MSGMAP.OnHelpInfo<CNodeParametersDialog>(&cjg));
+    internal static unsafe AFX_MSGMAP* cim()
+    {
+        return s_cim != null ? s_cim : s_cim = AFX_MSGMAP.Make(
+            AFX_MSGMAP.OnCommand<CNodeParametersDialog>(CBN_SELCHANGE, 1015, &ciq),
+            AFX_MSGMAP.OnCommand<CNodeParametersDialog>(CBN_SELCHANGE, 1018, &cir),
+            AFX_MSGMAP.OnCommand<CNodeParametersDialog>(CBN_SELCHANGE, 1019, &cir),
+            AFX_MSGMAP.OnCommand<CNodeParametersDialog>(BN_CLICKED, IDOK, &ciw),
+            AFX_MSGMAP.OnCommand<CNodeParametersDialog>(BN_CLICKED, 1033, &ciz),
+            AFX_MSGMAP.OnCommand<CNodeParametersDialog>(EN_CHANGE, 1011, &cja),
+            AFX_MSGMAP.OnCommand<CNodeParametersDialog>(EN_CHANGE, 1012, &cjb),
+            AFX_MSGMAP.OnCommand<CNodeParametersDialog>(BN_CLICKED, IDHELP, &cjf),
+            AFX_MSGMAP.OnHelpInfo<CNodeParametersDialog>(&cjg));
+    }
 
-    internal static unsafe AFX_MSGMAP* cqc() => s_cqc != null ? s_cqc : s_cqc = AFX_MSGMAP.Make(
-        AFX_MSGMAP.OnKeyDown<CNodesList>(&NodesListOnKeyDown),
-        AFX_MSGMAP.OnCommand<CNodesList>(BN_CLICKED, ID_LINE_STYLE, &NodesListOnLineStyle));
+    internal static unsafe AFX_MSGMAP* cqc()
+    {
+        return s_cqc != null ? s_cqc : s_cqc = AFX_MSGMAP.Make(
+            AFX_MSGMAP.OnKeyDown<CNodesList>(&NodesListOnKeyDown),
+            AFX_MSGMAP.OnCommand<CNodesList>(BN_CLICKED, ID_LINE_STYLE, &NodesListOnLineStyle));
+    }
 
-    internal static unsafe AFX_MSGMAP* ctv() => s_ctv != null ? s_ctv : s_ctv = AFX_MSGMAP.Make(
-        AFX_MSGMAP.OnNotify<CTablesForm>(TCN_SELCHANGE, 1006, &TablesFormOnTabChanged),
-        AFX_MSGMAP.OnSizing<CTablesForm>(&TablesFormOnSizing),
-        AFX_MSGMAP.OnEraseBkgnd<CTablesForm>(&TablesFormOnEraseBackground));
+    internal static unsafe AFX_MSGMAP* ctv()
+    {
+        return s_ctv != null ? s_ctv : s_ctv = AFX_MSGMAP.Make(
+            AFX_MSGMAP.OnNotify<CTablesForm>(TCN_SELCHANGE, 1006, &TablesFormOnTabChanged),
+            AFX_MSGMAP.OnSizing<CTablesForm>(&TablesFormOnSizing),
+            AFX_MSGMAP.OnEraseBkgnd<CTablesForm>(&TablesFormOnEraseBackground));
+    }
 
-    internal static unsafe AFX_MSGMAP* cum() => s_cum != null ? s_cum : s_cum = AFX_MSGMAP.Make(
-        AFX_MSGMAP.OnNotify<CViewResultListings>(TCN_SELCHANGE, 1006, &ResultListingsOnTabChanged));
+    internal static unsafe AFX_MSGMAP* cum()
+    {
+        return s_cum != null ? s_cum : s_cum = AFX_MSGMAP.Make(
+            AFX_MSGMAP.OnNotify<CViewResultListings>(TCN_SELCHANGE, 1006, &ResultListingsOnTabChanged));
+    }
 
-    private static unsafe AFX_MSGMAP* ListCtrlExtMessageMap(CListCtrl* list) => s_listExt != null ? s_listExt : s_listExt = AFX_MSGMAP.Make(
-        AFX_MSGMAP.OnNotifyReflect<CListCtrl>(NM_DBLCLK, &ListCtrlExtOnDblClk));
+    private static unsafe AFX_MSGMAP* ListCtrlExtMessageMap(CListCtrl* list)
+    {
+        return s_listExt != null ? s_listExt : s_listExt = AFX_MSGMAP.Make(
+            AFX_MSGMAP.OnNotifyReflect<CListCtrl>(NM_DBLCLK, &ListCtrlExtOnDblClk));
+    }
 
     // The application.
     internal static unsafe CGFrcApp* ConstructApp(CGFrcApp* b)
@@ -163,7 +199,10 @@ internal partial class Module1
             cma(cms(b, i));
     }
 
-    internal static unsafe CNode* GetNode(CNodes* nodes, int index) => (CNode*)*(int*)(*(int*)((byte*)nodes + 12) + index * 8);
+    internal static unsafe CNode* GetNode(CNodes* nodes, int index)
+    {
+        return (CNode*)*(int*)(*(int*)((byte*)nodes + 12) + index * 8);
+    }
 
     private static unsafe void ReleaseNodes(CNodes* b)
     {
@@ -199,7 +238,10 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool clx(uint resId) => FindResourceW(uo, (ushort)resId, 10) != null;
+    internal static unsafe bool clx(uint resId)
+    {
+        return FindResourceW(uo, (ushort)resId, 10) != null;
+    }
 
     // The main frame.
     internal static unsafe CMainFrame* cgu(CMainFrame* b)
@@ -232,7 +274,10 @@ internal partial class Module1
         *pResult = 0;
     }
 
-    private static unsafe CNodes* ViewNodes(void* view) => (CNodes*)*(int*)(*(int*)((byte*)view + 64) + 220);
+    private static unsafe CNodes* ViewNodes(void* view)
+    {
+        return (CNodes*)*(int*)(*(int*)((byte*)view + 64) + 220);
+    }
 
     /// <summary>The selected row of the list, or -1.</summary>
     private static unsafe int SelectedNode(CNodesList* b)
@@ -389,7 +434,10 @@ internal partial class Module1
         return b;
     }
 
-    internal static unsafe void cua(int view) => TablesFormUpdateCurrentTable((CTablesForm*)view);
+    internal static unsafe void cua(int view)
+    {
+        TablesFormUpdateCurrentTable((CTablesForm*)view);
+    }
 
     // The graphics form.
     internal static unsafe CGraphicsForm* cby(CGraphicsForm* b)

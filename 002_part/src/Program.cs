@@ -15,7 +15,13 @@ internal static unsafe class Program
     internal static CGraphicsForm* Graphics;
     internal static CViewResultListings* Listings;
 
-    private static CWnd*[] Views => new[] { (CWnd*)NodesList, (CWnd*)Tables, (CWnd*)Graphics, (CWnd*)Listings };
+    private static CWnd*[] Views
+    {
+        get
+        {
+            return new[] { (CWnd*)NodesList, (CWnd*)Tables, (CWnd*)Graphics, (CWnd*)Listings };
+        }
+    }
 
     [STAThread]
     internal static int Main()

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -131,6 +132,27 @@ namespace Tests
             menu = g.ClickHeader(1);
             menu.Close();
             Assert.Null(g.ClickHeader(1));
+
+            // Fractions are written as expressions read them, whatever the user's culture.
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var sizes = new DataTable("Sizes");
+                sizes.Columns.Add("Size", typeof(double));
+                sizes.Rows.Add(1.5);
+                sizes.Rows.Add(2.25);
+                g.Table = sizes;
+                menu = g.ClickHeader(0);
+                UI.ListBox(menu).SetItemChecked(1, false);
+                UI.Button(menu, 0);
+                Assert.Equal("[Size]= 2.25 ", g.filter(0));
+                Assert.Equal(new[] { "2,25" }, g.Column(0));
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -148,12 +148,20 @@ namespace DataLib
 
 			foreach (DataRow sysRelationshipsRow in relationTbl.Rows)
 			{
-				// columns that define the relationship
-				DataColumn col1 = dataSet.Tables[(string)sysRelationshipsRow["szReferencedObject"]].Columns[(string)sysRelationshipsRow["szReferencedColumn"]];
-				DataColumn col2 = dataSet.Tables[(string)sysRelationshipsRow["szObject"]].Columns[(string)sysRelationshipsRow["szColumn"]];
-				// Adds a relation from referenced (parent) column to referencing (child) column;
-				// throws if either table was skipped during loading.
-				dataSet.Relations.Add(col1, col2);
+				try
+				{
+					// columns that define the relationship
+					DataColumn col1 = dataSet.Tables[(string)sysRelationshipsRow["szReferencedObject"]].Columns[(string)sysRelationshipsRow["szReferencedColumn"]];
+					DataColumn col2 = dataSet.Tables[(string)sysRelationshipsRow["szObject"]].Columns[(string)sysRelationshipsRow["szColumn"]];
+					// Adds a relation from referenced (parent) column to referencing (child) column;
+					// throws if either table was skipped during loading.
+					dataSet.Relations.Add(col1, col2);
+				}
+				catch (Exception ex)
+				{
+					Connection.Close();
+					throw ex;
+				}
 			}
 
 			// Fill tables with data
@@ -181,8 +189,16 @@ namespace DataLib
 					foreach (DataRow tableRow in descTab.Rows)
 					{
 						// Throws if a listed table is absent from the data set.
-						var tabel = GetTable((string)tableRow[DP5Database.strColTableName]);
-						tabel.ExtendedProperties.Add(DP5Database.strDescTablePropertyName, descTab);
+						try
+						{
+							var tabel = GetTable((string)tableRow[DP5Database.strColTableName]);
+							tabel.ExtendedProperties.Add(DP5Database.strDescTablePropertyName, descTab);
+						}
+						catch (Exception ex)
+						{
+							Connection.Close();
+							throw ex;
+						}
 					}
 				}
 			}

@@ -3,7 +3,9 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
+using System.Globalization;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.ComponentModel;
 using System.Collections.Specialized;
@@ -62,6 +64,8 @@ namespace DataLib
 			}
 			set
 			{
+				if (Table != null)
+					Table.Columns.CollectionChanged -= DataTableColumns_CollectionChanged;
 				// With AutoGenerateColumns off, columns are built here, skipping "_ID"; a column
 				// that is the first child column of a parent relation becomes a combo box listing
 				// the parent column's values.
@@ -98,8 +102,8 @@ namespace DataLib
 				_filters.Clear();
 				if (Columns.Count > 0)
 					_filters.AddRange(new string[Columns.Count]);
-				// Keeps _filters sized as the table's columns change; a table assigned again
-				// subscribes again.
+				// Keeps _filters sized as the table's columns change; the table assigned before
+				// is no longer followed.
 				value.Columns.CollectionChanged += DataTableColumns_CollectionChanged;
 			}
 		} // Table
@@ -198,6 +202,7 @@ namespace DataLib
 				// The 16-pixel image sits 17 pixels in from the right edge and is vertically
 				// centred.
 				e.Graphics.DrawImage(bmp, e.CellBounds.Right - 17, (e.CellBounds.Top + e.CellBounds.Bottom) / 2 - 8);
+				bmp.Dispose();
 				e.Handled = true;
 				return;
 			}
@@ -232,10 +237,12 @@ namespace DataLib
 			Point location = this.PointToScreen(e.Location);
 
 			this._clickedCol = e.ColumnIndex;
-			// The menu opens at the right edge of the clicked header: e.Location is relative to
-			// the cell, so the widths of all earlier columns are added.
+			// The menu opens at the click: e.Location is relative to the cell, so the widths of
+			// the row headers and of all earlier shown columns are added, less the scrolled width.
+			location.X += (RowHeadersVisible ? RowHeadersWidth : 0) - HorizontalScrollingOffset;
 			for (int index = 0; index < this._clickedCol; ++index)
-				location.X += Columns[index].Width;
+				if (Columns[index].Visible)
+					location.X += Columns[index].Width;
 
 			var menu = new HeaderMenuStrip(IsNumericColumn(this._clickedCol));
 			menu.ItemClicked += HeaderMenu_ItemClicked;
@@ -312,8 +319,8 @@ namespace DataLib
 			{
 				_filters[_clickedCol] = String.Empty;
 				var items = menu.CheckedItems;
-				// Numeric values are written unquoted with spaces around them; text values are
-				// quoted with single quotes doubled.
+				// Numeric values are written unquoted with spaces around them, in the invariant
+				// culture that expressions read; text values are quoted with single quotes doubled.
 				char quote = IsNumericColumn(_clickedCol) ? ' ' : '\'';
 
 				string strOR = null;
@@ -334,7 +341,7 @@ namespace DataLib
 					}
 					else
 					{
-						_filters[_clickedCol] += nameEquals + quote + ((item == System.DBNull.Value) ? "" : item.ToString().Replace("'", "''")) + quote;
+						_filters[_clickedCol] += nameEquals + quote + ((item == System.DBNull.Value) ? "" : Convert.ToString(item, quote == ' ' ? CultureInfo.InvariantCulture : CultureInfo.CurrentCulture).Replace("'", "''")) + quote;
 					}
 				}
 			}
@@ -447,7 +454,11 @@ namespace DataLib
 				// the previous filter is restored and the dialog shown again.
 				while (dlgFilter.ShowDialog(this) != DialogResult.Cancel)
 				{
-					_filters[col.Index] = string.Format(subFilter, dlgFilter.Input1, dlgFilter.Input2);
+					// Typed quotes are doubled and, in a LIKE pattern, wildcards and brackets bracketed.
+					string input1 = dlgFilter.Input1.Replace("'", "''");
+					if (subFilter.Contains("LIKE"))
+						input1 = Regex.Replace(input1, @"[*%\[\]]", "[$0]");
+					_filters[col.Index] = string.Format(subFilter, input1, dlgFilter.Input2);
 					try
 					{
 						Table.DefaultView.RowFilter = BuildFilter();

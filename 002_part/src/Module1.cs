@@ -1066,8 +1066,8 @@ internal partial class Module1
         ushort numColors;
         tagBITMAPINFOHEADER* lpBitmap;
         void* hGlobal;
-        // The name is cut to 16 bits, so only integer resource ids work here, not string names.
-        hRsrc = global::Module1.FindResourceW(hInst, (ushort)lpszResourceName, 2);
+        // The name is passed whole, so both integer resource ids and string names are found.
+        hRsrc = global::Module1.FindResourceW(hInst, lpszResourceName, 2);
         if (hRsrc != null)
         {
             hGlobal = global::Module1.LoadResource(hInst, hRsrc);

@@ -177,6 +177,7 @@ internal partial class Module1
     // No resources are present in this build.
     internal static unsafe HINSTANCE__* AfxFindResourceHandle(char* name, int type) => null;
     internal static unsafe HRSRC__* FindResourceW(HINSTANCE__* module, ushort name, int type) => null;
+    internal static unsafe HRSRC__* FindResourceW(HINSTANCE__* module, char* name, int type) => null;
     internal static unsafe void* LoadResource(HINSTANCE__* module, HRSRC__* resource) => null;
     internal static unsafe uint SizeofResource(HINSTANCE__* module, HRSRC__* resource) => 0;
     internal static unsafe void* LockResource(void* resource) => resource;

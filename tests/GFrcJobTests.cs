@@ -90,7 +90,7 @@ namespace Tests
             Assert.Equal("CNodeParametersDialog ended IDOK", printed[printed.Length - 3]);
             Assert.Equal("CNodesList 1000 row 0 \"N2\"", printed.Last());
 
-            Assert.Equal("N2", Module1.ManagedString((ATL.ah*)((byte*)Node + 4)));
+            Assert.Equal("N2", Module1.ManagedString((ATL.CString*)((byte*)Node + 4)));
             Assert.Equal(new[] { 700.0, 25, 1000, 100 }, new[] { Field(8), Field(16), Field(96), Field(104) });
             Assert.Equal(new[] { 2, 2, 1 }, new[] { IntField(36), IntField(72), IntField(88) });
             Assert.Equal(1, Modified);
@@ -116,8 +116,8 @@ namespace Tests
                 "CLineStyleSettingDialog select 1034 2", "CLineStyleSettingDialog select 1036 1", "CLineStyleSettingDialog select 1037 3",
                 "CLineStyleSettingDialog click 1");
             Assert.Equal(new[] { "1036", "1037", "1034" }, printed.Where(l => l.EndsWith("redrawn")).Select(l => l.Split(' ')[1]));
-            var line = Module1.cmt(Node);
-            Assert.Equal(new uint[] { 255, 3, 1, 3 }, new[] { Module1.ceu(line), Module1.cev(line), Module1.cet(line), Module1.cew(line) });
+            var line = Module1.GetLineParam(Node);
+            Assert.Equal(new uint[] { 255, 3, 1, 3 }, new[] { Module1.LineGetColor(line), Module1.LineGetThickness(line), Module1.LineGetStyle(line), Module1.LineGetMarker(line) });
             Assert.Equal(1, count[1]);
         }
 
@@ -134,7 +134,7 @@ namespace Tests
         {
             var printed = Run("CTablesForm select 1006 1");
             Assert.Equal(new[] { "CTablesForm 1001 hidden", "CTablesForm 1003 hidden", "CTablesForm 1002 focused" }, printed);
-            var grids = Enumerable.Range(0, 3).Select(i => Module1.bup((Microsoft.VisualC.MFC.fy*)((byte*)Program.Tables + 192 + i * 312))).ToArray();
+            var grids = Enumerable.Range(0, 3).Select(i => Module1.GetGridListCtrl((Microsoft.VisualC.MFC.CWinFormsControl*)((byte*)Program.Tables + 192 + i * 312))).ToArray();
             Assert.All(grids, g => Assert.IsType<DataLib.GridListCtrl>(g));
             grids[1].AddColumn("Name", typeof(string));
             grids[1].SetItem(grids[1].AddItem(null), 0, new string('W', 60));
@@ -172,18 +172,18 @@ namespace Tests
         [Fact]
         public void DocumentOpensResetAndTheEndDestroysAllAndUnloadsOnce()
         {
-            Assert.Equal(1, Module1.clb(Nodes));
+            Assert.Equal(1, Module1.GetNodeCount(Nodes));
             Assert.Equal(0, Modified);
             *(int*)((byte*)Program.Doc + 72) = 1;
             Module1.ResetDomainUninitialized();
-            Module1.bip = 1;
+            Module1.DomainCount = 1;
             Program.Stop();
             _stopped = true;
             Module1.OnDomainUnload(null, EventArgs.Empty);
-            Assert.Equal(0, Module1.bip);
+            Assert.Equal(0, Module1.DomainCount);
             Assert.Equal("message box \"Save changes to Untitled?\"", Printed(0).Last());
             Assert.Empty(Module1.Windows);
-            Assert.True(Module1.Registrator == null && Module1.bhu == 1);
+            Assert.True(Module1.Registrator == null && Module1.DomainUninitialized == 1);
         }
     }
 }

@@ -9,8 +9,8 @@ namespace Tests
         /// <summary>The node a document gets when it is reset.</summary>
         internal static CNode* DefaultNode()
         {
-            var doc = (CGFrcDoc*)Module1.bxi();
-            Module1.bym(doc);
+            var doc = (CGFrcDoc*)Module1.CreateDocument();
+            Module1.ResetDocument(doc);
             return Module1.GetNode((CNodes*)*(int*)((byte*)doc + 220), 0);
         }
 
@@ -21,7 +21,7 @@ namespace Tests
         {
             var node = DefaultNode();
             change((IntPtr)node);
-            return Module1.cmc(node);
+            return Module1.ValidateNode(node);
         }
 
         [Fact]
@@ -46,8 +46,8 @@ namespace Tests
                 Assert.False(ValidWith(n => SetInt((CNode*)n, offset, high)), "high at " + offset);
             }
             var nine = Module1.ArenaString("ABCDEFGHI");
-            Assert.False(ValidWith(n => Module1.SetCString((ATL.ah*)((byte*)n + 4), nine)));
-            Assert.False(ValidWith(n => Module1.SetCString((ATL.ah*)((byte*)n + 4), null)));
+            Assert.False(ValidWith(n => Module1.SetCString((ATL.CString*)((byte*)n + 4), nine)));
+            Assert.False(ValidWith(n => Module1.SetCString((ATL.CString*)((byte*)n + 4), null)));
             // Quality counts for phase 1 only; a rupture width belongs to type 2 alone.
             Assert.True(ValidWith(n => { SetInt((CNode*)n, 36, 2); Set((CNode*)n, 56, 5); }));
             Assert.False(ValidWith(n => Set((CNode*)n, 104, 1)));
@@ -82,15 +82,15 @@ namespace Tests
         {
             var node = DefaultNode();
             int[] phases = { 1, 2, 7 }, ruptures = { 1, 2, 3, 4, 0 }, limiters = { 1, 0, 5 }, bleeds = { 1, 2, 9 };
-            Assert.Equal(new[] { 0, 1, -1 }, Array.ConvertAll(phases, v => { SetInt(node, 36, v); return Module1.cmj(node); }));
-            Assert.Equal(new[] { 0, 1, 2, 3, -1 }, Array.ConvertAll(ruptures, v => { SetInt(node, 72, v); return Module1.cmk(node); }));
-            Assert.Equal(new[] { 0, 1, -1 }, Array.ConvertAll(limiters, v => { SetInt(node, 88, v); return Module1.cml(node); }));
-            Assert.Equal(new[] { 0, 1, -1 }, Array.ConvertAll(bleeds, v => { SetInt(node, 112, v); return Module1.cmm(node); }));
+            Assert.Equal(new[] { 0, 1, -1 }, Array.ConvertAll(phases, v => { SetInt(node, 36, v); return Module1.GetPhaseIndex(node); }));
+            Assert.Equal(new[] { 0, 1, 2, 3, -1 }, Array.ConvertAll(ruptures, v => { SetInt(node, 72, v); return Module1.GetRuptureTypeIndex(node); }));
+            Assert.Equal(new[] { 0, 1, -1 }, Array.ConvertAll(limiters, v => { SetInt(node, 88, v); return Module1.GetFlowLimiterIndex(node); }));
+            Assert.Equal(new[] { 0, 1, -1 }, Array.ConvertAll(bleeds, v => { SetInt(node, 112, v); return Module1.GetJetBleedIndex(node); }));
 
-            Module1.cmn(node, 1, 3, 0, 1);
+            Module1.SetNodeIndexes(node, 1, 3, 0, 1);
             Assert.Equal(new[] { 2, 4, 1, 2 }, new[] { *(int*)((byte*)node + 36), *(int*)((byte*)node + 72), *(int*)((byte*)node + 88), *(int*)((byte*)node + 112) });
             // An unknown index stores a value that fails validation.
-            Module1.cmn(node, -1, 9, -1, 5);
+            Module1.SetNodeIndexes(node, -1, 9, -1, 5);
             Assert.Equal(new[] { 0, 0, 2, 0 }, new[] { *(int*)((byte*)node + 36), *(int*)((byte*)node + 72), *(int*)((byte*)node + 88), *(int*)((byte*)node + 112) });
         }
 
@@ -106,7 +106,7 @@ namespace Tests
                 *(double*)((byte*)dlg + 3280) = t;
                 *(int*)((byte*)dlg + 3328) = type;
                 *(double*)((byte*)dlg + 3336) = -1;
-                Module1.cjc(dlg);
+                Module1.NodeDialogComputeBreakArea(dlg);
                 return *(double*)((byte*)dlg + 3336);
             }
             Assert.Equal(7853.981, Area(1, 120, 10, 0));

@@ -20,10 +20,10 @@ internal partial class Module1
         "CLineStyleSettingDialog 1035 colour, 1034 combo 5, 1036 combo 5, 1037 combo 8",
     };
 
-    internal static unsafe HINSTANCE__* uo;
+    internal static unsafe HINSTANCE__* ResourceModule;
     internal static unsafe CRegistrator* Registrator;
     private static unsafe void* ObserverTable;
-    private static unsafe AFX_MSGMAP* s_bvf, s_bwd, s_bwk, s_bxn, s_ccd, s_cgi, s_cgt, s_cim, s_cqc, s_ctv, s_cum, s_listExt;
+    private static unsafe AFX_MSGMAP* s_appMessageMap, s_linkCtrlMessageMap, s_aboutDlgMessageMap, s_documentMessageMap, s_graphicsFormMessageMap, s_lineStyleDialogMessageMap, s_mainFrameMessageMap, s_nodeDialogMessageMap, s_nodesListMessageMap, s_tablesFormMessageMap, s_resultListingsMessageMap, s_listExt;
 
     // The module's globals and their clean-up.
     internal static unsafe void ConstructGlobals()
@@ -32,7 +32,7 @@ internal partial class Module1
         RegisterExitCleanup();
     }
 
-    internal static unsafe void ctg()
+    internal static unsafe void DestroyRegistratorAtExit()
     {
         DestroyRegistrator(Registrator);
         delete(Registrator);
@@ -40,79 +40,79 @@ internal partial class Module1
     }
 
     // Message maps.
-    internal static unsafe AFX_MSGMAP* bvf()
+    internal static unsafe AFX_MSGMAP* GetAppThisMessageMap()
     {
-        return s_bvf != null ? s_bvf : s_bvf = AFX_MSGMAP.Make(
+        return s_appMessageMap != null ? s_appMessageMap : s_appMessageMap = AFX_MSGMAP.Make(
             AFX_MSGMAP.OnCommand<CGFrcApp>(BN_CLICKED, ID_APP_ABOUT, &OnAppAbout));
     }
 
-    internal static unsafe AFX_MSGMAP* bwd()
+    internal static unsafe AFX_MSGMAP* GetLinkCtrlThisMessageMap()
     {
-        return s_bwd != null ? s_bwd : s_bwd = AFX_MSGMAP.Make(
-            AFX_MSGMAP.OnLButtonUp<CLinkCtrlEx>(&bwe));
+        return s_linkCtrlMessageMap != null ? s_linkCtrlMessageMap : s_linkCtrlMessageMap = AFX_MSGMAP.Make(
+            AFX_MSGMAP.OnLButtonUp<CLinkCtrlEx>(&LinkCtrlOnLButtonUp));
     }
 
-    internal static unsafe AFX_MSGMAP* bwk()
+    internal static unsafe AFX_MSGMAP* GetAboutDlgThisMessageMap()
     {
-        return s_bwk != null ? s_bwk : s_bwk = AFX_MSGMAP.Make();
+        return s_aboutDlgMessageMap != null ? s_aboutDlgMessageMap : s_aboutDlgMessageMap = AFX_MSGMAP.Make();
     }
 
-    internal static unsafe AFX_MSGMAP* bxn()
+    internal static unsafe AFX_MSGMAP* GetDocumentThisMessageMap()
     {
-        return s_bxn != null ? s_bxn : s_bxn = AFX_MSGMAP.Make();
+        return s_documentMessageMap != null ? s_documentMessageMap : s_documentMessageMap = AFX_MSGMAP.Make();
     }
 
-    internal static unsafe AFX_MSGMAP* ccd()
+    internal static unsafe AFX_MSGMAP* GetGraphicsFormThisMessageMap()
     {
-        return s_ccd != null ? s_ccd : s_ccd = AFX_MSGMAP.Make(
-            AFX_MSGMAP.OnNotify<CGraphicsForm>(TCN_SELCHANGE, 1006, &ccj));
+        return s_graphicsFormMessageMap != null ? s_graphicsFormMessageMap : s_graphicsFormMessageMap = AFX_MSGMAP.Make(
+            AFX_MSGMAP.OnNotify<CGraphicsForm>(TCN_SELCHANGE, 1006, &GraphicsFormOnTabChanged));
     }
 
-    internal static unsafe AFX_MSGMAP* cgi()
+    internal static unsafe AFX_MSGMAP* GetLineStyleDialogThisMessageMap()
     {
-        return s_cgi != null ? s_cgi : s_cgi = AFX_MSGMAP.Make(
-            AFX_MSGMAP.OnCommand<CLineStyleSettingDialog>(BN_CLICKED, 1035, &cgl),
-            AFX_MSGMAP.OnCommand<CLineStyleSettingDialog>(BN_CLICKED, IDOK, &cgm));
+        return s_lineStyleDialogMessageMap != null ? s_lineStyleDialogMessageMap : s_lineStyleDialogMessageMap = AFX_MSGMAP.Make(
+            AFX_MSGMAP.OnCommand<CLineStyleSettingDialog>(BN_CLICKED, 1035, &LineStyleDialogOnColorChanged),
+            AFX_MSGMAP.OnCommand<CLineStyleSettingDialog>(BN_CLICKED, IDOK, &LineStyleDialogOnOK));
     }
 
-    internal static unsafe AFX_MSGMAP* cgt()
+    internal static unsafe AFX_MSGMAP* GetMainFrameThisMessageMap()
     {
-        return s_cgt != null ? s_cgt : s_cgt = AFX_MSGMAP.Make(
-            AFX_MSGMAP.OnSize<CMainFrame>(&chq));
+        return s_mainFrameMessageMap != null ? s_mainFrameMessageMap : s_mainFrameMessageMap = AFX_MSGMAP.Make(
+            AFX_MSGMAP.OnSize<CMainFrame>(&MainFrameOnSize));
     }
 
-    internal static unsafe AFX_MSGMAP* cim()
+    internal static unsafe AFX_MSGMAP* GetNodeDialogThisMessageMap()
     {
-        return s_cim != null ? s_cim : s_cim = AFX_MSGMAP.Make(
-            AFX_MSGMAP.OnCommand<CNodeParametersDialog>(CBN_SELCHANGE, 1015, &ciq),
-            AFX_MSGMAP.OnCommand<CNodeParametersDialog>(CBN_SELCHANGE, 1018, &cir),
-            AFX_MSGMAP.OnCommand<CNodeParametersDialog>(CBN_SELCHANGE, 1019, &cir),
-            AFX_MSGMAP.OnCommand<CNodeParametersDialog>(BN_CLICKED, IDOK, &ciw),
-            AFX_MSGMAP.OnCommand<CNodeParametersDialog>(BN_CLICKED, 1033, &ciz),
-            AFX_MSGMAP.OnCommand<CNodeParametersDialog>(EN_CHANGE, 1011, &cja),
-            AFX_MSGMAP.OnCommand<CNodeParametersDialog>(EN_CHANGE, 1012, &cjb),
-            AFX_MSGMAP.OnCommand<CNodeParametersDialog>(BN_CLICKED, IDHELP, &cjf),
-            AFX_MSGMAP.OnHelpInfo<CNodeParametersDialog>(&cjg));
+        return s_nodeDialogMessageMap != null ? s_nodeDialogMessageMap : s_nodeDialogMessageMap = AFX_MSGMAP.Make(
+            AFX_MSGMAP.OnCommand<CNodeParametersDialog>(CBN_SELCHANGE, 1015, &NodeDialogOnPhaseChanged),
+            AFX_MSGMAP.OnCommand<CNodeParametersDialog>(CBN_SELCHANGE, 1018, &NodeDialogOnRuptureTypeChanged),
+            AFX_MSGMAP.OnCommand<CNodeParametersDialog>(CBN_SELCHANGE, 1019, &NodeDialogOnRuptureTypeChanged),
+            AFX_MSGMAP.OnCommand<CNodeParametersDialog>(BN_CLICKED, IDOK, &NodeDialogOnOK),
+            AFX_MSGMAP.OnCommand<CNodeParametersDialog>(BN_CLICKED, 1033, &NodeDialogOnAutoAreaClicked),
+            AFX_MSGMAP.OnCommand<CNodeParametersDialog>(EN_CHANGE, 1011, &NodeDialogOnDiameterChanged),
+            AFX_MSGMAP.OnCommand<CNodeParametersDialog>(EN_CHANGE, 1012, &NodeDialogOnThicknessChanged),
+            AFX_MSGMAP.OnCommand<CNodeParametersDialog>(BN_CLICKED, IDHELP, &NodeDialogOnHelp),
+            AFX_MSGMAP.OnHelpInfo<CNodeParametersDialog>(&NodeDialogOnHelpInfo));
     }
 
-    internal static unsafe AFX_MSGMAP* cqc()
+    internal static unsafe AFX_MSGMAP* GetNodesListThisMessageMap()
     {
-        return s_cqc != null ? s_cqc : s_cqc = AFX_MSGMAP.Make(
+        return s_nodesListMessageMap != null ? s_nodesListMessageMap : s_nodesListMessageMap = AFX_MSGMAP.Make(
             AFX_MSGMAP.OnKeyDown<CNodesList>(&NodesListOnKeyDown),
             AFX_MSGMAP.OnCommand<CNodesList>(BN_CLICKED, ID_LINE_STYLE, &NodesListOnLineStyle));
     }
 
-    internal static unsafe AFX_MSGMAP* ctv()
+    internal static unsafe AFX_MSGMAP* GetTablesFormThisMessageMap()
     {
-        return s_ctv != null ? s_ctv : s_ctv = AFX_MSGMAP.Make(
+        return s_tablesFormMessageMap != null ? s_tablesFormMessageMap : s_tablesFormMessageMap = AFX_MSGMAP.Make(
             AFX_MSGMAP.OnNotify<CTablesForm>(TCN_SELCHANGE, 1006, &TablesFormOnTabChanged),
             AFX_MSGMAP.OnSizing<CTablesForm>(&TablesFormOnSizing),
             AFX_MSGMAP.OnEraseBkgnd<CTablesForm>(&TablesFormOnEraseBackground));
     }
 
-    internal static unsafe AFX_MSGMAP* cum()
+    internal static unsafe AFX_MSGMAP* GetResultListingsThisMessageMap()
     {
-        return s_cum != null ? s_cum : s_cum = AFX_MSGMAP.Make(
+        return s_resultListingsMessageMap != null ? s_resultListingsMessageMap : s_resultListingsMessageMap = AFX_MSGMAP.Make(
             AFX_MSGMAP.OnNotify<CViewResultListings>(TCN_SELCHANGE, 1006, &ResultListingsOnTabChanged));
     }
 
@@ -125,7 +125,7 @@ internal partial class Module1
     // The application.
     internal static unsafe CGFrcApp* ConstructApp(CGFrcApp* b)
     {
-        *(int*)b = (int)AfxClass.Of<CGFrcApp>("CGFrcApp", null, &bve);
+        *(int*)b = (int)AfxClass.Of<CGFrcApp>("CGFrcApp", null, &GetAppMessageMap);
         return b;
     }
 
@@ -133,41 +133,41 @@ internal partial class Module1
     internal static unsafe void OnAppAbout(CGFrcApp* app)
     {
         var dlg = (CAboutDlg*)@new(2224);
-        *(int*)dlg = (int)AfxClass.Of<CAboutDlg>("CAboutDlg", &bwi, &bwj);
-        *(int*)((byte*)dlg + 184) = (int)AfxClass.Of<CLinkCtrlEx>("CLinkCtrlEx", null, &bwc);
+        *(int*)dlg = (int)AfxClass.Of<CAboutDlg>("CAboutDlg", &AboutDlgDoDataExchange, &GetAboutDlgMessageMap);
+        *(int*)((byte*)dlg + 184) = (int)AfxClass.Of<CLinkCtrlEx>("CLinkCtrlEx", null, &GetLinkCtrlMessageMap);
         DoModal((CDialog*)dlg);
-        bwl(dlg);
-        cxj((ATL.ah*)((byte*)dlg + 2220));
+        DestroyAboutDlg(dlg);
+        CStringDestroy((ATL.CString*)((byte*)dlg + 2220));
         delete(dlg);
     }
 
     // The document.
-    internal static unsafe CGFrcDoc* bxo(CGFrcDoc* b)
+    internal static unsafe CGFrcDoc* ConstructDocument(CGFrcDoc* b)
     {
-        *(int*)b = (int)AfxClass.Of<CGFrcDoc>("CGFrcDoc", null, &bxm);
+        *(int*)b = (int)AfxClass.Of<CGFrcDoc>("CGFrcDoc", null, &GetDocumentMessageMap);
         *(int*)((byte*)b + 220) = (int)@new(32);
         return b;
     }
 
     internal static unsafe void DestroyDocument(CGFrcDoc* b)
     {
-        bzp((CNodes*)*(int*)((byte*)b + 220), 1);
+        DeleteNodes((CNodes*)*(int*)((byte*)b + 220), 1);
         *(int*)((byte*)b + 220) = 0;
     }
 
     /// <summary>Empties the nodes, clears the save/copy and modified flags, and adds one default node.</summary>
-    internal static unsafe void bym(CGFrcDoc* b)
+    internal static unsafe void ResetDocument(CGFrcDoc* b)
     {
         var nodes = (CNodes*)*(int*)((byte*)b + 220);
         ReleaseNodes(nodes);
-        cno((std.dx*)((byte*)nodes + 12));
-        bza(b);
-        cbt((CDocument*)b, 0);
+        ClearGraphicVector((std.GraphicVector*)((byte*)nodes + 12));
+        ClearSaveAndCopyFlag(b);
+        SetDocumentModified((CDocument*)b, 0);
 
         var node = (CNode*)@new(308);
         *(int*)node = (int)AfxClass.Of<CNode>("CNode", null, null, &DestroyNode);
         fixed (char* name = "Node1")
-            SetCString((ATL.ah*)((byte*)node + 4), name);
+            SetCString((ATL.CString*)((byte*)node + 4), name);
         *(double*)((byte*)node + 8) = 630.0;
         *(double*)((byte*)node + 16) = 25.0;
         *(double*)((byte*)node + 24) = 7000.0;
@@ -177,26 +177,26 @@ internal partial class Module1
         *(double*)((byte*)node + 64) = 0.05;
         *(int*)((byte*)node + 72) = 1;
         // The full bore, as the automatic area gives it.
-        *(double*)((byte*)node + 80) = (double)(ulong)(cjk(630.0 - 50.0, 2) * 0.7853981633974483 * 1000.0) / 1000.0;
+        *(double*)((byte*)node + 80) = (double)(ulong)(IntegerPower(630.0 - 50.0, 2) * 0.7853981633974483 * 1000.0) / 1000.0;
         *(int*)((byte*)node + 112) = 1;
-        cmo(node, true);
-        cfc(cmt(node), 1);
+        SetNodeChecked(node, true);
+        LineSetThickness(GetLineParam(node), 1);
 
-        var owner = (std.du*)@new(8);
+        var owner = (std.NodePtr*)@new(8);
         var count = (int*)@new(16);
         count[1] = count[2] = 1;
         *(int*)owner = (int)node;
         *(int*)((byte*)owner + 4) = (int)count;
-        cnq((std.dt*)((byte*)nodes + 12), owner);
-        cgn(owner);
+        PushBackNodePtr((std.NodePtrVector*)((byte*)nodes + 12), owner);
+        ReleaseNodePtr(owner);
         delete(owner);
     }
 
     internal static unsafe void DestroyNode(CNode* b)
     {
-        cxj((ATL.ah*)((byte*)b + 4));
+        CStringDestroy((ATL.CString*)((byte*)b + 4));
         for (int i = 0; i < 5; i++)
-            cma(cms(b, i));
+            DestroyGraphicDescription(GetGraphicDescription(b, i));
     }
 
     internal static unsafe CNode* GetNode(CNodes* nodes, int index)
@@ -206,31 +206,31 @@ internal partial class Module1
 
     private static unsafe void ReleaseNodes(CNodes* b)
     {
-        for (int i = 0; i < clb(b); i++)
-            cgn((std.du*)(*(int*)((byte*)b + 12) + i * 8));
+        for (int i = 0; i < GetNodeCount(b); i++)
+            ReleaseNodePtr((std.NodePtr*)(*(int*)((byte*)b + 12) + i * 8));
     }
 
     /// <summary>CNodes' destructor: its nodes' references, their vector and its three strings.</summary>
-    internal static unsafe void cla(CNodes* b)
+    internal static unsafe void DestroyNodes(CNodes* b)
     {
         ReleaseNodes(b);
-        cof((std.dx*)((byte*)b + 12));
+        TidyGraphicVector((std.GraphicVector*)((byte*)b + 12));
         for (int i = 0; i < 3; i++)
-            cxj((ATL.ah*)((byte*)b + i * 4));
+            CStringDestroy((ATL.CString*)((byte*)b + i * 4));
     }
 
     /// <summary>Writes the resource to the file; false when the module has no such resource.</summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool clf(int resId, ATL.ah* fileName)
+    internal static unsafe bool WriteResourceToFile(int resId, ATL.CString* fileName)
     {
-        var resource = FindResourceW(uo, (ushort)resId, 10);
+        var resource = FindResourceW(ResourceModule, (ushort)resId, 10);
         if (resource == null)
             return false;
-        var data = LoadResource(uo, resource);
+        var data = LoadResource(ResourceModule, resource);
         var bytes = (byte*)LockResource(data);
         if (bytes == null)
             return false;
-        var copy = new byte[SizeofResource(uo, resource)];
+        var copy = new byte[SizeofResource(ResourceModule, resource)];
         Marshal.Copy((IntPtr)bytes, copy, 0, copy.Length);
         File.WriteAllBytes(ManagedString(fileName), copy);
         FreeResource(data);
@@ -238,20 +238,20 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool clx(uint resId)
+    internal static unsafe bool ResourceExists(uint resId)
     {
-        return FindResourceW(uo, (ushort)resId, 10) != null;
+        return FindResourceW(ResourceModule, (ushort)resId, 10) != null;
     }
 
     // The main frame.
-    internal static unsafe CMainFrame* cgu(CMainFrame* b)
+    internal static unsafe CMainFrame* ConstructMainFrame(CMainFrame* b)
     {
-        *(int*)b = (int)AfxClass.Of<CMainFrame>("CMainFrame", null, &cgs);
+        *(int*)b = (int)AfxClass.Of<CMainFrame>("CMainFrame", null, &GetMainFrameMessageMap);
         return b;
     }
 
     // The nodes list.
-    internal static unsafe CNodesList* cpx(CNodesList* b)
+    internal static unsafe CNodesList* ConstructNodesList(CNodesList* b)
     {
         *(int*)b = (int)AfxClass.Of<CNodesList>("CNodesList", &NodesListDoDataExchange, &GetNodesListMessageMap);
         if (ObserverTable == null)
@@ -287,17 +287,17 @@ internal partial class Module1
     }
 
     /// <summary>One row per node of the document, by name.</summary>
-    internal static unsafe void cql(CNodesList* b)
+    internal static unsafe void FillNodesList(CNodesList* b)
     {
         int list = *(int*)((byte*)b + 240);
         SendMessageW(list, 4105, 0, 0);
         var nodes = ViewNodes(b);
         var item = (int*)@new(52);
-        for (int i = 0; i < clb(nodes); i++)
+        for (int i = 0; i < GetNodeCount(nodes); i++)
         {
             item[0] = 1;
             item[1] = i;
-            item[5] = (int)cxt((ATL.ct*)((byte*)GetNode(nodes, i) + 4));
+            item[5] = (int)CStringGetString((ATL.CSimpleString*)((byte*)GetNode(nodes, i) + 4));
             SendMessageW(list, 4173, 0, (int)item);
         }
         delete(item);
@@ -312,37 +312,37 @@ internal partial class Module1
 
     private static unsafe void NodeToDialog(CNode* node, CNodeParametersDialog* b)
     {
-        cxe((ATL.ah*)((byte*)b + 3268), (ATL.ah*)((byte*)node + 4));
+        CStringAssign((ATL.CString*)((byte*)b + 3268), (ATL.CString*)((byte*)node + 4));
         for (int i = 0; i < NodeDoubles.GetLength(0); i++)
             *(double*)((byte*)b + NodeDoubles[i, 0]) = *(double*)((byte*)node + NodeDoubles[i, 1]);
         *(int*)((byte*)b + 3296) = *(int*)((byte*)node + 32);
-        *(int*)((byte*)b + 3300) = cmj(node);
-        *(int*)((byte*)b + 3328) = cmk(node);
-        *(int*)((byte*)b + 3344) = cml(node);
-        *(int*)((byte*)b + 3368) = cmm(node);
-        *(int*)((byte*)b + 3624) = cmp(node) ? 1 : 0;
+        *(int*)((byte*)b + 3300) = GetPhaseIndex(node);
+        *(int*)((byte*)b + 3328) = GetRuptureTypeIndex(node);
+        *(int*)((byte*)b + 3344) = GetFlowLimiterIndex(node);
+        *(int*)((byte*)b + 3368) = GetJetBleedIndex(node);
+        *(int*)((byte*)b + 3624) = IsNodeChecked(node) ? 1 : 0;
     }
 
     private static unsafe void DialogToNode(CNodeParametersDialog* b, CNode* node)
     {
-        cxe((ATL.ah*)((byte*)node + 4), (ATL.ah*)((byte*)b + 3268));
+        CStringAssign((ATL.CString*)((byte*)node + 4), (ATL.CString*)((byte*)b + 3268));
         for (int i = 0; i < NodeDoubles.GetLength(0); i++)
             *(double*)((byte*)node + NodeDoubles[i, 1]) = *(double*)((byte*)b + NodeDoubles[i, 0]);
         *(int*)((byte*)node + 32) = *(int*)((byte*)b + 3296);
-        cmn(node, *(int*)((byte*)b + 3300), *(int*)((byte*)b + 3328), *(int*)((byte*)b + 3344), *(int*)((byte*)b + 3368));
-        cmo(node, *(int*)((byte*)b + 3624) != 0);
+        SetNodeIndexes(node, *(int*)((byte*)b + 3300), *(int*)((byte*)b + 3328), *(int*)((byte*)b + 3344), *(int*)((byte*)b + 3368));
+        SetNodeChecked(node, *(int*)((byte*)b + 3624) != 0);
     }
 
-    /// <summary>The node dialog's check on OK: the fields into a node, validated by cmc.</summary>
+    /// <summary>The node dialog's check on OK: the fields into a node, validated by ValidateNode.</summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool civ(CNodeParametersDialog* b)
+    internal static unsafe bool NodeDialogCheck(CNodeParametersDialog* b)
     {
-        if (cxd((CWnd*)b, 1) == 0)
+        if (UpdateData((CWnd*)b, 1) == 0)
             return false;
         var node = (CNode*)@new(308);
         DialogToNode(b, node);
-        bool valid = cmc(node);
-        cxj((ATL.ah*)((byte*)node + 4));
+        bool valid = ValidateNode(node);
+        CStringDestroy((ATL.CString*)((byte*)node + 4));
         delete(node);
         if (!valid)
             fixed (char* text = "The node's parameters are out of range.")
@@ -352,12 +352,12 @@ internal partial class Module1
 
     internal static unsafe CNodeParametersDialog* ConstructNodeParametersDialog(CNodeParametersDialog* b)
     {
-        *(int*)b = (int)AfxClass.Of<CNodeParametersDialog>("CNodeParametersDialog", &cik, &cil);
+        *(int*)b = (int)AfxClass.Of<CNodeParametersDialog>("CNodeParametersDialog", &NodeDialogDoDataExchange, &GetNodeDialogMessageMap);
         return b;
     }
 
     /// <summary>The list's action: the selected node edited in CNodeParametersDialog; OK stores it and marks the document.</summary>
-    internal static unsafe void cqt(CNodesList* b)
+    internal static unsafe void NodesListEditSelected(CNodesList* b)
     {
         int index = SelectedNode(b);
         if (index < 0)
@@ -368,10 +368,10 @@ internal partial class Module1
         if (DoModal((CDialog*)dlg) == IDOK)
         {
             DialogToNode(dlg, node);
-            cbt((CDocument*)*(int*)((byte*)b + 64), 1);
-            cql(b);
+            SetDocumentModified((CDocument*)*(int*)((byte*)b + 64), 1);
+            FillNodesList(b);
         }
-        cxj((ATL.ah*)((byte*)dlg + 3268));
+        CStringDestroy((ATL.CString*)((byte*)dlg + 3268));
         delete(dlg);
     }
 
@@ -381,51 +381,51 @@ internal partial class Module1
         int index = SelectedNode(b);
         if (index < 0)
             return;
-        var owner = (std.ef*)(*(int*)((byte*)ViewNodes(b) + 12) + index * 8);
-        var line = cmt((CNode*)*(int*)owner);
+        var owner = (std.PtrBase*)(*(int*)((byte*)ViewNodes(b) + 12) + index * 8);
+        var line = GetLineParam((CNode*)*(int*)owner);
         var dlg = (CLineStyleSettingDialog*)@new(2544);
-        *(int*)dlg = (int)AfxClass.Of<CLineStyleSettingDialog>("CLineStyleSettingDialog", &cgg, &cgh);
-        bod((std.ef*)((byte*)dlg + 2536), owner);
-        *(int*)((byte*)dlg + 2056) = (int)ceu(line);
-        *(int*)((byte*)dlg + 2524) = (int)cev(line) - 1;
-        *(int*)((byte*)dlg + 2528) = (int)cet(line);
-        *(int*)((byte*)dlg + 2532) = (int)cew(line);
+        *(int*)dlg = (int)AfxClass.Of<CLineStyleSettingDialog>("CLineStyleSettingDialog", &LineStyleDialogDoDataExchange, &GetLineStyleDialogMessageMap);
+        CopyPtr((std.PtrBase*)((byte*)dlg + 2536), owner);
+        *(int*)((byte*)dlg + 2056) = (int)LineGetColor(line);
+        *(int*)((byte*)dlg + 2524) = (int)LineGetThickness(line) - 1;
+        *(int*)((byte*)dlg + 2528) = (int)LineGetStyle(line);
+        *(int*)((byte*)dlg + 2532) = (int)LineGetMarker(line);
         DoModal((CDialog*)dlg);
         // Cancelled, the dialog still holds its reference.
-        cgn((std.du*)((byte*)dlg + 2536));
+        ReleaseNodePtr((std.NodePtr*)((byte*)dlg + 2536));
         delete(dlg);
     }
 
     // The tables form and its tables.
-    internal static unsafe CTablesForm* ctp(CTablesForm* b)
+    internal static unsafe CTablesForm* ConstructTablesForm(CTablesForm* b)
     {
         *(int*)b = (int)AfxClass.Of<CTablesForm>("CTablesForm", &TablesFormDoDataExchange, &GetTablesFormMessageMap);
         for (int i = 0; i < 3; i++)
         {
             var table = (Controls.CTableCtrl*)((byte*)b + 192 + i * 312);
-            CreateManagedControl((Microsoft.VisualC.MFC.fy*)table, new DataLib.GridListCtrl(), (CWnd*)b, 1001 + i);
-            var proxy = (gg*)((byte*)table + 308);
-            buc(proxy);
-            bue(proxy, new Controls.CTableCtrl.delegate_proxy_type(table));
+            CreateManagedControl((Microsoft.VisualC.MFC.CWinFormsControl*)table, new DataLib.GridListCtrl(), (CWnd*)b, 1001 + i);
+            var proxy = (DelegateProxyRoot*)((byte*)table + 308);
+            AllocateProxyHandle(proxy);
+            SetProxyHandle(proxy, new Controls.CTableCtrl.delegate_proxy_type(table));
         }
         return b;
     }
 
     /// <summary>The table's GridListCtrl sizes its columns to their contents.</summary>
-    internal static unsafe void btl(Controls.CTableCtrl* b)
+    internal static unsafe void UpdateTable(Controls.CTableCtrl* b)
     {
-        bup((Microsoft.VisualC.MFC.fy*)b)?.AutoResizeColumns(System.Windows.Forms.DataGridViewAutoSizeColumnsMode.AllCells);
+        GetGridListCtrl((Microsoft.VisualC.MFC.CWinFormsControl*)b)?.AutoResizeColumns(System.Windows.Forms.DataGridViewAutoSizeColumnsMode.AllCells);
     }
 
-    internal static unsafe void btm(Controls.CTableCtrl* b)
+    internal static unsafe void DestroyTable(Controls.CTableCtrl* b)
     {
-        bud((gg*)((byte*)b + 308));
-        DestroyManagedControl((Microsoft.VisualC.MFC.fy*)b);
+        FreeProxyHandle((DelegateProxyRoot*)((byte*)b + 308));
+        DestroyManagedControl((Microsoft.VisualC.MFC.CWinFormsControl*)b);
     }
 
-    internal static unsafe void* bsu(Controls.CTableCtrl* b, uint __flags)
+    internal static unsafe void* DeleteTable(Controls.CTableCtrl* b, uint __flags)
     {
-        btm(b);
+        DestroyTable(b);
         if ((__flags & 1) != 0)
         {
             delete(b);
@@ -434,19 +434,19 @@ internal partial class Module1
         return b;
     }
 
-    internal static unsafe void cua(int view)
+    internal static unsafe void UpdateTablesView(int view)
     {
         TablesFormUpdateCurrentTable((CTablesForm*)view);
     }
 
     // The graphics form.
-    internal static unsafe CGraphicsForm* cby(CGraphicsForm* b)
+    internal static unsafe CGraphicsForm* ConstructGraphicsForm(CGraphicsForm* b)
     {
-        *(int*)b = (int)AfxClass.Of<CGraphicsForm>("CGraphicsForm", &ccb, &ccc);
+        *(int*)b = (int)AfxClass.Of<CGraphicsForm>("CGraphicsForm", &GraphicsFormDoDataExchange, &GetGraphicsFormMessageMap);
         return b;
     }
 
-    internal static unsafe void bmh(Controls.CGraphicCtrl* b, Controls.CGraphicCtrl.GraphicType type)
+    internal static unsafe void SetGraphicType(Controls.CGraphicCtrl* b, Controls.CGraphicCtrl.GraphicType type)
     {
         *(int*)((byte*)b + 84) = (int)type;
     }
@@ -461,6 +461,6 @@ internal partial class Module1
     internal static unsafe void DestroyResultListings(CViewResultListings* b)
     {
         for (int i = 0; i < 3; i++)
-            cxj((ATL.ah*)((byte*)b + 416 + i * 4));
+            CStringDestroy((ATL.CString*)((byte*)b + 416 + i * 4));
     }
 }

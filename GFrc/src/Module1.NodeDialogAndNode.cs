@@ -8,7 +8,7 @@ internal partial class Module1
 	/// Binds dialog controls and value fields to resource IDs; each control ID is bound once as a
 	/// control and, where it carries a value, once more as text, combo index or check.
 	/// </summary>
-	internal static unsafe void cik(CNodeParametersDialog* b, CDataExchange* pDX)
+	internal static unsafe void NodeDialogDoDataExchange(CNodeParametersDialog* b, CDataExchange* pDX)
 	{
 		DDX_Control(pDX, 1010, (CWnd*)((nint)b + 148L));
 		DDX_Control(pDX, 1011, (CWnd*)((nint)b + 264L));
@@ -30,7 +30,7 @@ internal partial class Module1
 		DDX_Control(pDX, 1020, (CWnd*)((nint)b + 2456L));
 		DDX_Control(pDX, 1021, (CWnd*)((nint)b + 2572L));
 		DDX_Control(pDX, 1024, (CWnd*)((nint)b + 2688L));
-		ATL.ah* nameField = (ATL.ah*)((nint)b + 3268L);
+		ATL.CString* nameField = (ATL.CString*)((nint)b + 3268L);
 		DDX_Text(pDX, 1010, nameField);
 		// The node name is limited to 8 characters, the same limit the node validator enforces.
 		DDV_MaxChars(pDX, nameField, 8);
@@ -65,43 +65,43 @@ internal partial class Module1
 		DDX_Control(pDX, 1045, (CWnd*)((nint)b + 3752L));
 	}
 
-	internal static unsafe AFX_MSGMAP* cil(CNodeParametersDialog* b)
+	internal static unsafe AFX_MSGMAP* GetNodeDialogMessageMap(CNodeParametersDialog* b)
 	{
-		return cim();
+		return GetNodeDialogThisMessageMap();
 	}
 
-	internal static unsafe void ciq(CNodeParametersDialog* b)
+	internal static unsafe void NodeDialogOnPhaseChanged(CNodeParametersDialog* b)
 	{
-		cxd((CWnd*)b, 1);
+		UpdateData((CWnd*)b, 1);
 		// Combo index 0 at this field enables the dependent edit and its companion control; any
 		// other index disables both.
 		int enableFirst = ((*(int*)((nint)b + 3300) == 0) ? 1 : 0);
-		dgm((CWnd*)((nint)b + 1128), enableFirst);
+		EnableWindow((CWnd*)((nint)b + 1128), enableFirst);
 		int enableSecond = ((*(int*)((nint)b + 3300) == 0) ? 1 : 0);
-		dgm((CWnd*)((nint)b + 2804), enableSecond);
+		EnableWindow((CWnd*)((nint)b + 2804), enableSecond);
 	}
 
-	internal static unsafe void cir(CNodeParametersDialog* b)
+	internal static unsafe void NodeDialogOnRuptureTypeChanged(CNodeParametersDialog* b)
 	{
-		cxd((CWnd*)b, 1);
+		UpdateData((CWnd*)b, 1);
 		// Only rupture-type index 1 enables the type-specific fields; the limiter-dependent ones
 		// also need limiter index 0.
 		int isSecondRuptureType = ((*(int*)((nint)b + 3328) == 1) ? 1 : 0);
 		int isFirstLimiter = ((*(int*)((nint)b + 3344) == 0) ? 1 : 0);
 		int enableLimiterFields = ((isSecondRuptureType != 0) && (isFirstLimiter != 0)) ? 1 : 0;
-		dgm((CWnd*)((nint)b + 2224), isSecondRuptureType);
-		dgm((CWnd*)((nint)b + 1416), enableLimiterFields);
-		dgm((CWnd*)((nint)b + 1560), isSecondRuptureType);
-		dgm((CWnd*)((nint)b + 2340), enableLimiterFields);
-		dgm((CWnd*)((nint)b + 2920), isSecondRuptureType);
-		dgm((CWnd*)((nint)b + 2688), enableLimiterFields);
-		dgm((CWnd*)((nint)b + 3036), isSecondRuptureType);
-		dgm((CWnd*)((nint)b + 3152), enableLimiterFields);
+		EnableWindow((CWnd*)((nint)b + 2224), isSecondRuptureType);
+		EnableWindow((CWnd*)((nint)b + 1416), enableLimiterFields);
+		EnableWindow((CWnd*)((nint)b + 1560), isSecondRuptureType);
+		EnableWindow((CWnd*)((nint)b + 2340), enableLimiterFields);
+		EnableWindow((CWnd*)((nint)b + 2920), isSecondRuptureType);
+		EnableWindow((CWnd*)((nint)b + 2688), enableLimiterFields);
+		EnableWindow((CWnd*)((nint)b + 3036), isSecondRuptureType);
+		EnableWindow((CWnd*)((nint)b + 3152), enableLimiterFields);
 		// Recomputes the break area before the inputs are pulled back, so a type change is
 		// reflected in the area field.
-		cjc(b);
+		NodeDialogComputeBreakArea(b);
 		int enableAutoArea = ((*(int*)((nint)b + 3328) != 0) ? 1 : 0);
-		dgm((CWnd*)((nint)b + 3636), enableAutoArea);
+		EnableWindow((CWnd*)((nint)b + 3636), enableAutoArea);
 		// For any rupture type other than index 1, the type-specific values are reset (limiter
 		// index 1, empty combo selection) and pushed back to the controls.
 		if (*(int*)((nint)b + 3328) != 1)
@@ -110,38 +110,38 @@ internal partial class Module1
 			*(int*)((nint)b + 3344) = 1;
 			*(double*)((nint)b + 3352) = 0.0;
 			*(int*)((nint)b + 3368) = -1;
-			cxd((CWnd*)b, 0);
+			UpdateData((CWnd*)b, 0);
 		}
 	}
 
-	internal static unsafe void ciw(CNodeParametersDialog* b)
+	internal static unsafe void NodeDialogOnOK(CNodeParametersDialog* b)
 	{
 		// The dialog closes only when the check passes; otherwise it stays open for correction.
-		if (civ(b))
+		if (NodeDialogCheck(b))
 		{
-			dec((CDialog*)b);
+			DialogOnOK((CDialog*)b);
 		}
 	}
 
-	internal static unsafe void ciz(CNodeParametersDialog* b)
+	internal static unsafe void NodeDialogOnAutoAreaClicked(CNodeParametersDialog* b)
 	{
-		cjc(b);
+		NodeDialogComputeBreakArea(b);
 		// While automatic area is checked, the manual area field and its label are disabled
 		// because the value is computed.
 		int enableAreaField = ((*(int*)((nint)b + 3624) == 0) ? 1 : 0);
-		dgm((CWnd*)((nint)b + 1272), enableAreaField);
+		EnableWindow((CWnd*)((nint)b + 1272), enableAreaField);
 		int enableAreaLabel = ((*(int*)((nint)b + 3624) == 0) ? 1 : 0);
-		dgm((CWnd*)((nint)b + 2572), enableAreaLabel);
+		EnableWindow((CWnd*)((nint)b + 2572), enableAreaLabel);
 	}
 
-	internal static unsafe void cja(CNodeParametersDialog* b)
+	internal static unsafe void NodeDialogOnDiameterChanged(CNodeParametersDialog* b)
 	{
-		cjc(b);
+		NodeDialogComputeBreakArea(b);
 	}
 
-	internal static unsafe void cjb(CNodeParametersDialog* b)
+	internal static unsafe void NodeDialogOnThicknessChanged(CNodeParametersDialog* b)
 	{
-		cjc(b);
+		NodeDialogComputeBreakArea(b);
 	}
 
 	/// <summary>
@@ -149,9 +149,9 @@ internal partial class Module1
 	/// checked. Gives up without writing if either dimension is not positive or no rupture type is
 	/// selected.
 	/// </summary>
-	internal static unsafe void cjc(CNodeParametersDialog* b)
+	internal static unsafe void NodeDialogComputeBreakArea(CNodeParametersDialog* b)
 	{
-		cxd((CWnd*)b, 1);
+		UpdateData((CWnd*)b, 1);
 		if (*(int*)((nint)b + 3624) == 0)
 		{
 			return;
@@ -182,32 +182,32 @@ internal partial class Module1
 		}
 		else
 		{
-			*(double*)((nint)b + 3336) = (double)((ulong)(cjk(innerDiameter, 2) * 0.7853981633974483 * 1000.0)) / 1000.0;
+			*(double*)((nint)b + 3336) = (double)((ulong)(IntegerPower(innerDiameter, 2) * 0.7853981633974483 * 1000.0)) / 1000.0;
 		}
-		cxd((CWnd*)b, 0);
+		UpdateData((CWnd*)b, 0);
 	}
 
-	internal static unsafe void cjd(CNodeParametersDialog* b, INodeParametersFormListener* listener)
+	internal static unsafe void NodeDialogSetListener(CNodeParametersDialog* b, INodeParametersFormListener* listener)
 	{
 		*(int*)((nint)b + 5648) = (int)(nint)listener;
 	}
 
-	internal static unsafe void cjf(CNodeParametersDialog* b)
+	internal static unsafe void NodeDialogOnHelp(CNodeParametersDialog* b)
 	{
 		DDEHtmlHelp((CWnd*)b, 319U);
 	}
 
-	internal static unsafe int cjg(CNodeParametersDialog* b, tagHELPINFO* pHelpInfo)
+	internal static unsafe int NodeDialogOnHelpInfo(CNodeParametersDialog* b, tagHELPINFO* pHelpInfo)
 	{
 		DDEHtmlHelp((CWnd*)b, 319U);
-		return dfz((CWnd*)b, pHelpInfo);
+		return WndOnHelpInfo((CWnd*)b, pHelpInfo);
 	}
 
 	/// <summary>
 	/// Move-constructs: clears the target, then takes the source's contents and leaves the source
 	/// empty. Self-move leaves the object cleared.
 	/// </summary>
-	internal static unsafe std.ef* cji(std.ef* b, std.ef* _Right)
+	internal static unsafe std.PtrBase* MovePtr(std.PtrBase* b, std.PtrBase* _Right)
 	{
 		*(int*)b = 0;
 		*(int*)((nint)b + 4) = 0;
@@ -230,7 +230,7 @@ internal partial class Module1
 	/// Integer power by repeated squaring; a negative exponent returns the reciprocal. With _Y of 0
 	/// the loop runs once and returns 1.
 	/// </summary>
-	internal static double cjk(double _X, int _Y)
+	internal static double IntegerPower(double _X, int _Y)
 	{
 		uint exponent;
 		if (_Y >= 0)
@@ -267,15 +267,15 @@ internal partial class Module1
 		return result;
 	}
 
-	internal static unsafe std.ji* cjm(std.ji* b, std.jh* _Parg, std.je* _Al)
+	internal static unsafe std.ji* ConstructList(std.ji* b, std.jh* _Parg, std.je* _Al)
 	{
 		*(int*)b = 0;
 		*(int*)((nint)b + 4) = 0;
-		*(int*)b = cjl((std.jc*)b);
+		*(int*)b = NewListHead((std.ListVal*)b);
 		return b;
 	}
 
-	internal static unsafe std.jd* cjn(uint _Count, std.jd* __unnamed001)
+	internal static unsafe std.ListNode* AllocateListNodes(uint _Count, std.ListNode* __unnamed001)
 	{
 		void* buffer = null;
 		if (_Count != 0U)
@@ -284,20 +284,20 @@ internal partial class Module1
 			// instead of allocating.
 			if (153391689U < _Count)
 			{
-				cyu();
+				ThrowLengthError();
 				return null;
 			}
 			buffer = @new(_Count * 28U);
 			if (buffer == null)
 			{
-				cyu();
+				ThrowLengthError();
 				return null;
 			}
 		}
-		return (std.jd*)buffer;
+		return (std.ListNode*)buffer;
 	}
 
-	internal static unsafe void ckd(std.jl* b, std.jd** _Ptr)
+	internal static unsafe void ckd(std.jl* b, std.ListNode** _Ptr)
 	{
 	}
 
@@ -306,7 +306,7 @@ internal partial class Module1
 		delete(*(int*)b);
 	}
 
-	internal static unsafe std.jo* ckt(std.jo* b, std.jd* _Pnode, std.jb* _Plist)
+	internal static unsafe std.jo* ckt(std.jo* b, std.ListNode* _Pnode, std.jb* _Plist)
 	{
 		*(int*)b = (int)(nint)_Pnode;
 		return b;
@@ -316,7 +316,7 @@ internal partial class Module1
 	{
 	}
 
-	internal static unsafe int clb(CNodes* b)
+	internal static unsafe int GetNodeCount(CNodes* b)
 	{
 		// Element count of an 8-byte-element range: (end - begin) / 8.
 		return *(int*)((nint)b + 16) - *(int*)((nint)b + 12) >> 3;
@@ -333,14 +333,14 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool clt(CNodes* b)
+	internal static unsafe bool NodesHasStrings(CNodes* b)
 	{
 		// True when at least one of the three strings is non-empty.
-		bool allEmpty = cxu((ATL.ct*)((nint)b + 4)) && cxu((ATL.ct*)b) && cxu((ATL.ct*)((nint)b + 8));
+		bool allEmpty = CStringIsEmpty((ATL.CSimpleString*)((nint)b + 4)) && CStringIsEmpty((ATL.CSimpleString*)b) && CStringIsEmpty((ATL.CSimpleString*)((nint)b + 8));
 		return !allEmpty;
 	}
 
-	internal static unsafe GraphicDescription* clz(GraphicDescription* b)
+	internal static unsafe GraphicDescription* ConstructGraphicDescription(GraphicDescription* b)
 	{
 		*(int*)b = 0;
 		*(int*)((nint)b + 4) = 0;
@@ -348,9 +348,9 @@ internal partial class Module1
 		return b;
 	}
 
-	internal static unsafe void cma(GraphicDescription* b)
+	internal static unsafe void DestroyGraphicDescription(GraphicDescription* b)
 	{
-		cof((std.dx*)b);
+		TidyGraphicVector((std.GraphicVector*)b);
 	}
 
 	/// <summary>
@@ -358,10 +358,10 @@ internal partial class Module1
 	/// violation.
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool cmc(CNode* b)
+	internal static unsafe bool ValidateNode(CNode* b)
 	{
-		ATL.ct* name = (ATL.ct*)((nint)b + 4);
-		if (cxu(name) || cxv(name) > 8)
+		ATL.CSimpleString* name = (ATL.CSimpleString*)((nint)b + 4);
+		if (CStringIsEmpty(name) || CStringGetLength(name) > 8)
 		{
 			return false;
 		}
@@ -426,7 +426,7 @@ internal partial class Module1
 		if (ruptureType != 2)
 		{
 			double innerDiameter = diameter - thickness * 2.0;
-			double maxArea = cjk(innerDiameter, 2) * 0.7853981633974483;
+			double maxArea = IntegerPower(innerDiameter, 2) * 0.7853981633974483;
 			if (*breakArea > maxArea)
 			{
 				return false;
@@ -439,7 +439,7 @@ internal partial class Module1
 		else
 		{
 			// Type 2 allows up to pi/2 * D^2, twice the outer circle.
-			double maxArea = cjk(diameter, 2) * 1.5707963267948966;
+			double maxArea = IntegerPower(diameter, 2) * 1.5707963267948966;
 			if (*breakArea > maxArea)
 			{
 				return false;
@@ -460,25 +460,25 @@ internal partial class Module1
 			if (flowLimiter == 1)
 			{
 				double innerDiameter = *(double*)((nint)b + 8) - *(double*)((nint)b + 16) * 2.0;
-				double innerSquared = cjk(innerDiameter, 2);
+				double innerSquared = IntegerPower(innerDiameter, 2);
 				double outerLimit = *(double*)((nint)b + 8) * 1.25;
-				double outerLimitSquared = cjk(outerLimit, 2);
+				double outerLimitSquared = IntegerPower(outerLimit, 2);
 				double outerDiameter = *(double*)((nint)b + 8);
 				double limitArea;
 				// The limiter area must be below the smaller of the bore circle and the ring
 				// between D and 1.25*D. For D = 100, t = 10 the bore gives 5026.5 and the ring
 				// 4417.9, so 4417.9 is the limit.
-				if (innerSquared * 0.7853981633974483 < (outerLimitSquared - cjk(outerDiameter, 2)) * 0.7853981633974483)
+				if (innerSquared * 0.7853981633974483 < (outerLimitSquared - IntegerPower(outerDiameter, 2)) * 0.7853981633974483)
 				{
 					double bore = *(double*)((nint)b + 8) - *(double*)((nint)b + 16) * 2.0;
-					limitArea = cjk(bore, 2) * 0.7853981633974483;
+					limitArea = IntegerPower(bore, 2) * 0.7853981633974483;
 				}
 				else
 				{
 					double ringOuter = *(double*)((nint)b + 8) * 1.25;
-					double ringOuterSquared = cjk(ringOuter, 2);
+					double ringOuterSquared = IntegerPower(ringOuter, 2);
 					double ringInner = *(double*)((nint)b + 8);
-					limitArea = (ringOuterSquared - cjk(ringInner, 2)) * 0.7853981633974483;
+					limitArea = (ringOuterSquared - IntegerPower(ringInner, 2)) * 0.7853981633974483;
 				}
 				double limiterArea = *(double*)((nint)b + 96);
 				if (limiterArea >= limitArea)
@@ -525,7 +525,7 @@ internal partial class Module1
 	/// <summary>
 	/// Maps stored phase to a combo index: 1 to 0, 2 to 1, anything else to -1.
 	/// </summary>
-	internal static unsafe int cmj(CNode* b)
+	internal static unsafe int GetPhaseIndex(CNode* b)
 	{
 		int phase = *(int*)((nint)b + 36);
 		if (phase == 1)
@@ -543,7 +543,7 @@ internal partial class Module1
 	/// <summary>
 	/// Maps rupture types 1..4 to indices 0..3, anything else to -1.
 	/// </summary>
-	internal static unsafe int cmk(CNode* b)
+	internal static unsafe int GetRuptureTypeIndex(CNode* b)
 	{
 		int ruptureType = *(int*)((nint)b + 72);
 		int result;
@@ -578,7 +578,7 @@ internal partial class Module1
 	/// <summary>
 	/// The limiter mapping swaps values: 0 gives index 1, 1 gives 0, anything else gives -1 (~0).
 	/// </summary>
-	internal static unsafe int cml(CNode* b)
+	internal static unsafe int GetFlowLimiterIndex(CNode* b)
 	{
 		int flowLimiter = *(int*)((nint)b + 88);
 		if (flowLimiter == 0)
@@ -593,7 +593,7 @@ internal partial class Module1
 		return index;
 	}
 
-	internal static unsafe int cmm(CNode* b)
+	internal static unsafe int GetJetBleedIndex(CNode* b)
 	{
 		int jetBleed = *(int*)((nint)b + 112);
 		if (jetBleed == 1)
@@ -612,7 +612,7 @@ internal partial class Module1
 	/// Inverse of the index mappings; an unknown index stores 0, or 2 for the limiter, and those
 	/// values fail validation.
 	/// </summary>
-	internal static unsafe void cmn(CNode* b, int a_phase, int a_ruptureType, int a_flowLimiter, int a_jetBleed)
+	internal static unsafe void SetNodeIndexes(CNode* b, int a_phase, int a_ruptureType, int a_flowLimiter, int a_jetBleed)
 	{
 		switch (a_phase)
 		{
@@ -670,7 +670,7 @@ internal partial class Module1
 		}
 	}
 
-	internal static unsafe void cmo(CNode* b, [MarshalAs(UnmanagedType.U1)] bool a_checkFlag)
+	internal static unsafe void SetNodeChecked(CNode* b, [MarshalAs(UnmanagedType.U1)] bool a_checkFlag)
 	{
 		int nodeState;
 		if (!a_checkFlag)
@@ -685,18 +685,18 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool cmp(CNode* b)
+	internal static unsafe bool IsNodeChecked(CNode* b)
 	{
 		return *(int*)((nint)b + 132) == 1;
 	}
 
-	internal static unsafe GraphicDescription* cms(CNode* b, int graphicNum)
+	internal static unsafe GraphicDescription* GetGraphicDescription(CNode* b, int graphicNum)
 	{
 		// Graphic descriptions are 12-byte entries starting at offset 232.
 		return (GraphicDescription*)((nint)b + graphicNum * 12 + 232);
 	}
 
-	internal static unsafe Helper.CItemLineParam* cmt(CNode* b)
+	internal static unsafe Helper.CItemLineParam* GetLineParam(CNode* b)
 	{
 		return (Helper.CItemLineParam*)((nint)b + 292);
 	}
@@ -717,12 +717,12 @@ internal partial class Module1
 		return result;
 	}
 
-	internal static unsafe Helper.CItemLineParam* cmv(CNode* b)
+	internal static unsafe Helper.CItemLineParam* EditLineParam(CNode* b)
 	{
 		return (Helper.CItemLineParam*)((nint)b + 292);
 	}
 
-	internal static unsafe JetThrustResult* cmx(JetThrustResult* jetThrust)
+	internal static unsafe JetThrustResult* ConstructJetThrust(JetThrustResult* jetThrust)
 	{
 		*(double*)jetThrust = 0.0;
 		*(double*)((nint)jetThrust + 8) = 0.0;
@@ -736,7 +736,7 @@ internal partial class Module1
 	}
 
 	[SpecialName]
-	internal static unsafe JetThrustResult* cmx(JetThrustResult* b, JetThrustResult* p)
+	internal static unsafe JetThrustResult* ConstructJetThrust(JetThrustResult* b, JetThrustResult* p)
 	{
 		*(double*)b = *(double*)p;
 		*(double*)((nint)b + 8) = *(double*)((nint)p + 8);
@@ -749,7 +749,7 @@ internal partial class Module1
 		return b;
 	}
 
-	internal static unsafe void cnb(JetThrustResult* jetThrust)
+	internal static unsafe void ClearJetThrust(JetThrustResult* jetThrust)
 	{
 		*(double*)jetThrust = 0.0;
 		*(double*)((nint)jetThrust + 8) = 0.0;
@@ -762,7 +762,7 @@ internal partial class Module1
 	}
 
 	[SpecialName]
-	internal static unsafe JetImpactResult* cnc(JetImpactResult* b, JetImpactResult* p)
+	internal static unsafe JetImpactResult* CopyJetImpact(JetImpactResult* b, JetImpactResult* p)
 	{
 		*(double*)b = *(double*)p;
 		*(double*)((nint)b + 8) = *(double*)((nint)p + 8);
@@ -771,21 +771,21 @@ internal partial class Module1
 		return b;
 	}
 
-	internal static unsafe void cng(std.jy* b)
+	internal static unsafe void DestroyBleedAreas(std.BleedAreaVector* b)
 	{
-		std.jy* bleedAreas = (std.jy*)((nint)b + 104);
-		cnu(bleedAreas);
-		dho((std.kd*)bleedAreas);
+		std.BleedAreaVector* bleedAreas = (std.BleedAreaVector*)((nint)b + 104);
+		FreeBleedAreas(bleedAreas);
+		FreeVectorStorage((std.kd*)bleedAreas);
 	}
 
-	internal static unsafe PointF* cnk(PointF* b, int a_x, int a_y)
+	internal static unsafe PointF* ConstructPointF(PointF* b, int a_x, int a_y)
 	{
 		*(double*)b = (double)a_x;
 		*(double*)((nint)b + 8) = (double)a_y;
 		return b;
 	}
 
-	internal static unsafe PointF* cnk(PointF* b, double a_x, double a_y)
+	internal static unsafe PointF* ConstructPointF(PointF* b, double a_x, double a_y)
 	{
 		*(double*)b = a_x;
 		*(double*)((nint)b + 8) = a_y;
@@ -793,36 +793,36 @@ internal partial class Module1
 	}
 
 	[SpecialName]
-	internal static unsafe PointF* cnk(PointF* b, PointF* p)
+	internal static unsafe PointF* ConstructPointF(PointF* b, PointF* p)
 	{
 		*(double*)b = *(double*)p;
 		*(double*)((nint)b + 8) = *(double*)((nint)p + 8);
 		return b;
 	}
 
-	internal static unsafe void cnl(PointF* b)
+	internal static unsafe void DestroyPointF(PointF* b)
 	{
 	}
 
-	internal static unsafe PointF* cnm(PointF* b, PointF* p)
+	internal static unsafe PointF* AssignPointF(PointF* b, PointF* p)
 	{
 		*(double*)b = *(double*)p;
 		*(double*)((nint)b + 8) = *(double*)((nint)p + 8);
 		return b;
 	}
 
-	internal static unsafe void cno(std.dx* b)
+	internal static unsafe void ClearGraphicVector(std.GraphicVector* b)
 	{
-		cyv((std._Container_base0*)b);
+		OrphanAll((std._Container_base0*)b);
 		*(int*)((nint)b + 4) = *(int*)b;
 	}
 
-	internal static unsafe uint cnp(std.dt* b)
+	internal static unsafe uint GetNodePtrCount(std.NodePtrVector* b)
 	{
 		return (uint)(*(int*)((nint)b + 4) - *(int*)b >> 3);
 	}
 
-	internal static unsafe void cnq(std.dt* b, std.du* _Val)
+	internal static unsafe void PushBackNodePtr(std.NodePtrVector* b, std.NodePtr* _Val)
 	{
 		uint last = (uint)(*(int*)((nint)b + 4));
 		// When the value lives inside this vector, its index is captured before a possible
@@ -833,10 +833,10 @@ internal partial class Module1
 			nint index = (nint)_Val - *(int*)b >> 3;
 			if ((int)last == *(int*)((nint)b + 8))
 			{
-				coh(b, 1U);
+				GrowNodePtrVector(b, 1U);
 			}
-			std.du* source = (std.du*)(index * 8 + *(int*)b);
-			std.du* target = (std.du*)(*(int*)((nint)b + 4));
+			std.NodePtr* source = (std.NodePtr*)(index * 8 + *(int*)b);
+			std.NodePtr* target = (std.NodePtr*)(*(int*)((nint)b + 4));
 			bool constructed = false;
 			try
 			{
@@ -844,7 +844,7 @@ internal partial class Module1
 				{
 					*(int*)target = 0;
 					*(int*)((nint)target + 4) = 0;
-					bod((std.ef*)target, (std.ef*)source);
+					CopyPtr((std.PtrBase*)target, (std.PtrBase*)source);
 				}
 				constructed = true;
 			}
@@ -862,26 +862,26 @@ internal partial class Module1
 		{
 			if ((int)last == *(int*)((nint)b + 8))
 			{
-				coh(b, 1U);
+				GrowNodePtrVector(b, 1U);
 			}
-			std.du* target = (std.du*)(*(int*)((nint)b + 4));
+			std.NodePtr* target = (std.NodePtr*)(*(int*)((nint)b + 4));
 			if (target != null)
 			{
 				*(int*)target = 0;
 				*(int*)((nint)target + 4) = 0;
-				bod((std.ef*)target, (std.ef*)_Val);
+				CopyPtr((std.PtrBase*)target, (std.PtrBase*)_Val);
 			}
 			*(int*)((nint)b + 4) += 8;
 		}
 	}
 
-	internal static unsafe ushort cnx(std.ka* b, ushort _Meta)
+	internal static unsafe ushort StringBufPutBack(std.wstringbuf* b, ushort _Meta)
 	{
-		if (dhj((std.kc*)b) != null && (nuint)(nint)dhj((std.kc*)b) > (nuint)(nint)dgq((std.kc*)b))
+		if (Gptr((std.wstreambuf*)b) != null && (nuint)(nint)Gptr((std.wstreambuf*)b) > (nuint)(nint)Eback((std.wstreambuf*)b))
 		{
 			if (_Meta != 65535)
 			{
-				char* previous = (char*)((nint)dhj((std.kc*)b) - 2);
+				char* previous = (char*)((nint)Gptr((std.wstreambuf*)b) - 2);
 				// When the put-back character differs from the one before the cursor, it is
 				// refused if flag 2 is set.
 				if (_Meta != *(ushort*)previous && (*(int*)((nint)b + 60) & 2) != 0)
@@ -891,10 +891,10 @@ internal partial class Module1
 			}
 			// Steps the read position back one character; the end-of-file value (65535) only moves
 			// it back and reports 0.
-			dhi((std.kc*)b, -1);
+			Gbump((std.wstreambuf*)b, -1);
 			if (_Meta != 65535)
 			{
-				*(ushort*)dhj((std.kc*)b) = _Meta;
+				*(ushort*)Gptr((std.wstreambuf*)b) = _Meta;
 			}
 			int result;
 			if (_Meta != 65535)
@@ -910,34 +910,34 @@ internal partial class Module1
 		return ushort.MaxValue;
 	}
 
-	internal static unsafe ushort cny(std.ka* b)
+	internal static unsafe ushort StringBufUnderflow(std.wstringbuf* b)
 	{
-		if (dhj((std.kc*)b) == null)
+		if (Gptr((std.wstreambuf*)b) == null)
 		{
 			return ushort.MaxValue;
 		}
-		if ((nuint)(nint)dhj((std.kc*)b) < (nuint)(nint)dgs((std.kc*)b))
+		if ((nuint)(nint)Gptr((std.wstreambuf*)b) < (nuint)(nint)Egptr((std.wstreambuf*)b))
 		{
-			return *(ushort*)dhj((std.kc*)b);
+			return *(ushort*)Gptr((std.wstreambuf*)b);
 		}
 		// When reading past the current end, the end is extended up to the high-water mark of
 		// written data, unless flag 4 forbids it.
-		if ((*(int*)((nint)b + 60) & 4) == 0 && dhl((std.kc*)b) != null)
+		if ((*(int*)((nint)b + 60) & 4) == 0 && Pptr((std.wstreambuf*)b) != null)
 		{
-			if ((nuint)(nint)dhl((std.kc*)b) > (nuint)(nint)dhj((std.kc*)b) || (uint)(*(int*)((nint)b + 56)) > (nuint)(nint)dhj((std.kc*)b))
+			if ((nuint)(nint)Pptr((std.wstreambuf*)b) > (nuint)(nint)Gptr((std.wstreambuf*)b) || (uint)(*(int*)((nint)b + 56)) > (nuint)(nint)Gptr((std.wstreambuf*)b))
 			{
-				if ((uint)(*(int*)((nint)b + 56)) < (nuint)(nint)dhl((std.kc*)b))
+				if ((uint)(*(int*)((nint)b + 56)) < (nuint)(nint)Pptr((std.wstreambuf*)b))
 				{
-					*(int*)((nint)b + 56) = (int)(nint)dhl((std.kc*)b);
+					*(int*)((nint)b + 56) = (int)(nint)Pptr((std.wstreambuf*)b);
 				}
-				dgt((std.kc*)b, dgq((std.kc*)b), dhj((std.kc*)b), *(int*)((nint)b + 56));
-				return *(ushort*)dhj((std.kc*)b);
+				Setg((std.wstreambuf*)b, Eback((std.wstreambuf*)b), Gptr((std.wstreambuf*)b), *(int*)((nint)b + 56));
+				return *(ushort*)Gptr((std.wstreambuf*)b);
 			}
 		}
 		return ushort.MaxValue;
 	}
 
-	internal static unsafe uint cod(std.fx* b, char* _Ptr, uint _Off, uint _Count)
+	internal static unsafe uint FindInWString(std.wstring* b, char* _Ptr, uint _Off, uint _Count)
 	{
 		// An empty pattern matches at _Off while _Off does not pass the length.
 		if (_Count == 0U && _Off <= (uint)(*(int*)((nint)b + 16)))
@@ -1005,11 +1005,11 @@ internal partial class Module1
 		return uint.MaxValue;
 	}
 
-	internal static unsafe void cof(std.dx* b)
+	internal static unsafe void TidyGraphicVector(std.GraphicVector* b)
 	{
 		if (*(int*)b != 0)
 		{
-			cyv((std._Container_base0*)b);
+			OrphanAll((std._Container_base0*)b);
 			delete(*(int*)b);
 			*(int*)b = 0;
 			*(int*)((nint)b + 4) = 0;
@@ -1017,9 +1017,9 @@ internal partial class Module1
 		}
 	}
 
-	internal static unsafe void cog(std.dt* b, std.dt* _Right)
+	internal static unsafe void MoveNodePtrVector(std.NodePtrVector* b, std.NodePtrVector* _Right)
 	{
-		dbl((std._Container_base0*)b, (std._Container_base0*)_Right);
+		SwapAll((std._Container_base0*)b, (std._Container_base0*)_Right);
 		*(int*)b = *(int*)_Right;
 		*(int*)((nint)b + 4) = *(int*)((nint)_Right + 4);
 		*(int*)((nint)b + 8) = *(int*)((nint)_Right + 8);
@@ -1028,28 +1028,28 @@ internal partial class Module1
 		*(int*)((nint)_Right + 8) = 0;
 	}
 
-	internal static unsafe void coj(std.ka* b)
+	internal static unsafe void StringBufTidy(std.wstringbuf* b)
 	{
 		if ((*(int*)((nint)b + 60) & 1) != 0)
 		{
-			if (dhl((std.kc*)b) != null)
+			if (Pptr((std.wstreambuf*)b) != null)
 			{
-				dgu((std.kc*)b);
+				Epptr((std.wstreambuf*)b);
 			}
 			else
 			{
-				dgs((std.kc*)b);
+				Egptr((std.wstreambuf*)b);
 			}
-			dgq((std.kc*)b);
-			delete((void*)dgq((std.kc*)b));
+			Eback((std.wstreambuf*)b);
+			delete((void*)Eback((std.wstreambuf*)b));
 		}
-		dgt((std.kc*)b, null, null, 0);
-		dgv((std.kc*)b, null, null);
+		Setg((std.wstreambuf*)b, null, null, 0);
+		Setp((std.wstreambuf*)b, null, null);
 		*(int*)((nint)b + 56) = 0;
 		*(int*)((nint)b + 60) &= -2;
 	}
 
-	internal static unsafe int con(std.ka* b, int _Mode)
+	internal static unsafe int StringBufGetState(std.wstringbuf* b, int _Mode)
 	{
 		int state = 0;
 		int initial;
@@ -1079,11 +1079,11 @@ internal partial class Module1
 		return state;
 	}
 
-	internal static unsafe void cop(PointF* _First, PointF* _Last, std.kf* _Al)
+	internal static unsafe void DestroyPoints(PointF* _First, PointF* _Last, std.PointAllocator* _Al)
 	{
 	}
 
-	internal static unsafe void coq(std.fx* b, uint _Newcap)
+	internal static unsafe void ReserveWString(std.wstring* b, uint _Newcap)
 	{
 		uint size = (uint)(*(int*)((nint)b + 16));
 		// Only reallocates when the new capacity differs and still holds the current contents,
@@ -1091,7 +1091,7 @@ internal partial class Module1
 		if (size <= _Newcap && *(int*)((nint)b + 20) != (int)_Newcap)
 		{
 			uint savedSize = size;
-			if (bvc(b, _Newcap, true))
+			if (GrowWString(b, _Newcap, true))
 			{
 				*(int*)((nint)b + 16) = (int)savedSize;
 				char* data;

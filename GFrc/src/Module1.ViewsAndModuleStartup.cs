@@ -11,7 +11,7 @@ internal partial class Module1
 	/// <summary>
 	/// target may be null; that counts as constructed, so the finally block does not release it.
 	/// </summary>
-	internal static unsafe void ConstructPoint(std.kf* allocator, PointF* target, double* x, double* y)
+	internal static unsafe void ConstructPoint(std.PointAllocator* allocator, PointF* target, double* x, double* y)
 	{
 		PointF* block = target;
 		bool constructed = false;
@@ -37,17 +37,17 @@ internal partial class Module1
 		}
 	}
 
-	internal static unsafe PointF* UninitializedCopyPoints(PointF* first, PointF* last, PointF* dest, std.kf* allocator)
+	internal static unsafe PointF* UninitializedCopyPoints(PointF* first, PointF* last, PointF* dest, std.PointAllocator* allocator)
 	{
 		std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-		return cox(first, last, dest, allocator, tag);
+		return CopyPoints(first, last, dest, allocator, tag);
 	}
 
 	/// <summary>
 	/// Strings of capacity 8 or more keep their characters on the heap behind the pointer at offset
 	/// 0; shorter ones store them inline in the object itself.
 	/// </summary>
-	internal static unsafe void AssignChars(std.fx* text, uint offset, uint count, [MarshalAs(UnmanagedType.U2)] char ch)
+	internal static unsafe void AssignChars(std.wstring* text, uint offset, uint count, [MarshalAs(UnmanagedType.U2)] char ch)
 	{
 		if (count == 1)
 		{
@@ -95,7 +95,7 @@ internal partial class Module1
 
 	internal static unsafe void DestroySentry(std.kh.sentry* sentry)
 	{
-		cph((std.kh._Sentry_base*)sentry);
+		DestroySentryBase((std.kh._Sentry_base*)sentry);
 	}
 
 	/// <summary>
@@ -117,11 +117,11 @@ internal partial class Module1
 	/// Size and capacity are zeroed before the buffer is set up, so the object reads as empty
 	/// before the characters are assigned.
 	/// </summary>
-	internal static unsafe std.fx* ConstructString(std.fx* text, char* source)
+	internal static unsafe std.wstring* ConstructString(std.wstring* text, char* source)
 	{
 		*(int*)((byte*)text + 16) = 0;
 		*(int*)((byte*)text + 20) = 0;
-		bvb(text, false, 0u);
+		TidyWString(text, false, 0u);
 		uint length = 0u;
 		// An empty source gives length 0 without scanning.
 		if (*source != '\0')
@@ -134,13 +134,13 @@ internal partial class Module1
 			while (*end != '\0');
 			length = (uint)(end - source);
 		}
-		buz(text, source, length);
+		AssignWString(text, source, length);
 		return text;
 	}
 
 	internal static unsafe void DestroyRuntimeError(std.runtime_error* error)
 	{
-		dib((std.exception*)error);
+		DestroyException((std.exception*)error);
 	}
 
 	/// <summary>
@@ -156,7 +156,7 @@ internal partial class Module1
 		{
 			if (memory != null)
 			{
-				list = cpx(memory);
+				list = ConstructNodesList(memory);
 			}
 			else
 			{
@@ -168,7 +168,7 @@ internal partial class Module1
 		{
 			if (!constructed)
 			{
-				___CxxCallUnwindDelDtor(&bkd, memory);
+				___CxxCallUnwindDelDtor(&DeleteBlock, memory);
 			}
 		}
 		return (CObject*)list;
@@ -176,7 +176,7 @@ internal partial class Module1
 
 	internal static unsafe CRuntimeClass* GetNodesListRuntimeClass()
 	{
-		return dea();
+		return GetFormViewClass();
 	}
 
 	internal static unsafe void NodesListDoDataExchange(CNodesList* list, CDataExchange* pDX)
@@ -193,7 +193,7 @@ internal partial class Module1
 
 	internal static unsafe AFX_MSGMAP* GetNodesListMessageMap(CNodesList* list)
 	{
-		return cqc();
+		return GetNodesListThisMessageMap();
 	}
 
 	/// <summary>
@@ -204,11 +204,11 @@ internal partial class Module1
 	{
 		if (nChar == 32u)
 		{
-			cqt(list);
+			NodesListEditSelected(list);
 		}
 		else
 		{
-			cxc((CWnd*)list);
+			WndDefault((CWnd*)list);
 		}
 	}
 
@@ -220,20 +220,20 @@ internal partial class Module1
 	{
 		if (at == IListCtrlExtObserver.ActionsType.DoubleClick)
 		{
-			cqt((CNodesList*)((byte*)observer - 192));
+			NodesListEditSelected((CNodesList*)((byte*)observer - 192));
 		}
 	}
 
 	internal static unsafe void NodesListRefresh(CNodesList* list)
 	{
-		cql(list);
+		FillNodesList(list);
 	}
 
 	/// <summary>
 	/// When value points into the vector, it may move if growth reallocates, so its index is saved
 	/// and the pointer is rebuilt after growth.
 	/// </summary>
-	internal static unsafe void PushBackInt(std.la* vector, int* value)
+	internal static unsafe void PushBackInt(std.IntVector* vector, int* value)
 	{
 		int* last = (int*)*(int*)((byte*)vector + 4);
 		bool inside = value < last && (int*)*(int*)vector <= value;
@@ -242,7 +242,7 @@ internal partial class Module1
 		// 8.
 		if (last == (int*)*(int*)((byte*)vector + 8))
 		{
-			cqy(vector, 1u);
+			GrowIntVector(vector, 1u);
 		}
 		int* source = inside ? (int*)*(int*)vector + index : value;
 		int* slot = (int*)*(int*)((byte*)vector + 4);
@@ -265,7 +265,7 @@ internal partial class Module1
 		*(int*)((byte*)vector + 4) += 4;
 	}
 
-	internal static unsafe void DestroyIntVector(std.la* vector)
+	internal static unsafe void DestroyIntVector(std.IntVector* vector)
 	{
 		TidyIntVector(vector);
 	}
@@ -273,14 +273,14 @@ internal partial class Module1
 	/// <summary>
 	/// Same reallocation guard as PushBackInt, for unsigned values.
 	/// </summary>
-	internal static unsafe void PushBackUInt(std.fz* vector, uint* value)
+	internal static unsafe void PushBackUInt(std.UIntVector* vector, uint* value)
 	{
 		uint* last = (uint*)*(int*)((byte*)vector + 4);
 		bool inside = value < last && (uint*)*(int*)vector <= value;
 		long index = inside ? value - (uint*)*(int*)vector : 0;
 		if (last == (uint*)*(int*)((byte*)vector + 8))
 		{
-			buh(vector, 1u);
+			GrowUIntVector(vector, 1u);
 		}
 		uint* slot;
 		if (inside)
@@ -319,11 +319,11 @@ internal partial class Module1
 	/// Frees the buffer and zeroes first, last and end so a second call, or destruction afterwards,
 	/// does nothing.
 	/// </summary>
-	internal static unsafe void TidyIntVector(std.la* vector)
+	internal static unsafe void TidyIntVector(std.IntVector* vector)
 	{
 		if (*(int*)vector != 0)
 		{
-			cyv((std._Container_base0*)vector);
+			OrphanAll((std._Container_base0*)vector);
 			@delete((void*)*(int*)vector);
 			*(int*)vector = 0;
 			*(int*)((byte*)vector + 4) = 0;
@@ -336,7 +336,7 @@ internal partial class Module1
 	/// bounds of the run equal to the pivot, so the caller recurses only on the two sides outside
 	/// it.
 	/// </summary>
-	internal static unsafe std.ld* PartitionInts(std.ld* result, int* first, int* last, d.__l12.kx pred)
+	internal static unsafe std.IntPtrPair* PartitionInts(std.IntPtrPair* result, int* first, int* last, d.__l12.kx pred)
 	{
 		int* mid = first + (last - first) / 2;
 		MedianOfInts(first, mid, last - 1, pred);
@@ -615,7 +615,7 @@ internal partial class Module1
 
 	internal static unsafe void RegisterExitCleanup()
 	{
-		_atexit_m(&ctg);
+		_atexit_m(&DestroyRegistratorAtExit);
 	}
 
 	internal static unsafe void DDX_TextD(CDataExchange* pDX, int nIDC, double* value)
@@ -632,7 +632,7 @@ internal partial class Module1
 		{
 			if (memory != null)
 			{
-				form = ctp(memory);
+				form = ConstructTablesForm(memory);
 			}
 			else
 			{
@@ -644,7 +644,7 @@ internal partial class Module1
 		{
 			if (!constructed)
 			{
-				___CxxCallUnwindDelDtor(&bkd, memory);
+				___CxxCallUnwindDelDtor(&DeleteBlock, memory);
 			}
 		}
 		return (CObject*)form;
@@ -652,12 +652,12 @@ internal partial class Module1
 
 	internal static unsafe CRuntimeClass* GetTablesFormRuntimeClass()
 	{
-		return dea();
+		return GetFormViewClass();
 	}
 
 	internal static unsafe void DestroyTableCtrl(Controls.CTableCtrl* table)
 	{
-		bsu(table, 0);
+		DeleteTable(table, 0);
 	}
 
 	internal static unsafe void TablesFormDoDataExchange(CTablesForm* form, CDataExchange* pDX)
@@ -667,7 +667,7 @@ internal partial class Module1
 
 	internal static unsafe AFX_MSGMAP* GetTablesFormMessageMap(CTablesForm* form)
 	{
-		return ctv();
+		return GetTablesFormThisMessageMap();
 	}
 
 	/// <summary>
@@ -678,7 +678,7 @@ internal partial class Module1
 		Controls.CTableCtrl* table = (Controls.CTableCtrl*)((byte*)form + 192);
 		for (uint remaining = 3u; remaining > 0u; remaining--)
 		{
-			btm(table);
+			DestroyTable(table);
 			table = (Controls.CTableCtrl*)((byte*)table + 312);
 		}
 	}
@@ -690,7 +690,7 @@ internal partial class Module1
 		// get through.
 		if ((uint)selected <= 2u)
 		{
-			btl((Controls.CTableCtrl*)((byte*)form + selected * 312 + 192));
+			UpdateTable((Controls.CTableCtrl*)((byte*)form + selected * 312 + 192));
 		}
 	}
 
@@ -701,39 +701,39 @@ internal partial class Module1
 		{
 			CWnd* current = (CWnd*)((byte*)form + selected * 312 + 192);
 			// The chosen table is shown before the others are hidden, then it gets the focus.
-			dch(current, 5);
+			ShowWindow(current, 5);
 			CWnd* table = (CWnd*)((byte*)form + 192);
 			for (int index = 0; index < 3; index++)
 			{
 				if (index != selected)
 				{
-					dch(table, 0);
+					ShowWindow(table, 0);
 				}
 				table = (CWnd*)((byte*)table + 312);
 			}
-			daz(current);
+			SetFocus(current);
 		}
 		*pResult = 0;
 	}
 
 	internal static unsafe void TablesFormOnSizing(CTablesForm* form, uint fwSide, tagRECT* pRect)
 	{
-		cxc((CWnd*)form);
+		WndDefault((CWnd*)form);
 	}
 
 	internal static unsafe int TablesFormOnEraseBackground(CTablesForm* form, CDC* pDC)
 	{
-		return cxc((CWnd*)form);
+		return WndDefault((CWnd*)form);
 	}
 
 	internal static unsafe void OnGetMinMaxInfoDefault(CWnd* window, tagMINMAXINFO* lpMMI)
 	{
-		cxc(window);
+		WndDefault(window);
 	}
 
 	internal static unsafe CRuntimeClass* GetResultListingsRuntimeClass()
 	{
-		return dcd();
+		return GetViewClass();
 	}
 
 	internal static unsafe void ResultListingsDoDataExchange(CViewResultListings* view, CDataExchange* pDX)
@@ -744,7 +744,7 @@ internal partial class Module1
 
 	internal static unsafe AFX_MSGMAP* GetResultListingsMessageMap(CViewResultListings* view)
 	{
-		return cum();
+		return GetResultListingsThisMessageMap();
 	}
 
 	internal static unsafe void ResultListingsOnTabChanged(CViewResultListings* view, tagNMHDR* pNMHDR, int* pResult)
@@ -753,11 +753,11 @@ internal partial class Module1
 		*pResult = 0;
 	}
 
-	internal static unsafe void ResultListingsSetTexts(CViewResultListings* view, ATL.ah* res, ATL.ah* lis, ATL.ah* plo)
+	internal static unsafe void ResultListingsSetTexts(CViewResultListings* view, ATL.CString* res, ATL.CString* lis, ATL.CString* plo)
 	{
-		cxe((ATL.ah*)((byte*)view + 416), res);
-		cxe((ATL.ah*)((byte*)view + 420), lis);
-		cxe((ATL.ah*)((byte*)view + 424), plo);
+		CStringAssign((ATL.CString*)((byte*)view + 416), res);
+		CStringAssign((ATL.CString*)((byte*)view + 420), lis);
+		CStringAssign((ATL.CString*)((byte*)view + 424), plo);
 	}
 
 	/// <summary>
@@ -770,22 +770,22 @@ internal partial class Module1
 		HWND__* edit = (HWND__*)*(int*)((byte*)view + 332);
 		SendMessageW(edit, 177u, 0u, -1);
 		SendMessageW(edit, 183u, 0u, 0);
-		ATL.ct* text = null;
+		ATL.CSimpleString* text = null;
 		switch (selected)
 		{
 			case 0:
-				text = (ATL.ct*)((byte*)view + 416);
+				text = (ATL.CSimpleString*)((byte*)view + 416);
 				break;
 			case 1:
-				text = (ATL.ct*)((byte*)view + 420);
+				text = (ATL.CSimpleString*)((byte*)view + 420);
 				break;
 			case 2:
-				text = (ATL.ct*)((byte*)view + 424);
+				text = (ATL.CSimpleString*)((byte*)view + 424);
 				break;
 		}
 		if (text != null)
 		{
-			SendMessageW(edit, 194u, 0u, (int)cxt(text));
+			SendMessageW(edit, 194u, 0u, (int)CStringGetString(text));
 		}
 	}
 
@@ -839,62 +839,62 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsStartupPending()
 	{
-		return cuz() && !bim || cva() && !bio && __native_startup_state == __enative_startup_state.__uninitialized;
+		return IsDefaultDomain() && !HasPerProcess || HasNativeCode() && !HasNative && __native_startup_state == __enative_startup_state.__uninitialized;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsModuleInitialized()
 	{
-		return bin;
+		return ModuleInitialized;
 	}
 
 	internal static void ResetDomainInitialized()
 	{
-		bie = 0;
+		DomainInitialized = 0;
 	}
 
 	internal static void ResetDomainUninitialized()
 	{
-		bhu = 0;
+		DomainUninitialized = 0;
 	}
 
 	internal static void ResetStartupFlag()
 	{
-		bhz = false;
+		StartupFlag = false;
 	}
 
 	internal static void ResetNativeProgress()
 	{
-		bih = c.Progress.State.NotStarted;
+		NativeProgress = c.Progress.State.NotStarted;
 	}
 
 	internal static void ResetProcessProgress()
 	{
-		bic = c.Progress.State.NotStarted;
+		ProcessProgress = c.Progress.State.NotStarted;
 	}
 
 	internal static void ResetAppDomainProgress()
 	{
-		bik = c.Progress.State.NotStarted;
+		AppDomainProgress = c.Progress.State.NotStarted;
 	}
 
 	internal static void ResetVtableProgress()
 	{
-		bhx = c.Progress.State.NotStarted;
+		VtableProgress = c.Progress.State.NotStarted;
 	}
 
 	[SecurityCritical]
 	internal static unsafe void InitializeDefaultDomain(c.LanguageSupport* support)
 	{
-		SetLoadMessage((mq*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-		cvd();
+		SetLoadMessage((LoadMessageRoot*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+		InvokeDefaultDomainCallback();
 	}
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
 	internal static unsafe void RegisterUnloadEvents(c.LanguageSupport* support)
 	{
-		SetLoadMessage((mq*)support, "The C++ module failed to load during registration for the unload events.\n");
+		SetLoadMessage((LoadMessageRoot*)support, "The C++ module failed to load during registration for the unload events.\n");
 		AddUnloadHandler(new EventHandler(OnDomainUnload));
 	}
 
@@ -908,14 +908,14 @@ internal partial class Module1
 	internal static unsafe int DomainExitCallback(void* cookie)
 	{
 		_exit_callback();
-		bim = false;
-		if (bis)
+		HasPerProcess = false;
+		if (NativeRuntimeStarted)
 		{
 			_cexit();
 			__native_startup_state = __enative_startup_state.__uninitialized;
-			bis = false;
+			NativeRuntimeStarted = false;
 		}
-		bio = false;
+		HasNative = false;
 		return 0;
 	}
 
@@ -924,17 +924,17 @@ internal partial class Module1
 	[SecurityCritical]
 	internal static void OnDomainUnload(object source, EventArgs arguments)
 	{
-		// The exchange on bhu makes the cleanup run at most once per domain even when unload is
-		// raised more than once.
-		if (bie != 0 && Interlocked.Exchange(ref bhu, 1) == 0)
+		// The exchange on DomainUninitialized makes the cleanup run at most once per domain even
+		// when unload is raised more than once.
+		if (DomainInitialized != 0 && Interlocked.Exchange(ref DomainUninitialized, 1) == 0)
 		{
 			// Only the last domain to leave, with the count reaching zero, does the process-wide
 			// cleanup.
-			bool lastDomain = Interlocked.Decrement(ref bip) == 0;
+			bool lastDomain = Interlocked.Decrement(ref DomainCount) == 0;
 			InvokeAppExitCallback();
 			if (lastDomain)
 			{
-				cvu();
+				InvokeDomainExitCallback();
 			}
 		}
 	}
@@ -946,11 +946,11 @@ internal partial class Module1
 	{
 		try
 		{
-			bool lastDomain = Interlocked.Decrement(ref bip) == 0;
+			bool lastDomain = Interlocked.Decrement(ref DomainCount) == 0;
 			InvokeAppExitCallback();
 			if (lastDomain)
 			{
-				cvu();
+				InvokeDomainExitCallback();
 			}
 		}
 		catch (Exception nestedException)
@@ -966,14 +966,14 @@ internal partial class Module1
 	[SecurityCritical]
 	internal static unsafe c.LanguageSupport* ConstructLanguageSupport(c.LanguageSupport* support)
 	{
-		AllocateMessageHandle((mq*)support);
+		AllocateMessageHandle((LoadMessageRoot*)support);
 		return support;
 	}
 
 	[SecurityCritical]
 	internal static unsafe void DestroyLanguageSupport(c.LanguageSupport* support)
 	{
-		FreeMessageHandle((mq*)support);
+		FreeMessageHandle((LoadMessageRoot*)support);
 	}
 
 	[DebuggerStepThrough]
@@ -987,17 +987,17 @@ internal partial class Module1
 		RuntimeHelpers.PrepareConstrainedRegions();
 		try
 		{
-			SetLoadMessage((mq*)support, "The C++ module failed to load.\n");
+			SetLoadMessage((LoadMessageRoot*)support, "The C++ module failed to load.\n");
 			RuntimeHelpers.PrepareConstrainedRegions();
 			try
 			{
 			}
 			finally
 			{
-				Interlocked.Increment(ref bip);
+				Interlocked.Increment(ref DomainCount);
 				counted = true;
 			}
-			cvr(support);
+			InitializeModule(support);
 		}
 		catch (Exception exception)
 		{
@@ -1006,7 +1006,7 @@ internal partial class Module1
 				CleanupAfterFailedLoad(support, exception);
 			}
 			// The message reflects the last stage that SetLoadMessage reached before the failure.
-			ThrowModuleLoadException(GetLoadMessage((mq*)support), exception);
+			ThrowModuleLoadException(GetLoadMessage((LoadMessageRoot*)support), exception);
 		}
 		catch
 		{
@@ -1014,13 +1014,13 @@ internal partial class Module1
 			{
 				CleanupAfterFailedLoad(support, null);
 			}
-			ThrowModuleLoadException(GetLoadMessage((mq*)support), null);
+			ThrowModuleLoadException(GetLoadMessage((LoadMessageRoot*)support), null);
 		}
 	}
 
 	[DebuggerStepThrough]
 	[SecuritySafeCritical]
-	internal static unsafe mq* AllocateMessageHandle(mq* holder)
+	internal static unsafe LoadMessageRoot* AllocateMessageHandle(LoadMessageRoot* holder)
 	{
 		*(int*)holder = (int)(IntPtr)GCHandle.Alloc(null);
 		return holder;
@@ -1028,7 +1028,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal static unsafe void FreeMessageHandle(mq* holder)
+	internal static unsafe void FreeMessageHandle(LoadMessageRoot* holder)
 	{
 		GCHandle handle = (GCHandle)new IntPtr(*(int*)holder);
 		handle.Free();
@@ -1037,7 +1037,7 @@ internal partial class Module1
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal static unsafe mq* SetLoadMessage(mq* holder, string t)
+	internal static unsafe LoadMessageRoot* SetLoadMessage(LoadMessageRoot* holder, string t)
 	{
 		GCHandle handle = (GCHandle)new IntPtr(*(int*)holder);
 		handle.Target = t;
@@ -1045,7 +1045,7 @@ internal partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal static unsafe string GetLoadMessage(mq* holder)
+	internal static unsafe string GetLoadMessage(LoadMessageRoot* holder)
 	{
 		GCHandle handle = (GCHandle)new IntPtr(*(int*)holder);
 		return (string)handle.Target;
@@ -1055,9 +1055,9 @@ internal partial class Module1
 	[SecurityCritical]
 	internal static unsafe ValueType GetLockHandle()
 	{
-		if (biz != null)
+		if (LockHandle != null)
 		{
-			return GCHandle.FromIntPtr(new IntPtr(biz));
+			return GCHandle.FromIntPtr(new IntPtr(LockHandle));
 		}
 		return null;
 	}
@@ -1066,8 +1066,8 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal static unsafe void SetLockObject(object value)
 	{
-		biz = null;
-		cwh(value);
+		LockHandle = null;
+		SetLockHandle(value);
 	}
 
 	[DebuggerStepThrough]
@@ -1088,9 +1088,9 @@ internal partial class Module1
 		if (!HasLockObject())
 		{
 			SetLockObject(new object());
-			bja = 0;
+			LockReferenceCount = 0;
 		}
-		bja = bja + 1;
+		LockReferenceCount = LockReferenceCount + 1;
 	}
 
 	[SecurityCritical]
@@ -1098,10 +1098,10 @@ internal partial class Module1
 	internal static void ReleaseLockReference()
 	{
 		// The lock object is dropped when the last reference is released.
-		bja = bja - 1;
-		if (bja == 0)
+		LockReferenceCount = LockReferenceCount - 1;
+		if (LockReferenceCount == 0)
 		{
-			cwj();
+			FreeLockHandle();
 		}
 	}
 }

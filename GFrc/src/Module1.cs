@@ -9,10 +9,10 @@ internal partial class Module1
     /// vector's own storage, its offset is saved first, because growing the buffer moves the
     /// elements and would leave _Val dangling.
     /// </summary>
-    internal static unsafe void @djx(std.gd* b, ATL.ah* _Val)
+    internal static unsafe void PushBackString(std.StringVector* b, ATL.CString* _Val)
     {
-        ATL.ah* _Tmp;
-        ATL.ah* _Ptr;
+        ATL.CString* _Tmp;
+        ATL.CString* _Ptr;
         var _Mysize = (uint)(*(int*)((byte*)b + 4));
         // True when _Val lies inside the vector's used range, from begin up to but not including
         // the end pointer at offset 4.
@@ -36,19 +36,19 @@ internal partial class Module1
             // by one before the new element is built.
             if ((*(int*)((byte*)b + 8)) == _Mysize)
             {
-                buj(b, 1);
+                GrowStringVector(b, 1);
             }
             // Rebuilds the source pointer from the saved index against the begin pointer, which
             // may have changed during growth.
-            var _Where = (ATL.ah*)(_Whereoff * 4 + (*(int*)b));
-            var _Tmp2 = (ATL.ah*)(*(int*)((byte*)b + 4));
+            var _Where = (ATL.CString*)(_Whereoff * 4 + (*(int*)b));
+            var _Tmp2 = (ATL.CString*)(*(int*)((byte*)b + 4));
             _Ptr = _Tmp2;
             var constructed = false;
             try
             {
                 if (_Tmp2 != null)
                 {
-                    cxi(_Tmp2, _Where);
+                    CStringCopy(_Tmp2, _Where);
                 }
 
                 constructed = true;
@@ -68,16 +68,16 @@ internal partial class Module1
         {
             if ((*(int*)((byte*)b + 8)) == _Mysize)
             {
-                buj(b, 1);
+                GrowStringVector(b, 1);
             }
-            var _Tmp1 = (ATL.ah*)(*(int*)((byte*)b + 4));
+            var _Tmp1 = (ATL.CString*)(*(int*)((byte*)b + 4));
             _Tmp = _Tmp1;
             var constructed = false;
             try
             {
                 if (_Tmp1 != null)
                 {
-                    cxi(_Tmp1, _Val);
+                    CStringCopy(_Tmp1, _Val);
                 }
 
                 constructed = true;
@@ -96,11 +96,11 @@ internal partial class Module1
 
     /// <summary>
     /// Stores a new GCHandle with no target in the first field, so that a delegate can later be set
-    /// on it through bue.
+    /// on it through SetProxyHandle.
     /// </summary>
     [DebuggerStepThrough]
     [System.Security.SecuritySafeCritical]
-    internal static unsafe gg* buc(gg* b)
+    internal static unsafe DelegateProxyRoot* AllocateProxyHandle(DelegateProxyRoot* b)
     {
         var t = (IntPtr)GCHandle.Alloc(null);
         (*(int*)b) = (int)t;
@@ -113,7 +113,7 @@ internal partial class Module1
     /// </summary>
     [DebuggerStepThrough]
     [System.Security.SecurityCritical]
-    internal static unsafe void bud(gg* b)
+    internal static unsafe void FreeProxyHandle(DelegateProxyRoot* b)
     {
         var handle = GCHandle.FromIntPtr(new IntPtr(*(int*)b));
         handle.Free();
@@ -126,7 +126,7 @@ internal partial class Module1
     /// </summary>
     [System.Security.SecurityCritical]
     [DebuggerStepThrough]
-    internal static unsafe gg* bue(gg* b, Controls.CTableCtrl.delegate_proxy_type t)
+    internal static unsafe DelegateProxyRoot* SetProxyHandle(DelegateProxyRoot* b, Controls.CTableCtrl.delegate_proxy_type t)
     {
         var handle = GCHandle.FromIntPtr(new IntPtr(*(int*)b));
         handle.Target = t;
@@ -134,26 +134,26 @@ internal partial class Module1
     }
 
     [System.Security.SecuritySafeCritical]
-    internal static unsafe Controls.CTableCtrl.delegate_proxy_type buf(gg* b)
+    internal static unsafe Controls.CTableCtrl.delegate_proxy_type GetProxy(DelegateProxyRoot* b)
     {
         var handle = GCHandle.FromIntPtr(new IntPtr(*(int*)b));
         return (Controls.CTableCtrl.delegate_proxy_type)handle.Target;
     }
 
     [System.Security.SecuritySafeCritical]
-    internal static unsafe Controls.CTableCtrl.delegate_proxy_type bug(gg* b)
+    internal static unsafe Controls.CTableCtrl.delegate_proxy_type GetProxyTarget(DelegateProxyRoot* b)
     {
         var handle = GCHandle.FromIntPtr(new IntPtr(*(int*)b));
         return (Controls.CTableCtrl.delegate_proxy_type)handle.Target;
     }
 
-    internal static unsafe void bui(std.fz* b)
+    internal static unsafe void TidyUIntVector(std.UIntVector* b)
     {
         // An empty vector has a null begin pointer and owns no buffer, so nothing is released and
         // the three pointers are left as they are.
         if ((*(int*)b) != 0)
         {
-            cyv((std._Container_base0*)b);
+            OrphanAll((std._Container_base0*)b);
             delete((*(int*)b));
             (*(int*)b) = 0;
             (*(int*)((byte*)b + 4)) = 0;
@@ -166,12 +166,12 @@ internal partial class Module1
     /// Destroys each element from begin to end before freeing the buffer, then clears begin, end
     /// and capacity so the vector reads as empty.
     /// </summary>
-    internal static unsafe void buk(std.gd* b)
+    internal static unsafe void TidyStringVector(std.StringVector* b)
     {
         if ((*(int*)b) != 0)
         {
-            cyv((std._Container_base0*)b);
-            bum(b, (ATL.ah*)(*(int*)b), (ATL.ah*)(*(int*)((byte*)b + 4)));
+            OrphanAll((std._Container_base0*)b);
+            DestroyStrings(b, (ATL.CString*)(*(int*)b), (ATL.CString*)(*(int*)((byte*)b + 4)));
             delete((*(int*)b));
             (*(int*)b) = 0;
             (*(int*)((byte*)b + 4)) = 0;
@@ -183,15 +183,15 @@ internal partial class Module1
     /// <summary>
     /// Destroys the 4-byte elements in [_First, _Last); an empty range does nothing.
     /// </summary>
-    internal static unsafe void bum(std.gd* b, ATL.ah* _First, ATL.ah* _Last)
+    internal static unsafe void DestroyStrings(std.StringVector* b, ATL.CString* _First, ATL.CString* _Last)
     {
         var _Ptr = _First;
         if (_Ptr != _Last)
         {
             for (; ; )
             {
-                cxj(_Ptr);
-                _Ptr = (ATL.ah*)((byte*)_Ptr + 4);
+                CStringDestroy(_Ptr);
+                _Ptr = (ATL.CString*)((byte*)_Ptr + 4);
                 if (_Ptr == _Last)
                 {
                     break;
@@ -201,13 +201,13 @@ internal partial class Module1
 
     }
 
-    internal static unsafe std.gf* buo(std.gf* b, ATL.ah* _Parg, std._Container_base0* _Pvector)
+    internal static unsafe std.gf* ConstructStringIterator(std.gf* b, ATL.CString* _Parg, std._Container_base0* _Pvector)
     {
         (*(int*)b) = (int)_Parg;
         return b;
     }
 
-    internal static unsafe DataLib.GridListCtrl bup(Microsoft.VisualC.MFC.fy* b)
+    internal static unsafe DataLib.GridListCtrl GetGridListCtrl(Microsoft.VisualC.MFC.CWinFormsControl* b)
     {
         // Gets the hosted Windows Forms control from the site pointer at offset 108. It is null
         // when no control site exists, and the cast then yields null as well.
@@ -215,29 +215,29 @@ internal partial class Module1
         System.Windows.Forms.Control _Ctl = null;
         if (_Control_site != null)
         {
-            _Ctl = bsq(_Control_site);
+            _Ctl = GetSiteControl(_Control_site);
         }
 
         return (DataLib.GridListCtrl)_Ctl;
     }
 
-    internal static unsafe HWND__* bus(Microsoft.VisualC.MFC.fy* b)
+    internal static unsafe HWND__* GetControlHandle(Microsoft.VisualC.MFC.CWinFormsControl* b)
     {
         var _Control_site = (Microsoft.VisualC.MFC.CWinFormsControlSite*)(*(int*)((byte*)b + 108));
         System.Windows.Forms.Control _Ctl = null;
         if (_Control_site != null)
         {
-            _Ctl = bsq(_Control_site);
+            _Ctl = GetSiteControl(_Control_site);
         }
 
-        // Unlike bup, this reads Handle even when no control site exists, so the site must be
-        // present before it is called.
+        // Unlike GetGridListCtrl, this reads Handle even when no control site exists, so the site
+        // must be present before it is called.
         return (HWND__*)_Ctl.Handle.ToPointer();
     }
 
-    internal static unsafe void bux(std.fx* b)
+    internal static unsafe void DestroyWString(std.wstring* b)
     {
-        bvb(b, true, 0);
+        TidyWString(b, true, 0);
     }
 
     /// <summary>
@@ -245,7 +245,7 @@ internal partial class Module1
     /// 20) of 8 or more means the text sits in a heap buffer; below 8 it is stored inline in the
     /// object.
     /// </summary>
-    internal static unsafe void bvd(std.fx* b, uint _Newsize)
+    internal static unsafe void SetWStringSize(std.wstring* b, uint _Newsize)
     {
         (*(int*)((byte*)b + 16)) = (int)_Newsize;
         char* _Tmp;
@@ -261,60 +261,60 @@ internal partial class Module1
         *(short*)((byte*)_Tmp + _Newsize * 2) = 0;
     }
 
-    internal static unsafe AFX_MSGMAP* bve(CGFrcApp* b)
+    internal static unsafe AFX_MSGMAP* GetAppMessageMap(CGFrcApp* b)
     {
-        return bvf();
+        return GetAppThisMessageMap();
     }
 
     internal static unsafe void bvk(uint nEvent, uint __formal)
     {
     }
 
-    internal static unsafe void bvm(CommandLineKeysValues* b)
+    internal static unsafe void DestroyCommandLineKeysValues(CommandLineKeysValues* b)
     {
-        cxj((ATL.ah*)b);
+        CStringDestroy((ATL.CString*)b);
     }
 
-    internal static unsafe void bvn(CMyCommandLineInfo* b)
+    internal static unsafe void DestroyMyCommandLineInfo(CMyCommandLineInfo* b)
     {
-        dcf((CCommandLineInfo*)b);
+        DestroyCommandLineInfo((CCommandLineInfo*)b);
     }
 
-    internal static unsafe int bvt(CGFrcApp* b, char* lpszSectionName, CFrameImpl* pFrameImpl)
+    internal static unsafe int AppLoadState(CGFrcApp* b, char* lpszSectionName, CFrameImpl* pFrameImpl)
     {
         return 1;
     }
 
-    internal static unsafe CRuntimeClass* bvy()
+    internal static unsafe CRuntimeClass* GetAppRuntimeClass()
     {
-        return dbz();
+        return GetWinAppExClass();
     }
 
-    internal static unsafe AFX_MSGMAP* bwc(CLinkCtrlEx* b)
+    internal static unsafe AFX_MSGMAP* GetLinkCtrlMessageMap(CLinkCtrlEx* b)
     {
-        return bwd();
+        return GetLinkCtrlThisMessageMap();
     }
 
-    internal static unsafe void bwe(CLinkCtrlEx* b, uint nFlags, CPoint point)
+    internal static unsafe void LinkCtrlOnLButtonUp(CLinkCtrlEx* b, uint nFlags, CPoint point)
     {
-        dbw((CMFCButton*)b, nFlags, point);
+        ButtonOnLButtonUp((CMFCButton*)b, nFlags, point);
     }
 
-    internal static unsafe void bwi(CAboutDlg* b, CDataExchange* pDX)
+    internal static unsafe void AboutDlgDoDataExchange(CAboutDlg* b, CDataExchange* pDX)
     {
         DDX_Control(pDX, 1031, (CWnd*)((byte*)b + 184));
         DDX_Control(pDX, 1046, (CWnd*)((byte*)b + 2104));
-        DDX_Text(pDX, 1046, (ATL.ah*)((byte*)b + 2220));
+        DDX_Text(pDX, 1046, (ATL.CString*)((byte*)b + 2220));
     }
 
-    internal static unsafe AFX_MSGMAP* bwj(CAboutDlg* b)
+    internal static unsafe AFX_MSGMAP* GetAboutDlgMessageMap(CAboutDlg* b)
     {
-        return bwk();
+        return GetAboutDlgThisMessageMap();
     }
 
-    internal static unsafe void bwl(CAboutDlg* b)
+    internal static unsafe void DestroyAboutDlg(CAboutDlg* b)
     {
-        dbv((CDialogEx*)b);
+        DestroyDialogEx((CDialogEx*)b);
     }
 
     internal static unsafe void bwt(CWinAppEx* b)
@@ -396,7 +396,7 @@ internal partial class Module1
     /// Fills the tooltip settings with fixed defaults: a maximum width of 200 and -1 in the five
     /// colour slots.
     /// </summary>
-    internal static unsafe CMFCToolTipInfo* bxh(CMFCToolTipInfo* b)
+    internal static unsafe CMFCToolTipInfo* ConstructToolTipInfo(CMFCToolTipInfo* b)
     {
         (*(int*)b) = 0;
         (*(int*)((byte*)b + 4)) = 1;
@@ -416,9 +416,9 @@ internal partial class Module1
 
     /// <summary>
     /// Creates a document for the runtime class. If the constructor throws, the raw 236-byte block
-    /// is freed through bkd; if the allocation returns null, null is returned.
+    /// is freed through DeleteBlock; if the allocation returns null, null is returned.
     /// </summary>
-    internal static unsafe CObject* bxi()
+    internal static unsafe CObject* CreateDocument()
     {
         CGFrcDoc* _Tmp;
         var _Ptr = (CGFrcDoc*)@new(236);
@@ -427,7 +427,7 @@ internal partial class Module1
         {
             if (_Ptr != null)
             {
-                _Tmp = bxo(_Ptr);
+                _Tmp = ConstructDocument(_Ptr);
             }
             else
             {
@@ -440,66 +440,67 @@ internal partial class Module1
         {
             if (!constructed)
             {
-                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&bkd), _Ptr);
+                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&DeleteBlock), _Ptr);
             }
         }
         return (CObject*)_Tmp;
     }
 
-    internal static unsafe CRuntimeClass* bxj()
+    internal static unsafe CRuntimeClass* GetDocumentRuntimeClass()
     {
-        return ddn();
+        return GetDocumentClass();
     }
 
-    internal static unsafe AFX_MSGMAP* bxm(CGFrcDoc* b)
+    internal static unsafe AFX_MSGMAP* GetDocumentMessageMap(CGFrcDoc* b)
     {
-        return bxn();
+        return GetDocumentThisMessageMap();
     }
 
     /// <summary>
-    /// Resets the document through bym and always reports success, whatever the path is.
+    /// Resets the document through ResetDocument and always reports success, whatever the path is.
     /// </summary>
-    internal static unsafe int bxv(CGFrcDoc* b, char* lpszPathName)
+    internal static unsafe int DocumentOnOpenDocument(CGFrcDoc* b, char* lpszPathName)
     {
-        bym(b);
+        ResetDocument(b);
         return 1;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool bxy(CGFrcDoc* b, ATL.ah* resFileName)
+    internal static unsafe bool SaveDocumentResource(CGFrcDoc* b, ATL.CString* resFileName)
     {
-        return clf((*(int*)((byte*)b + 216)), resFileName);
+        return WriteResourceToFile((*(int*)((byte*)b + 216)), resFileName);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool bye(CGFrcDoc* b)
+    internal static unsafe bool HasDocumentResource(CGFrcDoc* b)
     {
-        // A resource id of zero, or a null uo, counts as success without checking the resource.
+        // A resource id of zero, or a null ResourceModule, counts as success without checking the
+        // resource.
         uint resId = (uint)(*(int*)((byte*)b + 216));
-        if (resId == 0 || uo == null)
+        if (resId == 0 || ResourceModule == null)
         {
             return true;
         }
 
-        return clx(resId);
+        return ResourceExists(resId);
     }
 
     /// <summary>
-    /// Records the save/copy flag and then calls ddi with three zero arguments.
+    /// Records the save/copy flag and then calls UpdateAllViews with three zero arguments.
     /// </summary>
-    internal static unsafe void byw(CGFrcDoc* b, SaveAndCopyFlags flag)
+    internal static unsafe void SetSaveAndCopyFlag(CGFrcDoc* b, SaveAndCopyFlags flag)
     {
         (*(int*)((byte*)b + 228)) = (int)flag;
-        ddi((CDocument*)b, 0, 0, 0);
+        UpdateAllViews((CDocument*)b, 0, 0, 0);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool byy(CGFrcDoc* b)
+    internal static unsafe bool IsSaveRequested(CGFrcDoc* b)
     {
         int _Tmp;
         var _Tmp2 = (*(int*)((byte*)b + 228));
-        // Only flag values 1 and 3 count as true; every other value, including 0 after bza, counts
-        // as false.
+        // Only flag values 1 and 3 count as true; every other value, including 0 after
+        // ClearSaveAndCopyFlag, counts as false.
         if (!((_Tmp2 == 1) || (_Tmp2 == 3)))
         {
             _Tmp = 0;
@@ -512,26 +513,26 @@ internal partial class Module1
         return _Tmp != 0;
     }
 
-    internal static unsafe SaveAndCopyFlags byz(CGFrcDoc* b)
+    internal static unsafe SaveAndCopyFlags GetSaveAndCopyFlag(CGFrcDoc* b)
     {
         return (SaveAndCopyFlags)(*(int*)((byte*)b + 228));
     }
 
-    internal static unsafe void bza(CGFrcDoc* b)
+    internal static unsafe void ClearSaveAndCopyFlag(CGFrcDoc* b)
     {
         (*(int*)((byte*)b + 228)) = 0;
     }
 
-    internal static unsafe void bzh(std.he* b)
+    internal static unsafe void DestroyTree(std.Tree* b)
     {
-        bzj(b);
+        TidyTree(b);
     }
 
     /// <summary>
     /// Move constructor: takes over _Right's two fields and leaves _Right empty. A self-move leaves
     /// both fields zero.
     /// </summary>
-    internal static unsafe std.eg* bzm(std.eg* b, std.eg* _Right)
+    internal static unsafe std.SharedPtr* MoveSharedPtr(std.SharedPtr* b, std.SharedPtr* _Right)
     {
         (*(int*)b) = 0;
         (*(int*)((byte*)b + 4)) = 0;
@@ -548,12 +549,13 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Scalar deleting destructor: cla always runs, and bit 1 of __flags decides whether the memory
-    /// is freed too. The returned pointer is no longer valid once the memory has been freed.
+    /// Scalar deleting destructor: DestroyNodes always runs, and bit 1 of __flags decides whether
+    /// the memory is freed too. The returned pointer is no longer valid once the memory has been
+    /// freed.
     /// </summary>
-    internal static unsafe void* bzp(CNodes* b, uint __flags)
+    internal static unsafe void* DeleteNodes(CNodes* b, uint __flags)
     {
-        cla(b);
+        DestroyNodes(b);
         if ((__flags & 1) != 0)
         {
             delete(b);
@@ -567,7 +569,7 @@ internal partial class Module1
         var _Tmp = (CNodes*)(*(int*)((byte*)b + 12));
         if (_Tmp != null)
         {
-            cla(_Tmp);
+            DestroyNodes(_Tmp);
             delete(_Tmp);
         }
 
@@ -575,7 +577,7 @@ internal partial class Module1
 
     internal static unsafe void caa(std.hi* b, CView** __formal0)
     {
-        cci((CGraphicsForm*)(*(int*)__formal0));
+        GraphicsFormRedraw((CGraphicsForm*)(*(int*)__formal0));
     }
 
     internal static unsafe void* cac(std.hi* b)
@@ -585,7 +587,7 @@ internal partial class Module1
 
     internal static unsafe void cah(std.hj* b, CView** __formal0)
     {
-        cua((*(int*)__formal0));
+        UpdateTablesView((*(int*)__formal0));
     }
 
     internal static unsafe void* caj(std.hj* b)
@@ -595,7 +597,7 @@ internal partial class Module1
 
     internal static unsafe void cao(std.hk* b, CView** __formal0)
     {
-        cci((CGraphicsForm*)(*(int*)__formal0));
+        GraphicsFormRedraw((CGraphicsForm*)(*(int*)__formal0));
     }
 
     internal static unsafe void* caq(std.hk* b)
@@ -632,26 +634,26 @@ internal partial class Module1
         return (void*)(*(int*)((byte*)b + 8));
     }
 
-    internal static unsafe int cbq(ATL.IDocument* b)
+    internal static unsafe int AddRefDocument(ATL.IDocument* b)
     {
         return global::Module1.InterlockedIncrement((int*)((byte*)b + 4));
     }
 
-    internal static unsafe int cbs(CDocument* b)
+    internal static unsafe int IsDocumentModified(CDocument* b)
     {
         return (*(int*)((byte*)b + 72));
     }
 
-    internal static unsafe void cbt(CDocument* b, int bModified)
+    internal static unsafe void SetDocumentModified(CDocument* b, int bModified)
     {
         (*(int*)((byte*)b + 72)) = bModified;
     }
 
     /// <summary>
     /// Runtime creation of the form in a 1876-byte block, with the same unwind-on-throw rule as
-    /// bxi.
+    /// CreateDocument.
     /// </summary>
-    internal static unsafe CObject* cbu()
+    internal static unsafe CObject* CreateGraphicsForm()
     {
         CGraphicsForm* _Tmp;
         var _Ptr = (CGraphicsForm*)@new(1876);
@@ -660,7 +662,7 @@ internal partial class Module1
         {
             if (_Ptr != null)
             {
-                _Tmp = cby(_Ptr);
+                _Tmp = ConstructGraphicsForm(_Ptr);
             }
             else
             {
@@ -673,29 +675,29 @@ internal partial class Module1
         {
             if (!constructed)
             {
-                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&bkd), _Ptr);
+                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&DeleteBlock), _Ptr);
             }
         }
         return (CObject*)_Tmp;
     }
 
-    internal static unsafe CRuntimeClass* cbv()
+    internal static unsafe CRuntimeClass* GetGraphicsFormRuntimeClass()
     {
-        return dea();
+        return GetFormViewClass();
     }
 
-    internal static unsafe void ccb(CGraphicsForm* b, CDataExchange* pDX)
+    internal static unsafe void GraphicsFormDoDataExchange(CGraphicsForm* b, CDataExchange* pDX)
     {
         DDX_Control(pDX, 1006, (CWnd*)((byte*)b + 192));
         DDX_Control(pDX, 1009, (CWnd*)((byte*)b + 308));
     }
 
-    internal static unsafe AFX_MSGMAP* ccc(CGraphicsForm* b)
+    internal static unsafe AFX_MSGMAP* GetGraphicsFormMessageMap(CGraphicsForm* b)
     {
-        return ccd();
+        return GetGraphicsFormThisMessageMap();
     }
 
-    internal static unsafe void ccg(CGraphicsForm* b)
+    internal static unsafe void GraphicsFormUpdate(CGraphicsForm* b)
     {
         // TCM_GETCURSEL (0x130B) asks the tab control whose handle is at offset 224 for its current
         // selection index. Only indices 0 to 4 map to a graphic type; -1 (no selection) becomes a
@@ -703,67 +705,67 @@ internal partial class Module1
         var nIndex = global::Module1.SendMessageW((*(int*)((byte*)b + 224)), 0x130B, 0, 0);
         if ((uint)nIndex <= 4)
         {
-            bmh((Controls.CGraphicCtrl*)((byte*)b + 308), (Controls.CGraphicCtrl.GraphicType)nIndex);
+            SetGraphicType((Controls.CGraphicCtrl*)((byte*)b + 308), (Controls.CGraphicCtrl.GraphicType)nIndex);
         }
 
         // Flags 0x105 invalidate and erase the graph window, and redraw it at once.
         RedrawWindow((*(int*)((byte*)b + 340)), 0, 0, 0x105);
     }
 
-    internal static unsafe void cci(CGraphicsForm* b)
+    internal static unsafe void GraphicsFormRedraw(CGraphicsForm* b)
     {
         RedrawWindow((*(int*)((byte*)b + 340)), 0, 0, 0x105);
     }
 
-    internal static unsafe void ccj(CGraphicsForm* b, tagNMHDR* pNMHDR, int* pResult)
+    internal static unsafe void GraphicsFormOnTabChanged(CGraphicsForm* b, tagNMHDR* pNMHDR, int* pResult)
     {
         var nIndex = global::Module1.SendMessageW((*(int*)((byte*)b + 224)), 0x130B, 0, 0);
         if ((uint)nIndex <= 4)
         {
-            bmh((Controls.CGraphicCtrl*)((byte*)b + 308), (Controls.CGraphicCtrl.GraphicType)nIndex);
+            SetGraphicType((Controls.CGraphicCtrl*)((byte*)b + 308), (Controls.CGraphicCtrl.GraphicType)nIndex);
         }
 
         (*pResult) = 0;
     }
 
-    internal static unsafe int cck(CFormView* b, int xLeft, int yTop, tagVARIANT* pvarChild)
+    internal static unsafe int FormViewAccHitTest(CFormView* b, int xLeft, int yTop, tagVARIANT* pvarChild)
     {
-        return ddp((CWnd*)b, xLeft, yTop, pvarChild);
+        return WndAccHitTest((CWnd*)b, xLeft, yTop, pvarChild);
     }
 
-    internal static unsafe int ccl(CFormView* b, int* pxLeft, int* pyTop, int* pcxWidth, int* pcyHeight, tagVARIANT varChild)
+    internal static unsafe int FormViewAccLocation(CFormView* b, int* pxLeft, int* pyTop, int* pcxWidth, int* pcyHeight, tagVARIANT varChild)
     {
-        return ddq((CWnd*)b, varChild, pxLeft, pyTop, pcxWidth, pcyHeight);
+        return WndAccLocation((CWnd*)b, varChild, pxLeft, pyTop, pcxWidth, pcyHeight);
     }
 
-    internal static unsafe int ccm(CFormView* b, tagVARIANT varChild, char** pszName)
+    internal static unsafe int FormViewGetAccName(CFormView* b, tagVARIANT varChild, char** pszName)
     {
-        return ddr((CWnd*)b, varChild, pszName);
+        return WndGetAccName((CWnd*)b, varChild, pszName);
     }
 
-    internal static unsafe int ccn(CFormView* b, tagVARIANT varChild, IDispatch** ppdispChild)
+    internal static unsafe int FormViewGetAccChild(CFormView* b, tagVARIANT varChild, IDispatch** ppdispChild)
     {
-        return dds((CWnd*)b, varChild, ppdispChild);
+        return WndGetAccChild((CWnd*)b, varChild, ppdispChild);
     }
 
-    internal static unsafe int cco(CFormView* b, int* pcountChildren)
+    internal static unsafe int FormViewGetAccChildCount(CFormView* b, int* pcountChildren)
     {
-        *pcountChildren = ddt((CWnd*)b);
+        *pcountChildren = WndGetAccChildCount((CWnd*)b);
         return 0;
     }
 
-    internal static unsafe CRuntimeClass* ccp()
+    internal static unsafe CRuntimeClass* GetHelpDlgRuntimeClass()
     {
-        return cxs();
+        return GetDialogExClass();
     }
 
-    internal static unsafe void ccu(CHelpDlg* b, CDataExchange* pDX)
+    internal static unsafe void HelpDlgDoDataExchange(CHelpDlg* b, CDataExchange* pDX)
     {
     }
 
-    internal static unsafe void cde(Helper.CGraphicPointsTooltip* b)
+    internal static unsafe void DestroyPointsTooltip(Helper.CGraphicPointsTooltip* b)
     {
-        cdk((std.hx*)((byte*)b + 4));
+        TidyList((std.List*)((byte*)b + 4));
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -778,51 +780,51 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool cdn(std.hy* b, std.hy* _Right)
+    internal static unsafe bool ListIteratorsEqual(std.hy* b, std.hy* _Right)
     {
         return (*(int*)b) == (*(int*)_Right);
     }
 
-    internal static unsafe std.hw* cdo(std.hw* b, std.ia* _Pnode, std.ic* _Plist)
+    internal static unsafe std.hw* ConstructListIterator(std.hw* b, std.ia* _Pnode, std.ic* _Plist)
     {
         (*(int*)b) = (int)_Pnode;
         return b;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool cef(Helper.CLegengOfGraph* b)
+    internal static unsafe bool LegendIsSelected(Helper.CLegengOfGraph* b)
     {
         return (*(byte*)((byte*)b + 20)) != 0;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool ceg(Helper.CLegengOfGraph* b)
+    internal static unsafe bool LegendIsMoving(Helper.CLegengOfGraph* b)
     {
         return (*(byte*)((byte*)b + 21)) != 0;
     }
 
-    internal static unsafe void ceh(Helper.CLegengOfGraph* b, [MarshalAs(UnmanagedType.U1)] bool sel)
+    internal static unsafe void LegendSetSelected(Helper.CLegengOfGraph* b, [MarshalAs(UnmanagedType.U1)] bool sel)
     {
         (*(bool*)((byte*)b + 20)) = sel;
     }
 
-    internal static unsafe void cei(Helper.CLegengOfGraph* b, [MarshalAs(UnmanagedType.U1)] bool move)
+    internal static unsafe void LegendSetMoving(Helper.CLegengOfGraph* b, [MarshalAs(UnmanagedType.U1)] bool move)
     {
         (*(bool*)((byte*)b + 21)) = move;
     }
 
-    internal static unsafe tagLOGFONTW* cej(Helper.CLegengOfGraph* b)
+    internal static unsafe tagLOGFONTW* LegendGetFont(Helper.CLegengOfGraph* b)
     {
         return (tagLOGFONTW*)((byte*)b + 32);
     }
 
-    internal static unsafe void cek(Helper.CLegengOfGraph* b, int dX, int dY)
+    internal static unsafe void LegendMove(Helper.CLegengOfGraph* b, int dX, int dY)
     {
         (*(int*)((byte*)b + 24)) = (*(int*)((byte*)b + 24)) + dX;
         (*(int*)((byte*)b + 28)) = (*(int*)((byte*)b + 28)) + dY;
     }
 
-    internal static unsafe void cem(Helper.CLegengOfGraph* b, int left, int top, int right, int bottom)
+    internal static unsafe void LegendSetRect(Helper.CLegengOfGraph* b, int left, int top, int right, int bottom)
     {
         global::Module1.SetRect((tagRECT*)((byte*)b + 4), left, top, right, bottom);
     }
@@ -831,39 +833,39 @@ internal partial class Module1
     /// The line style word packs style in bits 0 to 3, thickness in bits 8 to 11 and marker in bits
     /// 16 to 31. This getter returns the style nibble.
     /// </summary>
-    internal static unsafe uint cet(Helper.CItemLineParam* b)
+    internal static unsafe uint LineGetStyle(Helper.CItemLineParam* b)
     {
         return (uint)((*(int*)((byte*)b + 4)) & 15);
     }
 
-    internal static unsafe uint ceu(Helper.CItemLineParam* b)
+    internal static unsafe uint LineGetColor(Helper.CItemLineParam* b)
     {
         return (uint)(*(int*)((byte*)b + 8));
     }
 
-    internal static unsafe uint cev(Helper.CItemLineParam* b)
+    internal static unsafe uint LineGetThickness(Helper.CItemLineParam* b)
     {
         return (uint)(((*(int*)((byte*)b + 4)) >> 8) & 15);
     }
 
-    internal static unsafe uint cew(Helper.CItemLineParam* b)
+    internal static unsafe uint LineGetMarker(Helper.CItemLineParam* b)
     {
         // Marker, taken from the upper 16 bits of the style word.
         return (*(ushort*)((byte*)b + 6));
     }
 
-    internal static unsafe uint cex(Helper.CItemLineParam* b)
+    internal static unsafe uint LineGetStyles(Helper.CItemLineParam* b)
     {
         return (uint)(*(int*)((byte*)b + 4));
     }
 
-    internal static unsafe void cey(Helper.CItemLineParam* b)
+    internal static unsafe void LineClearFlag(Helper.CItemLineParam* b)
     {
         (*(sbyte*)((byte*)b + 12)) = 0;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool cez(Helper.CItemLineParam* b)
+    internal static unsafe bool LineGetFlag(Helper.CItemLineParam* b)
     {
         return (*(byte*)((byte*)b + 12)) != 0;
     }
@@ -871,21 +873,21 @@ internal partial class Module1
     /// <summary>
     /// Clears the low byte only; a new_style wider than 8 bits would overwrite the thickness bits.
     /// </summary>
-    internal static unsafe void cfa(Helper.CItemLineParam* b, uint new_style)
+    internal static unsafe void LineSetStyle(Helper.CItemLineParam* b, uint new_style)
     {
         (*(int*)((byte*)b + 4)) = ((*(int*)((byte*)b + 4)) & unchecked((int)0xFFFFFF00)) | (int)new_style;
     }
 
-    internal static unsafe void cfb(Helper.CItemLineParam* b, uint new_color)
+    internal static unsafe void LineSetColor(Helper.CItemLineParam* b, uint new_color)
     {
         (*(int*)((byte*)b + 8)) = (int)new_color;
     }
 
     /// <summary>
-    /// Places the thickness in bits 8 to 15; the getter cev reads back only the low 4 of those
-    /// bits, so 15 is the highest value that round-trips.
+    /// Places the thickness in bits 8 to 15; the getter LineGetThickness reads back only the low 4
+    /// of those bits, so 15 is the highest value that round-trips.
     /// </summary>
-    internal static unsafe void cfc(Helper.CItemLineParam* b, uint new_thickness)
+    internal static unsafe void LineSetThickness(Helper.CItemLineParam* b, uint new_thickness)
     {
         (*(int*)((byte*)b + 4)) = ((*(int*)((byte*)b + 4)) & unchecked((int)0xFFFF00FF)) | (int)(new_thickness << 8);
     }
@@ -893,17 +895,17 @@ internal partial class Module1
     /// <summary>
     /// Replaces the upper 16 bits with the marker and keeps style and thickness.
     /// </summary>
-    internal static unsafe void cfd(Helper.CItemLineParam* b, uint new_marker)
+    internal static unsafe void LineSetMarker(Helper.CItemLineParam* b, uint new_marker)
     {
         (*(int*)((byte*)b + 4)) = (int)(new_marker << 16) | ((*(int*)((byte*)b + 4)) & 0xFFFF);
     }
 
-    internal static unsafe void cfe(Helper.CItemLineParam* b, uint newStyles)
+    internal static unsafe void LineSetStyles(Helper.CItemLineParam* b, uint newStyles)
     {
         (*(int*)((byte*)b + 4)) = (int)newStyles;
     }
 
-    internal static unsafe void cff(Helper.CItemLineParam* b, [MarshalAs(UnmanagedType.U1)] bool flag)
+    internal static unsafe void LineSetFlag(Helper.CItemLineParam* b, [MarshalAs(UnmanagedType.U1)] bool flag)
     {
         (*(bool*)((byte*)b + 12)) = flag;
     }
@@ -928,14 +930,14 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool cft(Helper.CStartParameters* b)
     {
-        return !global::Module1.cxu((ATL.ct*)((byte*)b + 24));
+        return !global::Module1.CStringIsEmpty((ATL.CSimpleString*)((byte*)b + 24));
     }
 
-    internal static unsafe std.il* cfu(std.il* b)
+    internal static unsafe std.il* ConstructTree(std.il* b)
     {
         (*(int*)b) = 0;
         (*(int*)((byte*)b + 4)) = 0;
-        (*(int*)b) = (int)cfy((std.ip*)b, 0, null);
+        (*(int*)b) = (int)NewTreeHead((std.TreeVal*)b, 0, null);
         return b;
     }
 
@@ -944,12 +946,12 @@ internal partial class Module1
         delete((*(int*)b));
     }
 
-    internal static unsafe CRuntimeClass* cgb()
+    internal static unsafe CRuntimeClass* GetLineStyleDialogRuntimeClass()
     {
-        return cxs();
+        return GetDialogExClass();
     }
 
-    internal static unsafe void cgg(CLineStyleSettingDialog* b, CDataExchange* pDX)
+    internal static unsafe void LineStyleDialogDoDataExchange(CLineStyleSettingDialog* b, CDataExchange* pDX)
     {
         DDX_Control(pDX, 1035, (CWnd*)((byte*)b + 152));
         DDX_Control(pDX, 1036, (CWnd*)((byte*)b + 2268));
@@ -960,47 +962,48 @@ internal partial class Module1
         DDX_CBIndex(pDX, 1034, (int*)((byte*)b + 2524));
     }
 
-    internal static unsafe AFX_MSGMAP* cgh(CLineStyleSettingDialog* b)
+    internal static unsafe AFX_MSGMAP* GetLineStyleDialogMessageMap(CLineStyleSettingDialog* b)
     {
-        return cgi();
+        return GetLineStyleDialogThisMessageMap();
     }
 
     /// <summary>
     /// Redraw is switched off while the three combo boxes repaint and switched back on afterwards,
     /// which avoids flicker between them.
     /// </summary>
-    internal static unsafe void cgl(CLineStyleSettingDialog* b)
+    internal static unsafe void LineStyleDialogOnColorChanged(CLineStyleSettingDialog* b)
     {
-        cxd((CWnd*)b, 1);
+        UpdateData((CWnd*)b, 1);
         RedrawWindow((*(int*)((byte*)b + 2300)), 0, 0, 0x105);
         RedrawWindow((*(int*)((byte*)b + 2428)), 0, 0, 0x105);
         RedrawWindow((*(int*)((byte*)b + 2172)), 0, 0, 0x105);
-        cxd((CWnd*)b, 0);
+        UpdateData((CWnd*)b, 0);
     }
 
     /// <summary>
-    /// Copies the dialog's choices into the line parameter, then closes the dialog through dec.
+    /// Copies the dialog's choices into the line parameter, then closes the dialog through
+    /// DialogOnOK.
     /// </summary>
-    internal static unsafe void cgm(CLineStyleSettingDialog* b)
+    internal static unsafe void LineStyleDialogOnOK(CLineStyleSettingDialog* b)
     {
-        cxd((CWnd*)b, 1);
+        UpdateData((CWnd*)b, 1);
         Helper.CItemLineParam* _Vec;
         var _Vec3 = (CLineStyleSettingDialog*)((byte*)b + 2536);
-        _Vec = cmv((CNode*)(*(int*)_Vec3));
-        cfb(_Vec, (uint)(*(int*)((byte*)b + 2056)));
+        _Vec = EditLineParam((CNode*)(*(int*)_Vec3));
+        LineSetColor(_Vec, (uint)(*(int*)((byte*)b + 2056)));
         var _Val16 = global::Module1.SendMessageW((*(int*)((byte*)b + 2172)), 0x147, 0, 0);
         // Combo index 0 means thickness 1, since 1 is added to the index. A selection of -1 (none)
         // gives 0.
-        cfc(_Vec, (uint)(_Val16 + 1));
+        LineSetThickness(_Vec, (uint)(_Val16 + 1));
         var _Val1 = global::Module1.SendMessageW((*(int*)((byte*)b + 2300)), 0x147, 0, 0);
-        cfa(_Vec, (uint)_Val1);
+        LineSetStyle(_Vec, (uint)_Val1);
         var _Val3 = global::Module1.SendMessageW((*(int*)((byte*)b + 2428)), 0x147, 0, 0);
-        cfd(_Vec, (uint)_Val3);
-        cgn((std.du*)_Vec3);
-        dec((CDialog*)b);
+        LineSetMarker(_Vec, (uint)_Val3);
+        ReleaseNodePtr((std.NodePtr*)_Vec3);
+        DialogOnOK((CDialog*)b);
     }
 
-    internal static unsafe CObject* cgo()
+    internal static unsafe CObject* CreateMainFrame()
     {
         CMainFrame* _Tmp;
         var _Ptr = (CMainFrame*)@new(5164);
@@ -1009,7 +1012,7 @@ internal partial class Module1
         {
             if (_Ptr != null)
             {
-                _Tmp = cgu(_Ptr);
+                _Tmp = ConstructMainFrame(_Ptr);
             }
             else
             {
@@ -1022,26 +1025,26 @@ internal partial class Module1
         {
             if (!constructed)
             {
-                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&bkd), _Ptr);
+                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&DeleteBlock), _Ptr);
             }
         }
         return (CObject*)_Tmp;
     }
 
-    internal static unsafe CRuntimeClass* cgp()
+    internal static unsafe CRuntimeClass* GetMainFrameRuntimeClass()
     {
-        return dfw();
+        return GetFrameWndExClass();
     }
 
-    internal static unsafe AFX_MSGMAP* cgs(CMainFrame* b)
+    internal static unsafe AFX_MSGMAP* GetMainFrameMessageMap(CMainFrame* b)
     {
-        return cgt();
+        return GetMainFrameThisMessageMap();
     }
 
-    internal static unsafe int cgz(CMainFrame* b, tagCREATESTRUCTW* cs)
+    internal static unsafe int MainFramePreCreateWindow(CMainFrame* b, tagCREATESTRUCTW* cs)
     {
         int _Tmp;
-        if (dfi((CFrameWndEx*)b, cs) != 0)
+        if (FrameWndExPreCreateWindow((CFrameWndEx*)b, cs) != 0)
         {
             _Tmp = 1;
         }
@@ -1122,7 +1125,7 @@ internal partial class Module1
         return null;
     }
 
-    internal static unsafe int che(CMainFrame* b, HDC__* dc, CRect* rt, int index)
+    internal static unsafe int MainFrameDrawImage(CMainFrame* b, HDC__* dc, CRect* rt, int index)
     {
         // The image list handle is at offset 4628.
         if (global::Module1.ImageList_GetImageCount((*(int*)((byte*)b + 4628))) >= index)
@@ -1139,14 +1142,14 @@ internal partial class Module1
         return 0;
     }
 
-    internal static unsafe int chp(CMainFrame* b, tagMSG* pMsg)
+    internal static unsafe int MainFramePreTranslateMessage(CMainFrame* b, tagMSG* pMsg)
     {
-        return dej((CFrameWndEx*)b, pMsg);
+        return FrameWndExPreTranslateMessage((CFrameWndEx*)b, pMsg);
     }
 
-    internal static unsafe void chq(CMainFrame* b, uint nType, int cx, int cy)
+    internal static unsafe void MainFrameOnSize(CMainFrame* b, uint nType, int cx, int cy)
     {
-        dei((CFrameWndEx*)b, nType, cx, cy);
+        FrameWndExOnSize((CFrameWndEx*)b, nType, cx, cy);
         int _Tmp;
         var _Tmp2 = (uint)(*(int*)((byte*)b + 32));
         // The counter at offset 5160 goes up on every resize that has a window handle and a
@@ -1185,7 +1188,7 @@ internal partial class Module1
     {
     }
 
-    internal static unsafe int chw(CFrameWndEx* b, CMFCToolBarButton* __formal0, ATL.ah* __formal1)
+    internal static unsafe int chw(CFrameWndEx* b, CMFCToolBarButton* __formal0, ATL.CString* __formal1)
     {
         return 0;
     }
@@ -1195,9 +1198,9 @@ internal partial class Module1
         return 0;
     }
 
-    internal static unsafe int chy(CFrameWndEx* b, CMFCPopupMenu* pMenuPane, uint uiToolbarID)
+    internal static unsafe int MainFrameOnShowCustomizePane(CFrameWndEx* b, CMFCPopupMenu* pMenuPane, uint uiToolbarID)
     {
-        deh((CFrameImpl*)((byte*)b + 292), pMenuPane, uiToolbarID);
+        FrameImplAddDefaultButtonsToCustomizePane((CFrameImpl*)((byte*)b + 292), pMenuPane, uiToolbarID);
         return 1;
     }
 
@@ -1210,7 +1213,7 @@ internal partial class Module1
     /// Frees the BSTR and the buffer at offset 4 and zeroes both fields, so a second call does
     /// nothing.
     /// </summary>
-    internal static unsafe void cia(_bstr_t.Data_t* b)
+    internal static unsafe void FreeBstrData(_bstr_t.Data_t* b)
     {
         uint _Tx;
         var _Tmp = (uint)(*(int*)b);
@@ -1223,7 +1226,7 @@ internal partial class Module1
         _Tx = (uint)(*(int*)((byte*)b + 4));
         if (_Tx != 0)
         {
-            cxo(_Tx);
+            DeleteArray(_Tx);
             (*(int*)((byte*)b + 4)) = 0;
         }
 
@@ -1233,14 +1236,14 @@ internal partial class Module1
     /// Drops one reference and frees the data block when the count reaches zero. The count returned
     /// is the value after the decrement.
     /// </summary>
-    internal static unsafe uint cib(_bstr_t.Data_t* b)
+    internal static unsafe uint ReleaseBstrData(_bstr_t.Data_t* b)
     {
         var _Tmp = (uint)global::Module1.InterlockedDecrement((int*)((byte*)b + 8));
         if (_Tmp == 0)
         {
             if (b != null)
             {
-                cia(b);
+                FreeBstrData(b);
                 delete(b);
             }
 
@@ -1249,18 +1252,18 @@ internal partial class Module1
         return _Tmp;
     }
 
-    internal static unsafe void cic(_bstr_t* b)
+    internal static unsafe void ReleaseBstr(_bstr_t* b)
     {
         var _Tmp = (uint)(*(int*)b);
         if (_Tmp != 0)
         {
-            cib((_bstr_t.Data_t*)_Tmp);
+            ReleaseBstrData((_bstr_t.Data_t*)_Tmp);
             (*(int*)b) = 0;
         }
 
     }
 
-    internal static unsafe _bstr_t* cid(_bstr_t* b, char* s)
+    internal static unsafe _bstr_t* ConstructBstr(_bstr_t* b, char* s)
     {
         _bstr_t.Data_t* _Tmp;
         // The 12-byte block holds the BSTR, a second buffer pointer and a reference count starting
@@ -1308,8 +1311,8 @@ internal partial class Module1
         return b;
     }
 
-    internal static unsafe CRuntimeClass* cif()
+    internal static unsafe CRuntimeClass* GetNodeDialogRuntimeClass()
     {
-        return cxs();
+        return GetDialogExClass();
     }
 }

@@ -40,12 +40,12 @@ internal static unsafe class Program
         Module1.InitializeLanguageSupport(Support);
         Module1.AfxApp = Module1.ConstructApp((CGFrcApp*)Module1.@new(256));
 
-        Doc = (CGFrcDoc*)Module1.bxi();
-        Module1.bxv(Doc, null);
+        Doc = (CGFrcDoc*)Module1.CreateDocument();
+        Module1.DocumentOnOpenDocument(Doc, null);
 
-        Frame = (CMainFrame*)Module1.cgo();
+        Frame = (CMainFrame*)Module1.CreateMainFrame();
         var cs = (tagCREATESTRUCTW*)Module1.@new(48);
-        if (Module1.cgz(Frame, cs) == 0)
+        if (Module1.MainFramePreCreateWindow(Frame, cs) == 0)
             return false;
         Module1.delete(cs);
         Module1.CreateHostWindow((CWnd*)Frame);
@@ -54,28 +54,28 @@ internal static unsafe class Program
 
         NodesList = (CNodesList*)Module1.CreateNodesList();
         Tables = (CTablesForm*)Module1.CreateTablesForm();
-        Graphics = (CGraphicsForm*)Module1.cbu();
+        Graphics = (CGraphicsForm*)Module1.CreateGraphicsForm();
         Listings = Module1.ConstructResultListings((CViewResultListings*)Module1.@new(428));
         foreach (var view in Views)
         {
             Module1.CreateHostWindow(view);
             Module1.AddView((CDocument*)Doc, (CView*)view);
-            Module1.cxd(view, 0);
+            Module1.UpdateData(view, 0);
         }
         // The computed texts come from the program's native half, which is not here.
-        var texts = (ATL.ah*)Module1.@new(12);
+        var texts = (ATL.CString*)Module1.@new(12);
         string[] placeholders = { "Results", "Listing", "Plot" };
         for (int i = 0; i < 3; i++)
             fixed (char* chars = placeholders[i])
                 Module1.SetCString(texts + i, chars);
         Module1.ResultListingsSetTexts(Listings, texts, texts + 1, texts + 2);
         for (int i = 0; i < 3; i++)
-            Module1.cxj(texts + i);
+            Module1.CStringDestroy(texts + i);
         Module1.delete(texts);
 
         Module1.NodesListRefresh(NodesList);
         Module1.TablesFormUpdateCurrentTable(Tables);
-        Module1.ccg(Graphics);
+        Module1.GraphicsFormUpdate(Graphics);
         Module1.ResultListingsShowSelected(Listings);
         Module1.ActiveView = NodesList;
         return true;

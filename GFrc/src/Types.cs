@@ -63,7 +63,7 @@ internal struct IListCtrlExtObserver
 [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CMyCommandLineInfo { }
 
 /// <summary>gcroot of a table's delegate proxy.</summary>
-[StructLayout(LayoutKind.Sequential, Size = 4)] internal struct gg { }
+[StructLayout(LayoutKind.Sequential, Size = 4)] internal struct DelegateProxyRoot { }
 
 namespace d
 {
@@ -86,7 +86,7 @@ namespace Helper
 
 namespace Controls
 {
-    /// <summary>The MFC host of a DataLib.GridListCtrl: Microsoft.VisualC.MFC.fy, then the gcroot of its delegate proxy +308.</summary>
+    /// <summary>The MFC host of a DataLib.GridListCtrl: Microsoft.VisualC.MFC.CWinFormsControl, then the gcroot of its delegate proxy +308.</summary>
     [StructLayout(LayoutKind.Sequential, Size = 312)]
     internal unsafe struct CTableCtrl
     {

@@ -9,23 +9,23 @@ internal partial class Module1
     private static unsafe char* EmptyChars;
 
     /// <summary>CString assignment: a copy of the source's characters replaces the old ones.</summary>
-    internal static unsafe ATL.ah* cxe(ATL.ah* b, ATL.ah* source)
+    internal static unsafe ATL.CString* CStringAssign(ATL.CString* b, ATL.CString* source)
     {
         if (b != source)
             SetCString(b, (char*)*(int*)source);
         return b;
     }
 
-    internal static unsafe void SetCString(ATL.ah* b, char* chars)
+    internal static unsafe void SetCString(ATL.CString* b, char* chars)
     {
         int old = *(int*)b;
         *(int*)b = chars == null || *chars == 0 ? 0 : (int)ArenaString(new string(chars));
         delete(old);
     }
 
-    internal static unsafe string ManagedString(ATL.ah* b) => *(int*)b == 0 ? "" : new string((char*)*(int*)b);
+    internal static unsafe string ManagedString(ATL.CString* b) => *(int*)b == 0 ? "" : new string((char*)*(int*)b);
 
-    internal static unsafe char* cxt(ATL.ct* b)
+    internal static unsafe char* CStringGetString(ATL.CSimpleString* b)
     {
         if (*(int*)b != 0)
             return (char*)*(int*)b;
@@ -35,24 +35,24 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool cxu(ATL.ct* b) => *(int*)b == 0;
+    internal static unsafe bool CStringIsEmpty(ATL.CSimpleString* b) => *(int*)b == 0;
 
-    internal static unsafe int cxv(ATL.ct* b) => *(int*)b == 0 ? 0 : new string((char*)*(int*)b).Length;
+    internal static unsafe int CStringGetLength(ATL.CSimpleString* b) => *(int*)b == 0 ? 0 : new string((char*)*(int*)b).Length;
 
     /// <summary>CString copy construction.</summary>
-    internal static unsafe ATL.ah* cxi(ATL.ah* b, ATL.ah* source)
+    internal static unsafe ATL.CString* CStringCopy(ATL.CString* b, ATL.CString* source)
     {
         *(int*)b = 0;
-        return cxe(b, source);
+        return CStringAssign(b, source);
     }
 
-    internal static unsafe void cxj(ATL.ah* b)
+    internal static unsafe void CStringDestroy(ATL.CString* b)
     {
         delete(*(int*)b);
         *(int*)b = 0;
     }
 
-    internal static unsafe void cxo(uint p) => delete((int)p);
+    internal static unsafe void DeleteArray(uint p) => delete((int)p);
 
     internal static unsafe char* SysAllocString(char* s) => s == null ? null : ArenaString(new string(s));
     internal static unsafe void SysFreeString(char* s) => delete(s);
@@ -64,8 +64,8 @@ internal partial class Module1
 
 namespace ATL
 {
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct ah { }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct ct { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CString { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CSimpleString { }
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct IDocument { }
     [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CComBSTR { }
 }

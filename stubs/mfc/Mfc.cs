@@ -187,7 +187,7 @@ internal partial class Module1
     internal static unsafe int ImageList_Draw(int imageList, int index, HDC__* dc, int x, int y, uint style) => 0;
 
     // MFC windows
-    internal static unsafe int dgm(CWnd* wnd, int enable)
+    internal static unsafe int EnableWindow(CWnd* wnd, int enable)
     {
         var w = WndOf(wnd);
         if (w == null || w.Enabled == (enable != 0))
@@ -197,7 +197,7 @@ internal partial class Module1
         return 1;
     }
 
-    internal static unsafe int dch(CWnd* wnd, int show)
+    internal static unsafe int ShowWindow(CWnd* wnd, int show)
     {
         var w = WndOf(wnd);
         if (w == null || w.Visible == (show != 0))
@@ -207,15 +207,15 @@ internal partial class Module1
         return 1;
     }
 
-    internal static unsafe void daz(CWnd* wnd)
+    internal static unsafe void SetFocus(CWnd* wnd)
     {
         var w = WndOf(wnd);
         if (w != null)
             Print($"{w.Name} focused");
     }
 
-    internal static unsafe int cxc(CWnd* wnd) => 0;
-    internal static unsafe int dfz(CWnd* wnd, tagHELPINFO* help) => 1;
+    internal static unsafe int WndDefault(CWnd* wnd) => 0;
+    internal static unsafe int WndOnHelpInfo(CWnd* wnd, tagHELPINFO* help) => 1;
     internal static unsafe void DDEHtmlHelp(CWnd* wnd, uint topic) => Print($"help topic {topic}");
 
     // Runtime classes of the base classes.
@@ -232,27 +232,27 @@ internal partial class Module1
         return (CRuntimeClass*)p;
     }
 
-    internal static unsafe CRuntimeClass* dea() => RuntimeClass("CFormView");
-    internal static unsafe CRuntimeClass* cxs() => RuntimeClass("CDialogEx");
-    internal static unsafe CRuntimeClass* dcd() => RuntimeClass("CView");
-    internal static unsafe CRuntimeClass* dbz() => RuntimeClass("CWinAppEx");
-    internal static unsafe CRuntimeClass* ddn() => RuntimeClass("CDocument");
-    internal static unsafe CRuntimeClass* dfw() => RuntimeClass("CFrameWndEx");
+    internal static unsafe CRuntimeClass* GetFormViewClass() => RuntimeClass("CFormView");
+    internal static unsafe CRuntimeClass* GetDialogExClass() => RuntimeClass("CDialogEx");
+    internal static unsafe CRuntimeClass* GetViewClass() => RuntimeClass("CView");
+    internal static unsafe CRuntimeClass* GetWinAppExClass() => RuntimeClass("CWinAppEx");
+    internal static unsafe CRuntimeClass* GetDocumentClass() => RuntimeClass("CDocument");
+    internal static unsafe CRuntimeClass* GetFrameWndExClass() => RuntimeClass("CFrameWndEx");
 
     // Base-class members the program's classes call.
-    internal static unsafe void dbv(CDialogEx* b) => DestroyHostWindow((CWnd*)b);
-    internal static unsafe void dbw(CMFCButton* b, uint flags, CPoint point) { }
-    internal static unsafe void dcf(CCommandLineInfo* b) { }
+    internal static unsafe void DestroyDialogEx(CDialogEx* b) => DestroyHostWindow((CWnd*)b);
+    internal static unsafe void ButtonOnLButtonUp(CMFCButton* b, uint flags, CPoint point) { }
+    internal static unsafe void DestroyCommandLineInfo(CCommandLineInfo* b) { }
     private const int E_NOTIMPL = unchecked((int)0x80004001);
-    internal static unsafe int ddp(CWnd* b, int x, int y, tagVARIANT* child) => E_NOTIMPL;
-    internal static unsafe int ddq(CWnd* b, tagVARIANT child, int* x, int* y, int* cx, int* cy) => E_NOTIMPL;
-    internal static unsafe int ddr(CWnd* b, tagVARIANT child, char** name) => E_NOTIMPL;
-    internal static unsafe int dds(CWnd* b, tagVARIANT child, IDispatch** dispatch) => E_NOTIMPL;
-    internal static unsafe int ddt(CWnd* b) => 0;
-    internal static unsafe int dfi(CFrameWndEx* b, tagCREATESTRUCTW* cs) => 1;
-    internal static unsafe int dej(CFrameWndEx* b, tagMSG* msg) => 0;
-    internal static unsafe void dei(CFrameWndEx* b, uint type, int cx, int cy) { }
-    internal static unsafe void deh(CFrameImpl* b, CMFCPopupMenu* menu, uint toolbarId) { }
+    internal static unsafe int WndAccHitTest(CWnd* b, int x, int y, tagVARIANT* child) => E_NOTIMPL;
+    internal static unsafe int WndAccLocation(CWnd* b, tagVARIANT child, int* x, int* y, int* cx, int* cy) => E_NOTIMPL;
+    internal static unsafe int WndGetAccName(CWnd* b, tagVARIANT child, char** name) => E_NOTIMPL;
+    internal static unsafe int WndGetAccChild(CWnd* b, tagVARIANT child, IDispatch** dispatch) => E_NOTIMPL;
+    internal static unsafe int WndGetAccChildCount(CWnd* b) => 0;
+    internal static unsafe int FrameWndExPreCreateWindow(CFrameWndEx* b, tagCREATESTRUCTW* cs) => 1;
+    internal static unsafe int FrameWndExPreTranslateMessage(CFrameWndEx* b, tagMSG* msg) => 0;
+    internal static unsafe void FrameWndExOnSize(CFrameWndEx* b, uint type, int cx, int cy) { }
+    internal static unsafe void FrameImplAddDefaultButtonsToCustomizePane(CFrameImpl* b, CMFCPopupMenu* menu, uint toolbarId) { }
 
     // Documents and views.
     internal static unsafe void AddView(CDocument* doc, CView* view)
@@ -264,7 +264,7 @@ internal partial class Module1
     }
 
     /// <summary>UpdateAllViews: each other view's OnUpdate, which redraws it.</summary>
-    internal static unsafe void ddi(CDocument* doc, int sender, int hint, int hintObject)
+    internal static unsafe void UpdateAllViews(CDocument* doc, int sender, int hint, int hintObject)
     {
         if (DocumentViews.TryGetValue((long)doc, out var views))
             foreach (var view in views.Where(v => v != sender))
@@ -297,7 +297,7 @@ internal partial class Module1
     private sealed class ExchangeFailed : Exception { }
 
     /// <summary>UpdateData: the object's DoDataExchange; false when a value did not pass.</summary>
-    internal static unsafe int cxd(CWnd* b, int save)
+    internal static unsafe int UpdateData(CWnd* b, int save)
     {
         var cls = ClassOf(b);
         if (cls == null || cls->DoDataExchange == null)
@@ -343,7 +343,7 @@ internal partial class Module1
         *(int*)((byte*)wnd + 32) = w.Handle;
     }
 
-    internal static unsafe void DDX_Text(CDataExchange* dx, int id, ATL.ah* value)
+    internal static unsafe void DDX_Text(CDataExchange* dx, int id, ATL.CString* value)
     {
         var w = Exchanged(dx, id);
         if (Saving(dx))
@@ -389,9 +389,9 @@ internal partial class Module1
             SetSel(w, *value);
     }
 
-    internal static unsafe void DDV_MaxChars(CDataExchange* dx, ATL.ah* value, int count)
+    internal static unsafe void DDV_MaxChars(CDataExchange* dx, ATL.CString* value, int count)
     {
-        if (Saving(dx) && cxv((ATL.ct*)value) > count)
+        if (Saving(dx) && CStringGetLength((ATL.CSimpleString*)value) > count)
             Fail(dx, $"Enter no more than {count} characters.");
     }
 
@@ -408,7 +408,7 @@ internal partial class Module1
         var w = CreateHostWindow((CWnd*)dlg);
         Print($"{w.Name} opened");
         Modal.Push(w);
-        cxd((CWnd*)dlg, 0);
+        UpdateData((CWnd*)dlg, 0);
         RunMessageLoop(() => w.ModalResult.HasValue);
         Modal.Pop();
         int result = w.ModalResult ?? IDCANCEL;
@@ -425,18 +425,18 @@ internal partial class Module1
     }
 
     /// <summary>CDialog::OnOK: UpdateData(TRUE), then EndDialog(IDOK).</summary>
-    internal static unsafe void dec(CDialog* dlg)
+    internal static unsafe void DialogOnOK(CDialog* dlg)
     {
-        if (cxd((CWnd*)dlg, 1) != 0)
+        if (UpdateData((CWnd*)dlg, 1) != 0)
             EndDialog(dlg, IDOK);
     }
 
     // Hosted Windows Forms controls.
-    internal static unsafe System.Windows.Forms.Control bsq(Microsoft.VisualC.MFC.CWinFormsControlSite* site) =>
+    internal static unsafe System.Windows.Forms.Control GetSiteControl(Microsoft.VisualC.MFC.CWinFormsControlSite* site) =>
         (System.Windows.Forms.Control)GCHandle.FromIntPtr(new IntPtr(*(int*)site)).Target;
 
     /// <summary>CWinFormsControl::CreateManagedControl: the control behind a site at +108, its window at +32.</summary>
-    internal static unsafe void CreateManagedControl(Microsoft.VisualC.MFC.fy* ctrl, System.Windows.Forms.Control control, CWnd* parent, int id)
+    internal static unsafe void CreateManagedControl(Microsoft.VisualC.MFC.CWinFormsControl* ctrl, System.Windows.Forms.Control control, CWnd* parent, int id)
     {
         var site = (int*)@new(8);
         // The site contains the control as a form would, so that it binds its data.
@@ -448,7 +448,7 @@ internal partial class Module1
         *(int*)((byte*)ctrl + 32) = w.Handle;
     }
 
-    internal static unsafe void DestroyManagedControl(Microsoft.VisualC.MFC.fy* ctrl)
+    internal static unsafe void DestroyManagedControl(Microsoft.VisualC.MFC.CWinFormsControl* ctrl)
     {
         var site = (int*)*(int*)((byte*)ctrl + 108);
         if (site == null)
@@ -533,7 +533,7 @@ internal partial class Module1
         if (Dispatch(owner.Object, message, code, (uint)control.Id) || message != WM_COMMAND || code != BN_CLICKED || !Modal.Contains(owner))
             return;
         if (control.Id == IDOK)
-            dec((CDialog*)owner.Object);
+            DialogOnOK((CDialog*)owner.Object);
         else if (control.Id == IDCANCEL)
             EndDialog((CDialog*)owner.Object, IDCANCEL);
     }
@@ -747,7 +747,7 @@ internal struct CDocument
 namespace Microsoft.VisualC.MFC
 {
     /// <summary>CWinFormsControl of a GridListCtrl: m_hWnd +32, its control site +108.</summary>
-    [StructLayout(LayoutKind.Sequential, Size = 308)] internal struct fy { }
+    [StructLayout(LayoutKind.Sequential, Size = 308)] internal struct CWinFormsControl { }
     /// <summary>A GCHandle of the hosted control at +0.</summary>
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct CWinFormsControlSite { }
 }

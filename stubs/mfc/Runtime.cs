@@ -66,7 +66,7 @@ internal partial class Module1
     internal static unsafe void delete(int p) => Arena.Release((void*)p);
     /// <summary>Placement delete: the block stays.</summary>
     internal static unsafe void delete(void* p, void* place) { }
-    internal static unsafe void bkd(void* p) => Arena.Release(p);
+    internal static unsafe void DeleteBlock(void* p) => Arena.Release(p);
 
     internal static unsafe void ___CxxCallUnwindDelDtor(delegate*<void*, void> dtor, void* p) => dtor(p);
 
@@ -109,41 +109,41 @@ internal partial class Module1
     // The C++/CLI module's start-up state.
     internal static uint __native_dllmain_reason = uint.MaxValue;
     internal static __enative_startup_state __native_startup_state;
-    internal static int bhu, bie, bip, bja;
-    internal static c.Progress.State bhx, bic, bih, bik;
-    internal static bool bhz, bim, bin, bio, bis;
-    internal static unsafe void* biz;
+    internal static int DomainUninitialized, DomainInitialized, DomainCount, LockReferenceCount;
+    internal static c.Progress.State VtableProgress, ProcessProgress, NativeProgress, AppDomainProgress;
+    internal static bool StartupFlag, HasPerProcess, ModuleInitialized, HasNative, NativeRuntimeStarted;
+    internal static unsafe void* LockHandle;
 
     /// <summary>The start-up stages: the default domain, the unload events, then the module's globals.</summary>
-    internal static unsafe void cvr(c.LanguageSupport* support)
+    internal static unsafe void InitializeModule(c.LanguageSupport* support)
     {
         InitializeDefaultDomain(support);
         RegisterUnloadEvents(support);
         __native_startup_state = __enative_startup_state.__initialized;
-        bis = bim = bio = true;
+        NativeRuntimeStarted = HasPerProcess = HasNative = true;
         ConstructGlobals();
-        bie = 1;
-        bin = true;
+        DomainInitialized = 1;
+        ModuleInitialized = true;
     }
 
-    internal static unsafe void cvd() => DefaultDomainCallback(null);
-    internal static unsafe void cvu() => DomainExitCallback(null);
-    internal static bool cuz() => AppDomain.CurrentDomain.IsDefaultAppDomain();
-    internal static bool cva() => true;
+    internal static unsafe void InvokeDefaultDomainCallback() => DefaultDomainCallback(null);
+    internal static unsafe void InvokeDomainExitCallback() => DomainExitCallback(null);
+    internal static bool IsDefaultDomain() => AppDomain.CurrentDomain.IsDefaultAppDomain();
+    internal static bool HasNativeCode() => true;
 
-    internal static unsafe void cwh(object value) => biz = (void*)GCHandle.ToIntPtr(GCHandle.Alloc(value));
+    internal static unsafe void SetLockHandle(object value) => LockHandle = (void*)GCHandle.ToIntPtr(GCHandle.Alloc(value));
 
-    internal static unsafe void cwj()
+    internal static unsafe void FreeLockHandle()
     {
-        if (biz != null)
-            GCHandle.FromIntPtr(new IntPtr(biz)).Free();
-        biz = null;
+        if (LockHandle != null)
+            GCHandle.FromIntPtr(new IntPtr(LockHandle)).Free();
+        LockHandle = null;
     }
 }
 
 internal enum __enative_startup_state { __uninitialized, __initializing, __initialized }
 
-[StructLayout(LayoutKind.Sequential, Size = 4)] internal struct mq { }
+[StructLayout(LayoutKind.Sequential, Size = 4)] internal struct LoadMessageRoot { }
 
 namespace c
 {

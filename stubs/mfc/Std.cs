@@ -18,7 +18,7 @@ internal partial class Module1
         if (size + count <= capacity)
             return;
         if (size + count > int.MaxValue / (uint)elementSize)
-            cyu();
+            ThrowLengthError();
         uint newCapacity = Math.Max(size + count, capacity + capacity / 2);
         var buffer = (byte*)@new(newCapacity * (uint)elementSize);
         if (v[0] != 0)
@@ -29,15 +29,15 @@ internal partial class Module1
         v[2] = (int)(buffer + newCapacity * elementSize);
     }
 
-    internal static unsafe void buj(std.gd* b, uint count) => GrowVector(b, count, 4);
-    internal static unsafe void buh(std.fz* b, uint count) => GrowVector(b, count, 4);
-    internal static unsafe void cqy(std.la* b, uint count) => GrowVector(b, count, 4);
-    internal static unsafe void coh(std.dt* b, uint count) => GrowVector(b, count, 8);
+    internal static unsafe void GrowStringVector(std.StringVector* b, uint count) => GrowVector(b, count, 4);
+    internal static unsafe void GrowUIntVector(std.UIntVector* b, uint count) => GrowVector(b, count, 4);
+    internal static unsafe void GrowIntVector(std.IntVector* b, uint count) => GrowVector(b, count, 4);
+    internal static unsafe void GrowNodePtrVector(std.NodePtrVector* b, uint count) => GrowVector(b, count, 8);
 
-    private static unsafe char* StringChars(std.fx* b) => 8 <= *(uint*)((byte*)b + 20) ? (char*)*(int*)b : (char*)b;
+    private static unsafe char* StringChars(std.wstring* b) => 8 <= *(uint*)((byte*)b + 20) ? (char*)*(int*)b : (char*)b;
 
     /// <summary>wstring tidy: frees a heap buffer (keeping newSize characters inline) and empties the capacity to 7.</summary>
-    internal static unsafe void bvb(std.fx* b, bool built, uint newSize)
+    internal static unsafe void TidyWString(std.wstring* b, bool built, uint newSize)
     {
         if (built && 8 <= *(uint*)((byte*)b + 20))
         {
@@ -47,15 +47,15 @@ internal partial class Module1
             delete(heap);
         }
         *(int*)((byte*)b + 20) = 7;
-        bvd(b, newSize);
+        SetWStringSize(b, newSize);
     }
 
     /// <summary>wstring grow: room for newSize characters; false when the result is empty.</summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool bvc(std.fx* b, uint newSize, [MarshalAs(UnmanagedType.U1)] bool trim)
+    internal static unsafe bool GrowWString(std.wstring* b, uint newSize, [MarshalAs(UnmanagedType.U1)] bool trim)
     {
         if (newSize > 0x7FFFFFFE)
-            cyu();
+            ThrowLengthError();
         uint capacity = *(uint*)((byte*)b + 20), size = *(uint*)((byte*)b + 16);
         if (capacity < newSize)
         {
@@ -66,39 +66,39 @@ internal partial class Module1
                 delete(*(int*)b);
             *(int*)b = (int)heap;
             *(int*)((byte*)b + 20) = (int)newCapacity;
-            bvd(b, size);
+            SetWStringSize(b, size);
         }
         else if (trim && newSize < 8)
-            bvb(b, true, Math.Min(newSize, size));
+            TidyWString(b, true, Math.Min(newSize, size));
         else if (newSize == 0)
-            bvd(b, 0);
+            SetWStringSize(b, 0);
         return newSize > 0;
     }
 
     /// <summary>wstring assign of count characters.</summary>
-    internal static unsafe std.fx* buz(std.fx* b, char* source, uint count)
+    internal static unsafe std.wstring* AssignWString(std.wstring* b, char* source, uint count)
     {
-        if (bvc(b, count, false))
+        if (GrowWString(b, count, false))
         {
             memmove(StringChars(b), source, count * 2);
-            bvd(b, count);
+            SetWStringSize(b, count);
         }
         return b;
     }
 
-    internal static unsafe PointF* cox(PointF* first, PointF* last, PointF* dest, std.kf* allocator, std._Nonscalar_ptr_iterator_tag tag)
+    internal static unsafe PointF* CopyPoints(PointF* first, PointF* last, PointF* dest, std.PointAllocator* allocator, std._Nonscalar_ptr_iterator_tag tag)
     {
         for (; first != last; first++, dest++)
             ConstructPoint(allocator, dest, (double*)first, (double*)first + 1);
         return dest;
     }
 
-    internal static unsafe void cph(std.kh._Sentry_base* sentry) { }
-    internal static unsafe void dib(std.exception* e) { }
-    internal static void cyu() => throw new InvalidOperationException("vector<T> too long");
+    internal static unsafe void DestroySentryBase(std.kh._Sentry_base* sentry) { }
+    internal static unsafe void DestroyException(std.exception* e) { }
+    internal static void ThrowLengthError() => throw new InvalidOperationException("vector<T> too long");
 
     /// <summary>shared_ptr copy: one more use.</summary>
-    internal static unsafe void bod(std.ef* b, std.ef* right)
+    internal static unsafe void CopyPtr(std.PtrBase* b, std.PtrBase* right)
     {
         *(int*)b = *(int*)right;
         *(int*)((byte*)b + 4) = *(int*)((byte*)right + 4);
@@ -107,7 +107,7 @@ internal partial class Module1
     }
 
     /// <summary>shared_ptr release: at no uses the object goes, at no weaks the count block.</summary>
-    internal static unsafe void cgn(std.du* b)
+    internal static unsafe void ReleaseNodePtr(std.NodePtr* b)
     {
         int block = *(int*)((byte*)b + 4);
         void* obj = (void*)*(int*)b;
@@ -121,15 +121,15 @@ internal partial class Module1
     }
 
     /// <summary>List head node, linked to itself.</summary>
-    internal static unsafe int cjl(std.jc* b)
+    internal static unsafe int NewListHead(std.ListVal* b)
     {
-        var head = (int*)cjn(1, null);
+        var head = (int*)AllocateListNodes(1, null);
         head[0] = head[1] = (int)head;
         return (int)head;
     }
 
     // Tree nodes: left +0, parent +4, right +8, colour +12, is-nil +13.
-    internal static unsafe void* cfy(std.ip* b, int unused, void* value)
+    internal static unsafe void* NewTreeHead(std.TreeVal* b, int unused, void* value)
     {
         var head = (byte*)@new(16);
         *(int*)head = *(int*)(head + 4) = *(int*)(head + 8) = (int)head;
@@ -147,7 +147,7 @@ internal partial class Module1
         delete(node);
     }
 
-    internal static unsafe void bzj(std.he* b)
+    internal static unsafe void TidyTree(std.Tree* b)
     {
         var head = (byte*)*(int*)b;
         if (head == null)
@@ -157,7 +157,7 @@ internal partial class Module1
         *(int*)b = *(int*)((byte*)b + 4) = 0;
     }
 
-    internal static unsafe void cdk(std.hx* b)
+    internal static unsafe void TidyList(std.List* b)
     {
         int head = *(int*)b;
         if (head == 0)
@@ -178,29 +178,29 @@ internal partial class Module1
         v[0] = v[1] = v[2] = 0;
     }
 
-    internal static unsafe void cnu(std.jy* b) => FreeVector((int*)b);
-    internal static unsafe void dho(std.kd* b) => FreeVector((int*)b);
+    internal static unsafe void FreeBleedAreas(std.BleedAreaVector* b) => FreeVector((int*)b);
+    internal static unsafe void FreeVectorStorage(std.kd* b) => FreeVector((int*)b);
 
     // Iterator debugging is off: nothing to orphan or swap.
-    internal static unsafe void cyv(std._Container_base0* b) { }
-    internal static unsafe void dbl(std._Container_base0* b, std._Container_base0* right) { }
+    internal static unsafe void OrphanAll(std._Container_base0* b) { }
+    internal static unsafe void SwapAll(std._Container_base0* b, std._Container_base0* right) { }
 
     // Wide stream buffer: eback +4, gptr +8, egptr +12, pbase +16, pptr +20, epptr +24.
-    internal static unsafe char* dgq(std.kc* b) => (char*)*(int*)((byte*)b + 4);
-    internal static unsafe char* dhj(std.kc* b) => (char*)*(int*)((byte*)b + 8);
-    internal static unsafe char* dgs(std.kc* b) => (char*)*(int*)((byte*)b + 12);
-    internal static unsafe char* dhl(std.kc* b) => (char*)*(int*)((byte*)b + 20);
-    internal static unsafe char* dgu(std.kc* b) => (char*)*(int*)((byte*)b + 24);
-    internal static unsafe void dhi(std.kc* b, int count) => *(int*)((byte*)b + 8) += count * 2;
+    internal static unsafe char* Eback(std.wstreambuf* b) => (char*)*(int*)((byte*)b + 4);
+    internal static unsafe char* Gptr(std.wstreambuf* b) => (char*)*(int*)((byte*)b + 8);
+    internal static unsafe char* Egptr(std.wstreambuf* b) => (char*)*(int*)((byte*)b + 12);
+    internal static unsafe char* Pptr(std.wstreambuf* b) => (char*)*(int*)((byte*)b + 20);
+    internal static unsafe char* Epptr(std.wstreambuf* b) => (char*)*(int*)((byte*)b + 24);
+    internal static unsafe void Gbump(std.wstreambuf* b, int count) => *(int*)((byte*)b + 8) += count * 2;
 
-    internal static unsafe void dgt(std.kc* b, char* first, char* next, int last)
+    internal static unsafe void Setg(std.wstreambuf* b, char* first, char* next, int last)
     {
         *(int*)((byte*)b + 4) = (int)first;
         *(int*)((byte*)b + 8) = (int)next;
         *(int*)((byte*)b + 12) = last;
     }
 
-    internal static unsafe void dgv(std.kc* b, char* first, char* last)
+    internal static unsafe void Setp(std.wstreambuf* b, char* first, char* last)
     {
         *(int*)((byte*)b + 16) = *(int*)((byte*)b + 20) = (int)first;
         *(int*)((byte*)b + 24) = (int)last;
@@ -212,40 +212,40 @@ namespace std
     [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct _Container_base0 { }
     [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct _Nonscalar_ptr_iterator_tag { }
     // vectors
-    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct dt { }
-    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct dx { }
-    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct fz { }
-    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct gd { }
-    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct jy { }
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct NodePtrVector { }
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct GraphicVector { }
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct UIntVector { }
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct StringVector { }
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct BleedAreaVector { }
     [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct kd { }
-    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct la { }
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct IntVector { }
     // shared_ptr
-    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct du { }
-    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct ef { }
-    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct eg { }
+    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct NodePtr { }
+    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct PtrBase { }
+    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct SharedPtr { }
     // wstring, exceptions
-    [StructLayout(LayoutKind.Sequential, Size = 24)] internal struct fx { }
+    [StructLayout(LayoutKind.Sequential, Size = 24)] internal struct wstring { }
     [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct exception { }
     [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct runtime_error { }
     // lists, trees, their nodes, iterators and allocators
     [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct gf { }
-    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct he { }
+    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct Tree { }
     [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct hh { }
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct hi { }
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct hj { }
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct hk { }
     [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct hw { }
-    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct hx { }
+    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct List { }
     [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct hy { }
     [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct hz { }
     [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct ia { }
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct ic { }
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct il { }
     [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct io { }
-    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct ip { }
+    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct TreeVal { }
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct jb { }
-    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct jc { }
-    [StructLayout(LayoutKind.Sequential, Size = 28)] internal struct jd { }
+    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct ListVal { }
+    [StructLayout(LayoutKind.Sequential, Size = 28)] internal struct ListNode { }
     [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct je { }
     [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct jg { }
     [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct jh { }
@@ -253,11 +253,11 @@ namespace std
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct jl { }
     [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct jo { }
     [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct jt { }
-    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct kf { }
-    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct ld { }
+    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct PointAllocator { }
+    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct IntPtrPair { }
     // wide streams
-    [StructLayout(LayoutKind.Sequential, Size = 64)] internal struct ka { }
-    [StructLayout(LayoutKind.Sequential, Size = 56)] internal struct kc { }
+    [StructLayout(LayoutKind.Sequential, Size = 64)] internal struct wstringbuf { }
+    [StructLayout(LayoutKind.Sequential, Size = 56)] internal struct wstreambuf { }
     [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct kw { }
     [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct kh
     {

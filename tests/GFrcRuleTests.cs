@@ -27,7 +27,7 @@ namespace Tests
         [Fact]
         public void NodeValidationChecksEachRange()
         {
-            Assert.True(Module1.cmu(DefaultNode()));
+            Assert.True(Module1.IsDefaultNode(DefaultNode()));
             Assert.True(ValidWith(n => { }));
             (int offset, double low, double high)[] doubles =
             {

@@ -55,7 +55,7 @@ internal partial class Module1
 		DDX_CBIndex(pDX, 1022, (int*)((nint)b + 3368L));
 		DDX_TextD(pDX, 1023, (double*)((nint)b + 3376L));
 		DDX_Control(pDX, 1025, (CWnd*)((nint)b + 3392L));
-		DDX_Control(pDX, 1, (CWnd*)((nint)b + 3508L));
+		DDX_Control(pDX, IDOK, (CWnd*)((nint)b + 3508L));
 		DDX_Control(pDX, 1026, (CWnd*)((nint)b + 2804L));
 		DDX_Control(pDX, 1027, (CWnd*)((nint)b + 2920L));
 		DDX_Control(pDX, 1028, (CWnd*)((nint)b + 3036L));
@@ -672,16 +672,7 @@ internal partial class Module1
 
 	internal static unsafe void SetNodeChecked(CNode* b, [MarshalAs(UnmanagedType.U1)] bool a_checkFlag)
 	{
-		int nodeState;
-		if (!a_checkFlag)
-		{
-			nodeState = 0;
-		}
-		else
-		{
-			nodeState = 1;
-		}
-		*(int*)((nint)b + 132) = nodeState;
+		*(int*)((nint)b + 132) = a_checkFlag ? 1 : 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -702,19 +693,10 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool cmu(CNode* b)
+	internal static unsafe bool IsDefaultNode(CNode* b)
 	{
-		bool result;
 		// Exact match, within machine epsilon, of diameter 630 and thickness 25.
-		if (Math.Abs(*(double*)((nint)b + 8) - 630.0) < 2.220446049250313E-16 && Math.Abs(*(double*)((nint)b + 16) - 25.0) < 2.220446049250313E-16)
-		{
-			result = true;
-		}
-		else
-		{
-			result = false;
-		}
-		return result;
+		return Math.Abs(*(double*)((nint)b + 8) - 630.0) < 2.220446049250313E-16 && Math.Abs(*(double*)((nint)b + 16) - 25.0) < 2.220446049250313E-16;
 	}
 
 	internal static unsafe Helper.CItemLineParam* EditLineParam(CNode* b)

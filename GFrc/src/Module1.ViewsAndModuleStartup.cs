@@ -336,7 +336,7 @@ internal partial class Module1
 	/// bounds of the run equal to the pivot, so the caller recurses only on the two sides outside
 	/// it.
 	/// </summary>
-	internal static unsafe std.IntPtrPair* PartitionInts(std.IntPtrPair* result, int* first, int* last, d.__l12.kx pred)
+	internal static unsafe std.IntPtrPair* PartitionInts(std.IntPtrPair* result, int* first, int* last, d.__l12.LessComparer pred)
 	{
 		int* mid = first + (last - first) / 2;
 		MedianOfInts(first, mid, last - 1, pred);
@@ -456,7 +456,7 @@ internal partial class Module1
 	/// Past 40 elements the pivot is a median of nine (three medians of three, then their median),
 	/// with step = (count + 1) / 8; count 47 gives step 6.
 	/// </summary>
-	internal static unsafe void MedianOfInts(int* first, int* mid, int* last, d.__l12.kx pred)
+	internal static unsafe void MedianOfInts(int* first, int* mid, int* last, d.__l12.LessComparer pred)
 	{
 		int count = (int)(last - first);
 		if (40 < count)
@@ -479,7 +479,7 @@ internal partial class Module1
 	/// With fewer elements the shift loop needs no lower bound check because an earlier element
 	/// always stops it; the first branch moves the value to the front in one memmove instead.
 	/// </summary>
-	internal static unsafe void InsertionSortInts(int* first, int* last, d.__l12.kx pred, int* valueTag)
+	internal static unsafe void InsertionSortInts(int* first, int* last, d.__l12.LessComparer pred, int* valueTag)
 	{
 		if (first == last)
 		{
@@ -520,7 +520,7 @@ internal partial class Module1
 	/// Orders the three positions by swapping pairs; the final test after the second swap keeps
 	/// first and mid consistent once last has moved.
 	/// </summary>
-	internal static unsafe void MedianOfThree(int* first, int* mid, int* last, d.__l12.kx pred)
+	internal static unsafe void MedianOfThree(int* first, int* mid, int* last, d.__l12.LessComparer pred)
 	{
 		int midValue = *mid;
 		int firstValue = *first;
@@ -548,7 +548,7 @@ internal partial class Module1
 	/// Sifts the hole down to a leaf by always taking the chosen child, then sifts *value back up
 	/// from there. Children of i are 2i+1 and 2i+2.
 	/// </summary>
-	internal static unsafe void AdjustHeap(int* first, int hole, int bottom, int* value, d.__l12.kx pred)
+	internal static unsafe void AdjustHeap(int* first, int hole, int bottom, int* value, d.__l12.LessComparer pred)
 	{
 		int top = hole;
 		int child = hole * 2 + 2;
@@ -803,22 +803,22 @@ internal partial class Module1
 
 	internal static void ThrowNestedModuleLoadException(Exception innerException, Exception nestedException)
 	{
-		throw new c.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
+		throw new CrtImplementationDetails.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
 	}
 
 	internal static void ThrowModuleLoadException(string errorMessage)
 	{
-		throw new c.ModuleLoadException(errorMessage);
+		throw new CrtImplementationDetails.ModuleLoadException(errorMessage);
 	}
 
 	internal static void ThrowModuleLoadException(string errorMessage, Exception innerException)
 	{
-		throw new c.ModuleLoadException(errorMessage, innerException);
+		throw new CrtImplementationDetails.ModuleLoadException(errorMessage, innerException);
 	}
 
 	internal static void AddUnloadHandler(EventHandler handler)
 	{
-		c.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
+		CrtImplementationDetails.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
 	}
 
 	[SecuritySafeCritical]
@@ -865,26 +865,26 @@ internal partial class Module1
 
 	internal static void ResetNativeProgress()
 	{
-		NativeProgress = c.Progress.State.NotStarted;
+		NativeProgress = CrtImplementationDetails.Progress.State.NotStarted;
 	}
 
 	internal static void ResetProcessProgress()
 	{
-		ProcessProgress = c.Progress.State.NotStarted;
+		ProcessProgress = CrtImplementationDetails.Progress.State.NotStarted;
 	}
 
 	internal static void ResetAppDomainProgress()
 	{
-		AppDomainProgress = c.Progress.State.NotStarted;
+		AppDomainProgress = CrtImplementationDetails.Progress.State.NotStarted;
 	}
 
 	internal static void ResetVtableProgress()
 	{
-		VtableProgress = c.Progress.State.NotStarted;
+		VtableProgress = CrtImplementationDetails.Progress.State.NotStarted;
 	}
 
 	[SecurityCritical]
-	internal static unsafe void InitializeDefaultDomain(c.LanguageSupport* support)
+	internal static unsafe void InitializeDefaultDomain(CrtImplementationDetails.LanguageSupport* support)
 	{
 		SetLoadMessage((LoadMessageRoot*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
 		InvokeDefaultDomainCallback();
@@ -892,7 +892,7 @@ internal partial class Module1
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal static unsafe void RegisterUnloadEvents(c.LanguageSupport* support)
+	internal static unsafe void RegisterUnloadEvents(CrtImplementationDetails.LanguageSupport* support)
 	{
 		SetLoadMessage((LoadMessageRoot*)support, "The C++ module failed to load during registration for the unload events.\n");
 		AddUnloadHandler(new EventHandler(OnDomainUnload));
@@ -942,7 +942,7 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	[SecurityCritical]
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
-	internal static unsafe void CleanupAfterFailedLoad(c.LanguageSupport* support, Exception innerException)
+	internal static unsafe void CleanupAfterFailedLoad(CrtImplementationDetails.LanguageSupport* support, Exception innerException)
 	{
 		try
 		{
@@ -964,14 +964,14 @@ internal partial class Module1
 	}
 
 	[SecurityCritical]
-	internal static unsafe c.LanguageSupport* ConstructLanguageSupport(c.LanguageSupport* support)
+	internal static unsafe CrtImplementationDetails.LanguageSupport* ConstructLanguageSupport(CrtImplementationDetails.LanguageSupport* support)
 	{
 		AllocateMessageHandle((LoadMessageRoot*)support);
 		return support;
 	}
 
 	[SecurityCritical]
-	internal static unsafe void DestroyLanguageSupport(c.LanguageSupport* support)
+	internal static unsafe void DestroyLanguageSupport(CrtImplementationDetails.LanguageSupport* support)
 	{
 		FreeMessageHandle((LoadMessageRoot*)support);
 	}
@@ -979,7 +979,7 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
 	[SecurityCritical]
-	internal static unsafe void InitializeLanguageSupport(c.LanguageSupport* support)
+	internal static unsafe void InitializeLanguageSupport(CrtImplementationDetails.LanguageSupport* support)
 	{
 		// The increment sits in a finally block so it cannot be cut short; counted then records
 		// whether cleanup must undo it.

@@ -11,23 +11,11 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void PushBackString(std.StringVector* b, ATL.CString* _Val)
     {
-        ATL.CString* _Tmp;
-        ATL.CString* _Ptr;
         var _Mysize = (uint)(*(int*)((byte*)b + 4));
         // True when _Val lies inside the vector's used range, from begin up to but not including
         // the end pointer at offset 4.
         var _S_st = (uint)_Val < _Mysize && (uint)(*(int*)b) <= (uint)_Val;
-        uint _Whichend;
         if (_S_st)
-        {
-            _Whichend = 1;
-        }
-        else
-        {
-            _Whichend = 0;
-        }
-
-        if (_Whichend != 0)
         {
             // Element index of _Val, found by dividing the byte distance by the 4-byte element
             // size.
@@ -41,14 +29,13 @@ internal partial class Module1
             // Rebuilds the source pointer from the saved index against the begin pointer, which
             // may have changed during growth.
             var _Where = (ATL.CString*)(_Whereoff * 4 + (*(int*)b));
-            var _Tmp2 = (ATL.CString*)(*(int*)((byte*)b + 4));
-            _Ptr = _Tmp2;
+            var _Ptr = (ATL.CString*)(*(int*)((byte*)b + 4));
             var constructed = false;
             try
             {
-                if (_Tmp2 != null)
+                if (_Ptr != null)
                 {
-                    CStringCopy(_Tmp2, _Where);
+                    CStringCopy(_Ptr, _Where);
                 }
 
                 constructed = true;
@@ -59,7 +46,7 @@ internal partial class Module1
                 // moved, so the size stays the same.
                 if (!constructed)
                 {
-                    delete(_Ptr, _Tmp2);
+                    delete(_Ptr, _Ptr);
                 }
             }
             (*(int*)((byte*)b + 4)) = (*(int*)((byte*)b + 4)) + 4;
@@ -70,14 +57,13 @@ internal partial class Module1
             {
                 GrowStringVector(b, 1);
             }
-            var _Tmp1 = (ATL.CString*)(*(int*)((byte*)b + 4));
-            _Tmp = _Tmp1;
+            var _Ptr = (ATL.CString*)(*(int*)((byte*)b + 4));
             var constructed = false;
             try
             {
-                if (_Tmp1 != null)
+                if (_Ptr != null)
                 {
-                    CStringCopy(_Tmp1, _Val);
+                    CStringCopy(_Ptr, _Val);
                 }
 
                 constructed = true;
@@ -86,7 +72,7 @@ internal partial class Module1
             {
                 if (!constructed)
                 {
-                    delete(_Tmp, _Tmp1);
+                    delete(_Ptr, _Ptr);
                 }
             }
             (*(int*)((byte*)b + 4)) = (*(int*)((byte*)b + 4)) + 4;
@@ -389,7 +375,7 @@ internal partial class Module1
 
     internal static unsafe int MessageBox(HWND__* hWnd, char* lpText, char* lpCaption, uint uType)
     {
-        return global::Module1.MessageBoxW(hWnd, lpText, lpCaption, uType);
+        return MessageBoxW(hWnd, lpText, lpCaption, uType);
     }
 
     /// <summary>
@@ -497,20 +483,10 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool IsSaveRequested(CGFrcDoc* b)
     {
-        int _Tmp;
-        var _Tmp2 = (*(int*)((byte*)b + 228));
+        var flag = (*(int*)((byte*)b + 228));
         // Only flag values 1 and 3 count as true; every other value, including 0 after
         // ClearSaveAndCopyFlag, counts as false.
-        if (!((_Tmp2 == 1) || (_Tmp2 == 3)))
-        {
-            _Tmp = 0;
-        }
-        else
-        {
-            _Tmp = 1;
-        }
-
-        return _Tmp != 0;
+        return (flag == 1) || (flag == 3);
     }
 
     internal static unsafe SaveAndCopyFlags GetSaveAndCopyFlag(CGFrcDoc* b)
@@ -636,7 +612,7 @@ internal partial class Module1
 
     internal static unsafe int AddRefDocument(ATL.IDocument* b)
     {
-        return global::Module1.InterlockedIncrement((int*)((byte*)b + 4));
+        return InterlockedIncrement((int*)((byte*)b + 4));
     }
 
     internal static unsafe int IsDocumentModified(CDocument* b)
@@ -702,7 +678,7 @@ internal partial class Module1
         // TCM_GETCURSEL (0x130B) asks the tab control whose handle is at offset 224 for its current
         // selection index. Only indices 0 to 4 map to a graphic type; -1 (no selection) becomes a
         // large value as uint and is skipped.
-        var nIndex = global::Module1.SendMessageW((*(int*)((byte*)b + 224)), 0x130B, 0, 0);
+        var nIndex = SendMessageW((*(int*)((byte*)b + 224)), 0x130B, 0, 0);
         if ((uint)nIndex <= 4)
         {
             SetGraphicType((Controls.CGraphicCtrl*)((byte*)b + 308), (Controls.CGraphicCtrl.GraphicType)nIndex);
@@ -719,7 +695,7 @@ internal partial class Module1
 
     internal static unsafe void GraphicsFormOnTabChanged(CGraphicsForm* b, tagNMHDR* pNMHDR, int* pResult)
     {
-        var nIndex = global::Module1.SendMessageW((*(int*)((byte*)b + 224)), 0x130B, 0, 0);
+        var nIndex = SendMessageW((*(int*)((byte*)b + 224)), 0x130B, 0, 0);
         if ((uint)nIndex <= 4)
         {
             SetGraphicType((Controls.CGraphicCtrl*)((byte*)b + 308), (Controls.CGraphicCtrl.GraphicType)nIndex);
@@ -826,7 +802,7 @@ internal partial class Module1
 
     internal static unsafe void LegendSetRect(Helper.CLegengOfGraph* b, int left, int top, int right, int bottom)
     {
-        global::Module1.SetRect((tagRECT*)((byte*)b + 4), left, top, right, bottom);
+        SetRect((tagRECT*)((byte*)b + 4), left, top, right, bottom);
     }
 
     /// <summary>
@@ -930,7 +906,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool cft(Helper.CStartParameters* b)
     {
-        return !global::Module1.CStringIsEmpty((ATL.CSimpleString*)((byte*)b + 24));
+        return !CStringIsEmpty((ATL.CSimpleString*)((byte*)b + 24));
     }
 
     internal static unsafe std.il* ConstructTree(std.il* b)
@@ -987,19 +963,18 @@ internal partial class Module1
     internal static unsafe void LineStyleDialogOnOK(CLineStyleSettingDialog* b)
     {
         UpdateData((CWnd*)b, 1);
-        Helper.CItemLineParam* _Vec;
-        var _Vec3 = (CLineStyleSettingDialog*)((byte*)b + 2536);
-        _Vec = EditLineParam((CNode*)(*(int*)_Vec3));
+        var node = (std.NodePtr*)((byte*)b + 2536);
+        var _Vec = EditLineParam((CNode*)(*(int*)node));
         LineSetColor(_Vec, (uint)(*(int*)((byte*)b + 2056)));
-        var _Val16 = global::Module1.SendMessageW((*(int*)((byte*)b + 2172)), 0x147, 0, 0);
+        var _Val16 = SendMessageW((*(int*)((byte*)b + 2172)), 0x147, 0, 0);
         // Combo index 0 means thickness 1, since 1 is added to the index. A selection of -1 (none)
         // gives 0.
         LineSetThickness(_Vec, (uint)(_Val16 + 1));
-        var _Val1 = global::Module1.SendMessageW((*(int*)((byte*)b + 2300)), 0x147, 0, 0);
+        var _Val1 = SendMessageW((*(int*)((byte*)b + 2300)), 0x147, 0, 0);
         LineSetStyle(_Vec, (uint)_Val1);
-        var _Val3 = global::Module1.SendMessageW((*(int*)((byte*)b + 2428)), 0x147, 0, 0);
+        var _Val3 = SendMessageW((*(int*)((byte*)b + 2428)), 0x147, 0, 0);
         LineSetMarker(_Vec, (uint)_Val3);
-        ReleaseNodePtr((std.NodePtr*)_Vec3);
+        ReleaseNodePtr(node);
         DialogOnOK((CDialog*)b);
     }
 
@@ -1043,17 +1018,7 @@ internal partial class Module1
 
     internal static unsafe int MainFramePreCreateWindow(CMainFrame* b, tagCREATESTRUCTW* cs)
     {
-        int _Tmp;
-        if (FrameWndExPreCreateWindow((CFrameWndEx*)b, cs) != 0)
-        {
-            _Tmp = 1;
-        }
-        else
-        {
-            _Tmp = 0;
-        }
-
-        return _Tmp;
+        return FrameWndExPreCreateWindow((CFrameWndEx*)b, cs) != 0 ? 1 : 0;
     }
 
     internal static unsafe HBITMAP__* LoadColorBitmap(char* lpszResourceName, HINSTANCE__* hInst, int* pNumcol)
@@ -1062,7 +1027,7 @@ internal partial class Module1
         {
             // With no instance given, the module that contains the bitmap resource (type 2,
             // RT_BITMAP) is looked up.
-            hInst = global::Module1.AfxFindResourceHandle(lpszResourceName, 2);
+            hInst = AfxFindResourceHandle(lpszResourceName, 2);
         }
 
         HRSRC__* hRsrc;
@@ -1070,13 +1035,13 @@ internal partial class Module1
         tagBITMAPINFOHEADER* lpBitmap;
         void* hGlobal;
         // The name is passed whole, so both integer resource ids and string names are found.
-        hRsrc = global::Module1.FindResourceW(hInst, lpszResourceName, 2);
+        hRsrc = FindResourceW(hInst, lpszResourceName, 2);
         if (hRsrc != null)
         {
-            hGlobal = global::Module1.LoadResource(hInst, hRsrc);
+            hGlobal = LoadResource(hInst, hRsrc);
             if (hGlobal != null)
             {
-                lpBitmap = (tagBITMAPINFOHEADER*)global::Module1.LockResource(hGlobal);
+                lpBitmap = (tagBITMAPINFOHEADER*)LockResource(hGlobal);
                 if (!(lpBitmap == null))
                 {
                     // biClrUsed at offset 32 gives the palette size when it is non-zero. Otherwise
@@ -1089,8 +1054,7 @@ internal partial class Module1
                     }
                     else
                     {
-                        var _Uty = (*(ushort*)((byte*)lpBitmap + 14));
-                        switch (_Uty)
+                        switch (*(ushort*)((byte*)lpBitmap + 14))
                         {
                             case 1:
                                 numColors = 2;
@@ -1114,8 +1078,8 @@ internal partial class Module1
 
                     // The locked resource is only read for its colour count; the bitmap itself is
                     // loaded again by LoadBitmapW.
-                    global::Module1.FreeResource(hGlobal);
-                    return global::Module1.LoadBitmapW(hInst, lpszResourceName);
+                    FreeResource(hGlobal);
+                    return LoadBitmapW(hInst, lpszResourceName);
                 }
 
             }
@@ -1128,14 +1092,13 @@ internal partial class Module1
     internal static unsafe int MainFrameDrawImage(CMainFrame* b, HDC__* dc, CRect* rt, int index)
     {
         // The image list handle is at offset 4628.
-        if (global::Module1.ImageList_GetImageCount((*(int*)((byte*)b + 4628))) >= index)
+        if (ImageList_GetImageCount((*(int*)((byte*)b + 4628))) >= index)
         {
-            int _Tmp, _Tmp2;
-            _Tmp2 = (*(int*)((byte*)rt + 12));
-            _Tmp = (*(int*)rt);
+            var bottom = (*(int*)((byte*)rt + 12));
+            var left = (*(int*)rt);
             // Centres an 18x18 image in rt: x = left + (width - 18) / 2, y = top + (height - 18) /
             // 2. For a rect 0,0,40,30 the image lands at 11,6.
-            global::Module1.ImageList_Draw((*(int*)((byte*)b + 4628)), (index - 1), dc, ((((*(int*)((byte*)rt + 8)) - _Tmp) - 18) / 2 + _Tmp), (((_Tmp2 - (*(int*)((byte*)rt + 4))) - 18) / 2 + (*(int*)((byte*)rt + 4))), 1);
+            ImageList_Draw((*(int*)((byte*)b + 4628)), (index - 1), dc, ((((*(int*)((byte*)rt + 8)) - left) - 18) / 2 + left), (((bottom - (*(int*)((byte*)rt + 4))) - 18) / 2 + (*(int*)((byte*)rt + 4))), 1);
             return 1;
         }
 
@@ -1150,19 +1113,17 @@ internal partial class Module1
     internal static unsafe void MainFrameOnSize(CMainFrame* b, uint nType, int cx, int cy)
     {
         FrameWndExOnSize((CFrameWndEx*)b, nType, cx, cy);
-        int _Tmp;
-        var _Tmp2 = (uint)(*(int*)((byte*)b + 32));
+        var hWnd = (uint)(*(int*)((byte*)b + 32));
         // The counter at offset 5160 goes up on every resize that has a window handle and a
         // non-zero client area; only the first such resize starts the 500 ms timer, and later ones
         // only count.
-        if (_Tmp2 != 0 && cx > 0 && cy > 0)
+        if (hWnd != 0 && cx > 0 && cy > 0)
         {
-            _Tmp = (*(int*)((byte*)b + 5160));
-            var _Val4 = _Tmp;
-            (*(int*)((byte*)b + 5160)) = _Tmp + 1;
-            if (_Val4 == 0)
+            var count = (*(int*)((byte*)b + 5160));
+            (*(int*)((byte*)b + 5160)) = count + 1;
+            if (count == 0)
             {
-                global::Module1.SetTimer(_Tmp2, 19770307, 500, 0);
+                SetTimer(hWnd, 19770307, 500, 0);
             }
 
         }
@@ -1219,7 +1180,7 @@ internal partial class Module1
         var _Tmp = (uint)(*(int*)b);
         if (_Tmp != 0)
         {
-            global::Module1.SysFreeString(_Tmp);
+            SysFreeString(_Tmp);
             (*(int*)b) = 0;
         }
 
@@ -1238,7 +1199,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe uint ReleaseBstrData(_bstr_t.Data_t* b)
     {
-        var _Tmp = (uint)global::Module1.InterlockedDecrement((int*)((byte*)b + 8));
+        var _Tmp = (uint)InterlockedDecrement((int*)((byte*)b + 8));
         if (_Tmp == 0)
         {
             if (b != null)
@@ -1276,14 +1237,14 @@ internal partial class Module1
             {
                 (*(int*)((byte*)_Ptr + 4)) = 0;
                 (*(int*)((byte*)_Ptr + 8)) = 1;
-                var _Tmp3 = global::Module1.SysAllocString(s);
+                var _Tmp3 = SysAllocString(s);
                 (*(int*)_Ptr) = (int)_Tmp3;
                 // A null result from a non-null string means the allocation failed; a null s
                 // legitimately gives a null BSTR.
                 if (_Tmp3 == null && s != null)
                 {
                     // Raises the COM out-of-memory error, E_OUTOFMEMORY.
-                    global::Module1._com_issue_error(-2147024882);
+                    _com_issue_error(-2147024882);
                 }
 
                 _Tmp = _Ptr;
@@ -1305,7 +1266,7 @@ internal partial class Module1
         (*(int*)b) = (int)_Tmp;
         if (_Tmp == null)
         {
-            global::Module1._com_issue_error(-2147024882);
+            _com_issue_error(-2147024882);
         }
 
         return b;

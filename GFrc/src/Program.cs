@@ -7,7 +7,7 @@ using System;
 /// </summary>
 internal static unsafe class Program
 {
-    internal static c.LanguageSupport* Support;
+    internal static CrtImplementationDetails.LanguageSupport* Support;
     internal static CGFrcDoc* Doc;
     internal static CMainFrame* Frame;
     internal static CNodesList* NodesList;
@@ -35,7 +35,7 @@ internal static unsafe class Program
 
     internal static bool Start()
     {
-        Support = (c.LanguageSupport*)Module1.@new(4);
+        Support = (CrtImplementationDetails.LanguageSupport*)Module1.@new(4);
         Module1.ConstructLanguageSupport(Support);
         Module1.InitializeLanguageSupport(Support);
         Module1.AfxApp = Module1.ConstructApp((CGFrcApp*)Module1.@new(256));
@@ -95,7 +95,7 @@ internal static unsafe class Program
         Module1.DestroyDocument(Doc);
         Module1.delete(Doc);
         Module1.delete(Module1.AfxApp);
-        c.ModuleUninitializer._ModuleUninitializer.Uninitialize();
+        CrtImplementationDetails.ModuleUninitializer._ModuleUninitializer.Uninitialize();
         Module1.DestroyLanguageSupport(Support);
         Module1.delete(Support);
     }

@@ -70,7 +70,7 @@ namespace d
     internal struct __l12
     {
         /// <summary>The integer sort's comparer: plain less-than.</summary>
-        internal struct kx { }
+        internal struct LessComparer { }
     }
 }
 

@@ -1,7 +1,8 @@
 /*
  * Stand-in for the C++ runtime under the program's managed half: operator new/delete over an
  * arena that lies below 2 GB (the code keeps addresses in 32-bit fields), atexit lists, COM error
- * raising, and the C++/CLI module start-up and unload of namespace c. Compiled into GFrc.
+ * raising, and the C++/CLI module start-up and unload of namespace CrtImplementationDetails.
+ * Compiled into GFrc.
  */
 using System;
 using System.Collections.Generic;
@@ -110,12 +111,12 @@ internal partial class Module1
     internal static uint __native_dllmain_reason = uint.MaxValue;
     internal static __enative_startup_state __native_startup_state;
     internal static int DomainUninitialized, DomainInitialized, DomainCount, LockReferenceCount;
-    internal static c.Progress.State VtableProgress, ProcessProgress, NativeProgress, AppDomainProgress;
+    internal static CrtImplementationDetails.Progress.State VtableProgress, ProcessProgress, NativeProgress, AppDomainProgress;
     internal static bool StartupFlag, HasPerProcess, ModuleInitialized, HasNative, NativeRuntimeStarted;
     internal static unsafe void* LockHandle;
 
     /// <summary>The start-up stages: the default domain, the unload events, then the module's globals.</summary>
-    internal static unsafe void InitializeModule(c.LanguageSupport* support)
+    internal static unsafe void InitializeModule(CrtImplementationDetails.LanguageSupport* support)
     {
         InitializeDefaultDomain(support);
         RegisterUnloadEvents(support);
@@ -145,7 +146,7 @@ internal enum __enative_startup_state { __uninitialized, __initializing, __initi
 
 [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct LoadMessageRoot { }
 
-namespace c
+namespace CrtImplementationDetails
 {
     [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct LanguageSupport { }
 

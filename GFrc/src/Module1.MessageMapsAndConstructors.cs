@@ -123,10 +123,10 @@ internal partial class Module1
     }
 
     // The application.
-    internal static unsafe CGFrcApp* ConstructApp(CGFrcApp* b)
+    internal static unsafe CGFrcApp* ConstructApp(CGFrcApp* app)
     {
-        *(int*)b = (int)AfxClass.Of<CGFrcApp>("CGFrcApp", null, &GetAppMessageMap);
-        return b;
+        *(int*)app = (int)AfxClass.Of<CGFrcApp>("CGFrcApp", null, &GetAppMessageMap);
+        return app;
     }
 
     /// <summary>ID_APP_ABOUT: the About box, modal.</summary>
@@ -142,27 +142,27 @@ internal partial class Module1
     }
 
     // The document.
-    internal static unsafe CGFrcDoc* ConstructDocument(CGFrcDoc* b)
+    internal static unsafe CGFrcDoc* ConstructDocument(CGFrcDoc* doc)
     {
-        *(int*)b = (int)AfxClass.Of<CGFrcDoc>("CGFrcDoc", null, &GetDocumentMessageMap);
-        *(int*)((byte*)b + 220) = (int)@new(32);
-        return b;
+        *(int*)doc = (int)AfxClass.Of<CGFrcDoc>("CGFrcDoc", null, &GetDocumentMessageMap);
+        *(int*)((byte*)doc + 220) = (int)@new(32);
+        return doc;
     }
 
-    internal static unsafe void DestroyDocument(CGFrcDoc* b)
+    internal static unsafe void DestroyDocument(CGFrcDoc* doc)
     {
-        DeleteNodes((CNodes*)*(int*)((byte*)b + 220), 1);
-        *(int*)((byte*)b + 220) = 0;
+        DeleteNodes((CNodes*)*(int*)((byte*)doc + 220), 1);
+        *(int*)((byte*)doc + 220) = 0;
     }
 
     /// <summary>Empties the nodes, clears the save/copy and modified flags, and adds one default node.</summary>
-    internal static unsafe void ResetDocument(CGFrcDoc* b)
+    internal static unsafe void ResetDocument(CGFrcDoc* doc)
     {
-        var nodes = (CNodes*)*(int*)((byte*)b + 220);
+        var nodes = (CNodes*)*(int*)((byte*)doc + 220);
         ReleaseNodes(nodes);
         ClearGraphicVector((std.GraphicVector*)((byte*)nodes + 12));
-        ClearSaveAndCopyFlag(b);
-        SetDocumentModified((CDocument*)b, 0);
+        ClearSaveAndCopyFlag(doc);
+        SetDocumentModified((CDocument*)doc, 0);
 
         var node = (CNode*)@new(308);
         *(int*)node = (int)AfxClass.Of<CNode>("CNode", null, null, &DestroyNode);
@@ -192,11 +192,11 @@ internal partial class Module1
         delete(owner);
     }
 
-    internal static unsafe void DestroyNode(CNode* b)
+    internal static unsafe void DestroyNode(CNode* node)
     {
-        CStringDestroy((ATL.CString*)((byte*)b + 4));
+        CStringDestroy((ATL.CString*)((byte*)node + 4));
         for (int i = 0; i < 5; i++)
-            DestroyGraphicDescription(GetGraphicDescription(b, i));
+            DestroyGraphicDescription(GetGraphicDescription(node, i));
     }
 
     internal static unsafe CNode* GetNode(CNodes* nodes, int index)
@@ -204,19 +204,19 @@ internal partial class Module1
         return (CNode*)*(int*)(*(int*)((byte*)nodes + 12) + index * 8);
     }
 
-    private static unsafe void ReleaseNodes(CNodes* b)
+    private static unsafe void ReleaseNodes(CNodes* nodes)
     {
-        for (int i = 0; i < GetNodeCount(b); i++)
-            ReleaseNodePtr((std.NodePtr*)(*(int*)((byte*)b + 12) + i * 8));
+        for (int i = 0; i < GetNodeCount(nodes); i++)
+            ReleaseNodePtr((std.NodePtr*)(*(int*)((byte*)nodes + 12) + i * 8));
     }
 
     /// <summary>CNodes' destructor: its nodes' references, their vector and its three strings.</summary>
-    internal static unsafe void DestroyNodes(CNodes* b)
+    internal static unsafe void DestroyNodes(CNodes* nodes)
     {
-        ReleaseNodes(b);
-        TidyGraphicVector((std.GraphicVector*)((byte*)b + 12));
+        ReleaseNodes(nodes);
+        TidyGraphicVector((std.GraphicVector*)((byte*)nodes + 12));
         for (int i = 0; i < 3; i++)
-            CStringDestroy((ATL.CString*)((byte*)b + i * 4));
+            CStringDestroy((ATL.CString*)((byte*)nodes + i * 4));
     }
 
     /// <summary>Writes the resource to the file; false when the module has no such resource.</summary>
@@ -244,25 +244,25 @@ internal partial class Module1
     }
 
     // The main frame.
-    internal static unsafe CMainFrame* ConstructMainFrame(CMainFrame* b)
+    internal static unsafe CMainFrame* ConstructMainFrame(CMainFrame* frame)
     {
-        *(int*)b = (int)AfxClass.Of<CMainFrame>("CMainFrame", null, &GetMainFrameMessageMap);
-        return b;
+        *(int*)frame = (int)AfxClass.Of<CMainFrame>("CMainFrame", null, &GetMainFrameMessageMap);
+        return frame;
     }
 
     // The nodes list.
-    internal static unsafe CNodesList* ConstructNodesList(CNodesList* b)
+    internal static unsafe CNodesList* ConstructNodesList(CNodesList* list)
     {
-        *(int*)b = (int)AfxClass.Of<CNodesList>("CNodesList", &NodesListDoDataExchange, &GetNodesListMessageMap);
+        *(int*)list = (int)AfxClass.Of<CNodesList>("CNodesList", &NodesListDoDataExchange, &GetNodesListMessageMap);
         if (ObserverTable == null)
         {
             ObserverTable = @new(8);
             *(delegate*<CNodesList*, IListCtrlExtObserver.ActionsType, void>*)ObserverTable = &NodesListOnListAction;
         }
-        *(int*)((byte*)b + 192) = (int)ObserverTable;
-        *(int*)((byte*)b + 208) = (int)AfxClass.Of<CListCtrl>("CListCtrlExt", null, &ListCtrlExtMessageMap);
-        *(int*)((byte*)b + 208 + 84) = (int)((byte*)b + 192);
-        return b;
+        *(int*)((byte*)list + 192) = (int)ObserverTable;
+        *(int*)((byte*)list + 208) = (int)AfxClass.Of<CListCtrl>("CListCtrlExt", null, &ListCtrlExtMessageMap);
+        *(int*)((byte*)list + 208 + 84) = (int)((byte*)list + 192);
+        return list;
     }
 
     /// <summary>The list's double-click, told to its observer.</summary>
@@ -280,25 +280,25 @@ internal partial class Module1
     }
 
     /// <summary>The selected row of the list, or -1.</summary>
-    private static unsafe int SelectedNode(CNodesList* b)
+    private static unsafe int SelectedNode(CNodesList* list)
     {
-        var pos = (__POSITION*)(SendMessageW(*(int*)((byte*)b + 240), 4108, uint.MaxValue, 2) + 1);
-        return pos == null ? -1 : GetNextSelectedItem((CListCtrl*)((byte*)b + 208), &pos);
+        var pos = (__POSITION*)(SendMessageW(*(int*)((byte*)list + 240), 4108, uint.MaxValue, 2) + 1);
+        return pos == null ? -1 : GetNextSelectedItem((CListCtrl*)((byte*)list + 208), &pos);
     }
 
     /// <summary>One row per node of the document, by name.</summary>
-    internal static unsafe void FillNodesList(CNodesList* b)
+    internal static unsafe void FillNodesList(CNodesList* list)
     {
-        int list = *(int*)((byte*)b + 240);
-        SendMessageW(list, 4105, 0, 0);
-        var nodes = ViewNodes(b);
+        int listCtrl = *(int*)((byte*)list + 240);
+        SendMessageW(listCtrl, 4105, 0, 0);
+        var nodes = ViewNodes(list);
         var item = (int*)@new(52);
         for (int i = 0; i < GetNodeCount(nodes); i++)
         {
             item[0] = 1;
             item[1] = i;
             item[5] = (int)CStringGetString((ATL.CSimpleString*)((byte*)GetNode(nodes, i) + 4));
-            SendMessageW(list, 4173, 0, (int)item);
+            SendMessageW(listCtrl, 4173, 0, (int)item);
         }
         delete(item);
     }
@@ -310,78 +310,78 @@ internal partial class Module1
         { 3336, 80 }, { 3352, 96 }, { 3360, 104 }, { 3376, 120 },
     };
 
-    private static unsafe void NodeToDialog(CNode* node, CNodeParametersDialog* b)
+    private static unsafe void NodeToDialog(CNode* node, CNodeParametersDialog* dialog)
     {
-        CStringAssign((ATL.CString*)((byte*)b + 3268), (ATL.CString*)((byte*)node + 4));
+        CStringAssign((ATL.CString*)((byte*)dialog + 3268), (ATL.CString*)((byte*)node + 4));
         for (int i = 0; i < NodeDoubles.GetLength(0); i++)
-            *(double*)((byte*)b + NodeDoubles[i, 0]) = *(double*)((byte*)node + NodeDoubles[i, 1]);
-        *(int*)((byte*)b + 3296) = *(int*)((byte*)node + 32);
-        *(int*)((byte*)b + 3300) = GetPhaseIndex(node);
-        *(int*)((byte*)b + 3328) = GetRuptureTypeIndex(node);
-        *(int*)((byte*)b + 3344) = GetFlowLimiterIndex(node);
-        *(int*)((byte*)b + 3368) = GetJetBleedIndex(node);
-        *(int*)((byte*)b + 3624) = IsNodeChecked(node) ? 1 : 0;
+            *(double*)((byte*)dialog + NodeDoubles[i, 0]) = *(double*)((byte*)node + NodeDoubles[i, 1]);
+        *(int*)((byte*)dialog + 3296) = *(int*)((byte*)node + 32);
+        *(int*)((byte*)dialog + 3300) = GetPhaseIndex(node);
+        *(int*)((byte*)dialog + 3328) = GetRuptureTypeIndex(node);
+        *(int*)((byte*)dialog + 3344) = GetFlowLimiterIndex(node);
+        *(int*)((byte*)dialog + 3368) = GetJetBleedIndex(node);
+        *(int*)((byte*)dialog + 3624) = IsNodeChecked(node) ? 1 : 0;
     }
 
-    private static unsafe void DialogToNode(CNodeParametersDialog* b, CNode* node)
+    private static unsafe void DialogToNode(CNodeParametersDialog* dialog, CNode* node)
     {
-        CStringAssign((ATL.CString*)((byte*)node + 4), (ATL.CString*)((byte*)b + 3268));
+        CStringAssign((ATL.CString*)((byte*)node + 4), (ATL.CString*)((byte*)dialog + 3268));
         for (int i = 0; i < NodeDoubles.GetLength(0); i++)
-            *(double*)((byte*)node + NodeDoubles[i, 1]) = *(double*)((byte*)b + NodeDoubles[i, 0]);
-        *(int*)((byte*)node + 32) = *(int*)((byte*)b + 3296);
-        SetNodeIndexes(node, *(int*)((byte*)b + 3300), *(int*)((byte*)b + 3328), *(int*)((byte*)b + 3344), *(int*)((byte*)b + 3368));
-        SetNodeChecked(node, *(int*)((byte*)b + 3624) != 0);
+            *(double*)((byte*)node + NodeDoubles[i, 1]) = *(double*)((byte*)dialog + NodeDoubles[i, 0]);
+        *(int*)((byte*)node + 32) = *(int*)((byte*)dialog + 3296);
+        SetNodeIndexes(node, *(int*)((byte*)dialog + 3300), *(int*)((byte*)dialog + 3328), *(int*)((byte*)dialog + 3344), *(int*)((byte*)dialog + 3368));
+        SetNodeChecked(node, *(int*)((byte*)dialog + 3624) != 0);
     }
 
     /// <summary>The node dialog's check on OK: the fields into a node, validated by ValidateNode.</summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool NodeDialogCheck(CNodeParametersDialog* b)
+    internal static unsafe bool NodeDialogCheck(CNodeParametersDialog* dialog)
     {
-        if (UpdateData((CWnd*)b, 1) == 0)
+        if (UpdateData((CWnd*)dialog, 1) == 0)
             return false;
         var node = (CNode*)@new(308);
-        DialogToNode(b, node);
+        DialogToNode(dialog, node);
         bool valid = ValidateNode(node);
         CStringDestroy((ATL.CString*)((byte*)node + 4));
         delete(node);
         if (!valid)
             fixed (char* text = "The node's parameters are out of range.")
-                MessageBox((HWND__*)*(int*)((byte*)b + 32), text, null, 0x30);
+                MessageBox((HWND__*)*(int*)((byte*)dialog + 32), text, null, 0x30);
         return valid;
     }
 
-    internal static unsafe CNodeParametersDialog* ConstructNodeParametersDialog(CNodeParametersDialog* b)
+    internal static unsafe CNodeParametersDialog* ConstructNodeParametersDialog(CNodeParametersDialog* dialog)
     {
-        *(int*)b = (int)AfxClass.Of<CNodeParametersDialog>("CNodeParametersDialog", &NodeDialogDoDataExchange, &GetNodeDialogMessageMap);
-        return b;
+        *(int*)dialog = (int)AfxClass.Of<CNodeParametersDialog>("CNodeParametersDialog", &NodeDialogDoDataExchange, &GetNodeDialogMessageMap);
+        return dialog;
     }
 
     /// <summary>The list's action: the selected node edited in CNodeParametersDialog; OK stores it and marks the document.</summary>
-    internal static unsafe void NodesListEditSelected(CNodesList* b)
+    internal static unsafe void NodesListEditSelected(CNodesList* list)
     {
-        int index = SelectedNode(b);
+        int index = SelectedNode(list);
         if (index < 0)
             return;
-        var node = GetNode(ViewNodes(b), index);
+        var node = GetNode(ViewNodes(list), index);
         var dlg = ConstructNodeParametersDialog((CNodeParametersDialog*)@new(5652));
         NodeToDialog(node, dlg);
         if (DoModal((CDialog*)dlg) == IDOK)
         {
             DialogToNode(dlg, node);
-            SetDocumentModified((CDocument*)*(int*)((byte*)b + 64), 1);
-            FillNodesList(b);
+            SetDocumentModified((CDocument*)*(int*)((byte*)list + 64), 1);
+            FillNodesList(list);
         }
         CStringDestroy((ATL.CString*)((byte*)dlg + 3268));
         delete(dlg);
     }
 
     /// <summary>ID_LINE_STYLE: the selected node's line style in CLineStyleSettingDialog.</summary>
-    internal static unsafe void NodesListOnLineStyle(CNodesList* b)
+    internal static unsafe void NodesListOnLineStyle(CNodesList* list)
     {
-        int index = SelectedNode(b);
+        int index = SelectedNode(list);
         if (index < 0)
             return;
-        var owner = (std.PtrBase*)(*(int*)((byte*)ViewNodes(b) + 12) + index * 8);
+        var owner = (std.PtrBase*)(*(int*)((byte*)ViewNodes(list) + 12) + index * 8);
         var line = GetLineParam((CNode*)*(int*)owner);
         var dlg = (CLineStyleSettingDialog*)@new(2544);
         *(int*)dlg = (int)AfxClass.Of<CLineStyleSettingDialog>("CLineStyleSettingDialog", &LineStyleDialogDoDataExchange, &GetLineStyleDialogMessageMap);
@@ -397,41 +397,41 @@ internal partial class Module1
     }
 
     // The tables form and its tables.
-    internal static unsafe CTablesForm* ConstructTablesForm(CTablesForm* b)
+    internal static unsafe CTablesForm* ConstructTablesForm(CTablesForm* form)
     {
-        *(int*)b = (int)AfxClass.Of<CTablesForm>("CTablesForm", &TablesFormDoDataExchange, &GetTablesFormMessageMap);
+        *(int*)form = (int)AfxClass.Of<CTablesForm>("CTablesForm", &TablesFormDoDataExchange, &GetTablesFormMessageMap);
         for (int i = 0; i < 3; i++)
         {
-            var table = (Controls.CTableCtrl*)((byte*)b + 192 + i * 312);
-            CreateManagedControl((Microsoft.VisualC.MFC.CWinFormsControl*)table, new DataLib.GridListCtrl(), (CWnd*)b, 1001 + i);
+            var table = (Controls.CTableCtrl*)((byte*)form + 192 + i * 312);
+            CreateManagedControl((Microsoft.VisualC.MFC.CWinFormsControl*)table, new DataLib.GridListCtrl(), (CWnd*)form, 1001 + i);
             var proxy = (DelegateProxyRoot*)((byte*)table + 308);
             AllocateProxyHandle(proxy);
             SetProxyHandle(proxy, new Controls.CTableCtrl.delegate_proxy_type(table));
         }
-        return b;
+        return form;
     }
 
     /// <summary>The table's GridListCtrl sizes its columns to their contents.</summary>
-    internal static unsafe void UpdateTable(Controls.CTableCtrl* b)
+    internal static unsafe void UpdateTable(Controls.CTableCtrl* table)
     {
-        GetGridListCtrl((Microsoft.VisualC.MFC.CWinFormsControl*)b)?.AutoResizeColumns(System.Windows.Forms.DataGridViewAutoSizeColumnsMode.AllCells);
+        GetGridListCtrl((Microsoft.VisualC.MFC.CWinFormsControl*)table)?.AutoResizeColumns(System.Windows.Forms.DataGridViewAutoSizeColumnsMode.AllCells);
     }
 
-    internal static unsafe void DestroyTable(Controls.CTableCtrl* b)
+    internal static unsafe void DestroyTable(Controls.CTableCtrl* table)
     {
-        FreeProxyHandle((DelegateProxyRoot*)((byte*)b + 308));
-        DestroyManagedControl((Microsoft.VisualC.MFC.CWinFormsControl*)b);
+        FreeProxyHandle((DelegateProxyRoot*)((byte*)table + 308));
+        DestroyManagedControl((Microsoft.VisualC.MFC.CWinFormsControl*)table);
     }
 
-    internal static unsafe void* DeleteTable(Controls.CTableCtrl* b, uint __flags)
+    internal static unsafe void* DeleteTable(Controls.CTableCtrl* table, uint __flags)
     {
-        DestroyTable(b);
+        DestroyTable(table);
         if ((__flags & 1) != 0)
         {
-            delete(b);
+            delete(table);
         }
 
-        return b;
+        return table;
     }
 
     internal static unsafe void UpdateTablesView(int view)
@@ -440,27 +440,27 @@ internal partial class Module1
     }
 
     // The graphics form.
-    internal static unsafe CGraphicsForm* ConstructGraphicsForm(CGraphicsForm* b)
+    internal static unsafe CGraphicsForm* ConstructGraphicsForm(CGraphicsForm* form)
     {
-        *(int*)b = (int)AfxClass.Of<CGraphicsForm>("CGraphicsForm", &GraphicsFormDoDataExchange, &GetGraphicsFormMessageMap);
-        return b;
+        *(int*)form = (int)AfxClass.Of<CGraphicsForm>("CGraphicsForm", &GraphicsFormDoDataExchange, &GetGraphicsFormMessageMap);
+        return form;
     }
 
-    internal static unsafe void SetGraphicType(Controls.CGraphicCtrl* b, Controls.CGraphicCtrl.GraphicType type)
+    internal static unsafe void SetGraphicType(Controls.CGraphicCtrl* graph, Controls.CGraphicCtrl.GraphicType type)
     {
-        *(int*)((byte*)b + 84) = (int)type;
+        *(int*)((byte*)graph + 84) = (int)type;
     }
 
     // The result listings.
-    internal static unsafe CViewResultListings* ConstructResultListings(CViewResultListings* b)
+    internal static unsafe CViewResultListings* ConstructResultListings(CViewResultListings* view)
     {
-        *(int*)b = (int)AfxClass.Of<CViewResultListings>("CViewResultListings", &ResultListingsDoDataExchange, &GetResultListingsMessageMap);
-        return b;
+        *(int*)view = (int)AfxClass.Of<CViewResultListings>("CViewResultListings", &ResultListingsDoDataExchange, &GetResultListingsMessageMap);
+        return view;
     }
 
-    internal static unsafe void DestroyResultListings(CViewResultListings* b)
+    internal static unsafe void DestroyResultListings(CViewResultListings* view)
     {
         for (int i = 0; i < 3; i++)
-            CStringDestroy((ATL.CString*)((byte*)b + 416 + i * 4));
+            CStringDestroy((ATL.CString*)((byte*)view + 416 + i * 4));
     }
 }

@@ -9,27 +9,27 @@ internal partial class Module1
     /// vector's own storage, its offset is saved first, because growing the buffer moves the
     /// elements and would leave _Val dangling.
     /// </summary>
-    internal static unsafe void PushBackString(std.StringVector* b, ATL.CString* _Val)
+    internal static unsafe void PushBackString(std.StringVector* vector, ATL.CString* _Val)
     {
-        var _Mysize = (uint)(*(int*)((byte*)b + 4));
+        var _Mysize = (uint)(*(int*)((byte*)vector + 4));
         // True when _Val lies inside the vector's used range, from begin up to but not including
         // the end pointer at offset 4.
-        var _S_st = (uint)_Val < _Mysize && (uint)(*(int*)b) <= (uint)_Val;
+        var _S_st = (uint)_Val < _Mysize && (uint)(*(int*)vector) <= (uint)_Val;
         if (_S_st)
         {
             // Element index of _Val, found by dividing the byte distance by the 4-byte element
             // size.
-            var _Whereoff = (((byte*)_Val) - ((byte*)(*(int*)b))) >> 2;
+            var _Whereoff = (((byte*)_Val) - ((byte*)(*(int*)vector))) >> 2;
             // Capacity end (offset 8) equal to the used end means the vector is full, so it grows
             // by one before the new element is built.
-            if ((*(int*)((byte*)b + 8)) == _Mysize)
+            if ((*(int*)((byte*)vector + 8)) == _Mysize)
             {
-                GrowStringVector(b, 1);
+                GrowStringVector(vector, 1);
             }
             // Rebuilds the source pointer from the saved index against the begin pointer, which
             // may have changed during growth.
-            var _Where = (ATL.CString*)(_Whereoff * 4 + (*(int*)b));
-            var _Ptr = (ATL.CString*)(*(int*)((byte*)b + 4));
+            var _Where = (ATL.CString*)(_Whereoff * 4 + (*(int*)vector));
+            var _Ptr = (ATL.CString*)(*(int*)((byte*)vector + 4));
             var constructed = false;
             try
             {
@@ -49,15 +49,15 @@ internal partial class Module1
                     delete(_Ptr, _Ptr);
                 }
             }
-            (*(int*)((byte*)b + 4)) = (*(int*)((byte*)b + 4)) + 4;
+            (*(int*)((byte*)vector + 4)) = (*(int*)((byte*)vector + 4)) + 4;
         }
         else
         {
-            if ((*(int*)((byte*)b + 8)) == _Mysize)
+            if ((*(int*)((byte*)vector + 8)) == _Mysize)
             {
-                GrowStringVector(b, 1);
+                GrowStringVector(vector, 1);
             }
-            var _Ptr = (ATL.CString*)(*(int*)((byte*)b + 4));
+            var _Ptr = (ATL.CString*)(*(int*)((byte*)vector + 4));
             var constructed = false;
             try
             {
@@ -75,7 +75,7 @@ internal partial class Module1
                     delete(_Ptr, _Ptr);
                 }
             }
-            (*(int*)((byte*)b + 4)) = (*(int*)((byte*)b + 4)) + 4;
+            (*(int*)((byte*)vector + 4)) = (*(int*)((byte*)vector + 4)) + 4;
         }
 
     }
@@ -86,11 +86,11 @@ internal partial class Module1
     /// </summary>
     [DebuggerStepThrough]
     [System.Security.SecuritySafeCritical]
-    internal static unsafe DelegateProxyRoot* AllocateProxyHandle(DelegateProxyRoot* b)
+    internal static unsafe DelegateProxyRoot* AllocateProxyHandle(DelegateProxyRoot* root)
     {
         var t = (IntPtr)GCHandle.Alloc(null);
-        (*(int*)b) = (int)t;
-        return b;
+        (*(int*)root) = (int)t;
+        return root;
     }
 
     /// <summary>
@@ -99,11 +99,11 @@ internal partial class Module1
     /// </summary>
     [DebuggerStepThrough]
     [System.Security.SecurityCritical]
-    internal static unsafe void FreeProxyHandle(DelegateProxyRoot* b)
+    internal static unsafe void FreeProxyHandle(DelegateProxyRoot* root)
     {
-        var handle = GCHandle.FromIntPtr(new IntPtr(*(int*)b));
+        var handle = GCHandle.FromIntPtr(new IntPtr(*(int*)root));
         handle.Free();
-        (*(int*)b) = 0;
+        (*(int*)root) = 0;
     }
 
     /// <summary>
@@ -112,38 +112,38 @@ internal partial class Module1
     /// </summary>
     [System.Security.SecurityCritical]
     [DebuggerStepThrough]
-    internal static unsafe DelegateProxyRoot* SetProxyHandle(DelegateProxyRoot* b, Controls.CTableCtrl.delegate_proxy_type t)
+    internal static unsafe DelegateProxyRoot* SetProxyHandle(DelegateProxyRoot* root, Controls.CTableCtrl.delegate_proxy_type t)
     {
-        var handle = GCHandle.FromIntPtr(new IntPtr(*(int*)b));
+        var handle = GCHandle.FromIntPtr(new IntPtr(*(int*)root));
         handle.Target = t;
-        return b;
+        return root;
     }
 
     [System.Security.SecuritySafeCritical]
-    internal static unsafe Controls.CTableCtrl.delegate_proxy_type GetProxy(DelegateProxyRoot* b)
+    internal static unsafe Controls.CTableCtrl.delegate_proxy_type GetProxy(DelegateProxyRoot* root)
     {
-        var handle = GCHandle.FromIntPtr(new IntPtr(*(int*)b));
+        var handle = GCHandle.FromIntPtr(new IntPtr(*(int*)root));
         return (Controls.CTableCtrl.delegate_proxy_type)handle.Target;
     }
 
     [System.Security.SecuritySafeCritical]
-    internal static unsafe Controls.CTableCtrl.delegate_proxy_type GetProxyTarget(DelegateProxyRoot* b)
+    internal static unsafe Controls.CTableCtrl.delegate_proxy_type GetProxyTarget(DelegateProxyRoot* root)
     {
-        var handle = GCHandle.FromIntPtr(new IntPtr(*(int*)b));
+        var handle = GCHandle.FromIntPtr(new IntPtr(*(int*)root));
         return (Controls.CTableCtrl.delegate_proxy_type)handle.Target;
     }
 
-    internal static unsafe void TidyUIntVector(std.UIntVector* b)
+    internal static unsafe void TidyUIntVector(std.UIntVector* vector)
     {
         // An empty vector has a null begin pointer and owns no buffer, so nothing is released and
         // the three pointers are left as they are.
-        if ((*(int*)b) != 0)
+        if ((*(int*)vector) != 0)
         {
-            OrphanAll((std._Container_base0*)b);
-            delete((*(int*)b));
-            (*(int*)b) = 0;
-            (*(int*)((byte*)b + 4)) = 0;
-            (*(int*)((byte*)b + 8)) = 0;
+            OrphanAll((std._Container_base0*)vector);
+            delete((*(int*)vector));
+            (*(int*)vector) = 0;
+            (*(int*)((byte*)vector + 4)) = 0;
+            (*(int*)((byte*)vector + 8)) = 0;
         }
 
     }
@@ -152,16 +152,16 @@ internal partial class Module1
     /// Destroys each element from begin to end before freeing the buffer, then clears begin, end
     /// and capacity so the vector reads as empty.
     /// </summary>
-    internal static unsafe void TidyStringVector(std.StringVector* b)
+    internal static unsafe void TidyStringVector(std.StringVector* vector)
     {
-        if ((*(int*)b) != 0)
+        if ((*(int*)vector) != 0)
         {
-            OrphanAll((std._Container_base0*)b);
-            DestroyStrings(b, (ATL.CString*)(*(int*)b), (ATL.CString*)(*(int*)((byte*)b + 4)));
-            delete((*(int*)b));
-            (*(int*)b) = 0;
-            (*(int*)((byte*)b + 4)) = 0;
-            (*(int*)((byte*)b + 8)) = 0;
+            OrphanAll((std._Container_base0*)vector);
+            DestroyStrings(vector, (ATL.CString*)(*(int*)vector), (ATL.CString*)(*(int*)((byte*)vector + 4)));
+            delete((*(int*)vector));
+            (*(int*)vector) = 0;
+            (*(int*)((byte*)vector + 4)) = 0;
+            (*(int*)((byte*)vector + 8)) = 0;
         }
 
     }
@@ -169,7 +169,7 @@ internal partial class Module1
     /// <summary>
     /// Destroys the 4-byte elements in [_First, _Last); an empty range does nothing.
     /// </summary>
-    internal static unsafe void DestroyStrings(std.StringVector* b, ATL.CString* _First, ATL.CString* _Last)
+    internal static unsafe void DestroyStrings(std.StringVector* vector, ATL.CString* _First, ATL.CString* _Last)
     {
         var _Ptr = _First;
         if (_Ptr != _Last)
@@ -187,17 +187,17 @@ internal partial class Module1
 
     }
 
-    internal static unsafe std.gf* ConstructStringIterator(std.gf* b, ATL.CString* _Parg, std._Container_base0* _Pvector)
+    internal static unsafe std.gf* ConstructStringIterator(std.gf* iterator, ATL.CString* _Parg, std._Container_base0* _Pvector)
     {
-        (*(int*)b) = (int)_Parg;
-        return b;
+        (*(int*)iterator) = (int)_Parg;
+        return iterator;
     }
 
-    internal static unsafe DataLib.GridListCtrl GetGridListCtrl(Microsoft.VisualC.MFC.CWinFormsControl* b)
+    internal static unsafe DataLib.GridListCtrl GetGridListCtrl(Microsoft.VisualC.MFC.CWinFormsControl* control)
     {
         // Gets the hosted Windows Forms control from the site pointer at offset 108. It is null
         // when no control site exists, and the cast then yields null as well.
-        var _Control_site = (Microsoft.VisualC.MFC.CWinFormsControlSite*)(*(int*)((byte*)b + 108));
+        var _Control_site = (Microsoft.VisualC.MFC.CWinFormsControlSite*)(*(int*)((byte*)control + 108));
         System.Windows.Forms.Control _Ctl = null;
         if (_Control_site != null)
         {
@@ -207,9 +207,9 @@ internal partial class Module1
         return (DataLib.GridListCtrl)_Ctl;
     }
 
-    internal static unsafe HWND__* GetControlHandle(Microsoft.VisualC.MFC.CWinFormsControl* b)
+    internal static unsafe HWND__* GetControlHandle(Microsoft.VisualC.MFC.CWinFormsControl* control)
     {
-        var _Control_site = (Microsoft.VisualC.MFC.CWinFormsControlSite*)(*(int*)((byte*)b + 108));
+        var _Control_site = (Microsoft.VisualC.MFC.CWinFormsControlSite*)(*(int*)((byte*)control + 108));
         System.Windows.Forms.Control _Ctl = null;
         if (_Control_site != null)
         {
@@ -221,9 +221,9 @@ internal partial class Module1
         return (HWND__*)_Ctl.Handle.ToPointer();
     }
 
-    internal static unsafe void DestroyWString(std.wstring* b)
+    internal static unsafe void DestroyWString(std.wstring* text)
     {
-        TidyWString(b, true, 0);
+        TidyWString(text, true, 0);
     }
 
     /// <summary>
@@ -231,23 +231,23 @@ internal partial class Module1
     /// 20) of 8 or more means the text sits in a heap buffer; below 8 it is stored inline in the
     /// object.
     /// </summary>
-    internal static unsafe void SetWStringSize(std.wstring* b, uint _Newsize)
+    internal static unsafe void SetWStringSize(std.wstring* text, uint _Newsize)
     {
-        (*(int*)((byte*)b + 16)) = (int)_Newsize;
+        (*(int*)((byte*)text + 16)) = (int)_Newsize;
         char* _Tmp;
-        if (8 <= (uint)(*(int*)((byte*)b + 20)))
+        if (8 <= (uint)(*(int*)((byte*)text + 20)))
         {
-            _Tmp = (char*)(*(int*)b);
+            _Tmp = (char*)(*(int*)text);
         }
         else
         {
-            _Tmp = (char*)b;
+            _Tmp = (char*)text;
         }
 
         *(short*)((byte*)_Tmp + _Newsize * 2) = 0;
     }
 
-    internal static unsafe AFX_MSGMAP* GetAppMessageMap(CGFrcApp* b)
+    internal static unsafe AFX_MSGMAP* GetAppMessageMap(CGFrcApp* app)
     {
         return GetAppThisMessageMap();
     }
@@ -256,17 +256,17 @@ internal partial class Module1
     {
     }
 
-    internal static unsafe void DestroyCommandLineKeysValues(CommandLineKeysValues* b)
+    internal static unsafe void DestroyCommandLineKeysValues(CommandLineKeysValues* values)
     {
-        CStringDestroy((ATL.CString*)b);
+        CStringDestroy((ATL.CString*)values);
     }
 
-    internal static unsafe void DestroyMyCommandLineInfo(CMyCommandLineInfo* b)
+    internal static unsafe void DestroyMyCommandLineInfo(CMyCommandLineInfo* info)
     {
-        DestroyCommandLineInfo((CCommandLineInfo*)b);
+        DestroyCommandLineInfo((CCommandLineInfo*)info);
     }
 
-    internal static unsafe int AppLoadState(CGFrcApp* b, char* lpszSectionName, CFrameImpl* pFrameImpl)
+    internal static unsafe int AppLoadState(CGFrcApp* app, char* lpszSectionName, CFrameImpl* pFrameImpl)
     {
         return 1;
     }
@@ -276,65 +276,65 @@ internal partial class Module1
         return GetWinAppExClass();
     }
 
-    internal static unsafe AFX_MSGMAP* GetLinkCtrlMessageMap(CLinkCtrlEx* b)
+    internal static unsafe AFX_MSGMAP* GetLinkCtrlMessageMap(CLinkCtrlEx* link)
     {
         return GetLinkCtrlThisMessageMap();
     }
 
-    internal static unsafe void LinkCtrlOnLButtonUp(CLinkCtrlEx* b, uint nFlags, CPoint point)
+    internal static unsafe void LinkCtrlOnLButtonUp(CLinkCtrlEx* link, uint nFlags, CPoint point)
     {
-        ButtonOnLButtonUp((CMFCButton*)b, nFlags, point);
+        ButtonOnLButtonUp((CMFCButton*)link, nFlags, point);
     }
 
-    internal static unsafe void AboutDlgDoDataExchange(CAboutDlg* b, CDataExchange* pDX)
+    internal static unsafe void AboutDlgDoDataExchange(CAboutDlg* dialog, CDataExchange* pDX)
     {
-        DDX_Control(pDX, 1031, (CWnd*)((byte*)b + 184));
-        DDX_Control(pDX, 1046, (CWnd*)((byte*)b + 2104));
-        DDX_Text(pDX, 1046, (ATL.CString*)((byte*)b + 2220));
+        DDX_Control(pDX, 1031, (CWnd*)((byte*)dialog + 184));
+        DDX_Control(pDX, 1046, (CWnd*)((byte*)dialog + 2104));
+        DDX_Text(pDX, 1046, (ATL.CString*)((byte*)dialog + 2220));
     }
 
-    internal static unsafe AFX_MSGMAP* GetAboutDlgMessageMap(CAboutDlg* b)
+    internal static unsafe AFX_MSGMAP* GetAboutDlgMessageMap(CAboutDlg* dialog)
     {
         return GetAboutDlgThisMessageMap();
     }
 
-    internal static unsafe void DestroyAboutDlg(CAboutDlg* b)
+    internal static unsafe void DestroyAboutDlg(CAboutDlg* dialog)
     {
-        DestroyDialogEx((CDialogEx*)b);
+        DestroyDialogEx((CDialogEx*)dialog);
     }
 
-    internal static unsafe void bwt(CWinAppEx* b)
-    {
-    }
-
-    internal static unsafe void bwu(CWinAppEx* b)
+    internal static unsafe void bwt(CWinAppEx* app)
     {
     }
 
-    internal static unsafe void bwv(CWinAppEx* b)
+    internal static unsafe void bwu(CWinAppEx* app)
     {
     }
 
-    internal static unsafe void bww(CWinAppEx* b)
+    internal static unsafe void bwv(CWinAppEx* app)
     {
     }
 
-    internal static unsafe int bwx(CWinAppEx* b, CWnd* wndTopFrame)
+    internal static unsafe void bww(CWinAppEx* app)
+    {
+    }
+
+    internal static unsafe int bwx(CWinAppEx* app, CWnd* wndTopFrame)
     {
         return 0;
     }
 
-    internal static unsafe uint bwy(CWinApp* b)
+    internal static unsafe uint bwy(CWinApp* app)
     {
         return 5000;
     }
 
-    internal static unsafe void* bwz(CWinApp* b)
+    internal static unsafe void* bwz(CWinApp* app)
     {
         return null;
     }
 
-    internal static unsafe uint bxa(CWinApp* b)
+    internal static unsafe uint bxa(CWinApp* app)
     {
         return 0;
     }
@@ -343,34 +343,34 @@ internal partial class Module1
     /// The six accessors below each test one bit of the flag word at offset 172 and return the
     /// masked bit, not 0 or 1; bit 32, for example, returns 32 when set.
     /// </summary>
-    internal static unsafe int bxb(CWinApp* b)
+    internal static unsafe int bxb(CWinApp* app)
     {
-        return (*(int*)((byte*)b + 172)) & 32;
+        return (*(int*)((byte*)app + 172)) & 32;
     }
 
-    internal static unsafe int bxc(CWinApp* b)
+    internal static unsafe int bxc(CWinApp* app)
     {
-        return (*(int*)((byte*)b + 172)) & 16;
+        return (*(int*)((byte*)app + 172)) & 16;
     }
 
-    internal static unsafe int bxd(CWinApp* b)
+    internal static unsafe int bxd(CWinApp* app)
     {
-        return (*(int*)((byte*)b + 172)) & 8;
+        return (*(int*)((byte*)app + 172)) & 8;
     }
 
-    internal static unsafe int bxe(CWinApp* b)
+    internal static unsafe int bxe(CWinApp* app)
     {
-        return (*(int*)((byte*)b + 172)) & 4;
+        return (*(int*)((byte*)app + 172)) & 4;
     }
 
-    internal static unsafe int bxf(CWinApp* b)
+    internal static unsafe int bxf(CWinApp* app)
     {
-        return (*(int*)((byte*)b + 172)) & 2;
+        return (*(int*)((byte*)app + 172)) & 2;
     }
 
-    internal static unsafe int bxg(CWinApp* b)
+    internal static unsafe int bxg(CWinApp* app)
     {
-        return (*(int*)((byte*)b + 172)) & 1;
+        return (*(int*)((byte*)app + 172)) & 1;
     }
 
     internal static unsafe int MessageBox(HWND__* hWnd, char* lpText, char* lpCaption, uint uType)
@@ -382,22 +382,22 @@ internal partial class Module1
     /// Fills the tooltip settings with fixed defaults: a maximum width of 200 and -1 in the five
     /// colour slots.
     /// </summary>
-    internal static unsafe CMFCToolTipInfo* ConstructToolTipInfo(CMFCToolTipInfo* b)
+    internal static unsafe CMFCToolTipInfo* ConstructToolTipInfo(CMFCToolTipInfo* info)
     {
-        (*(int*)b) = 0;
-        (*(int*)((byte*)b + 4)) = 1;
-        (*(int*)((byte*)b + 8)) = 1;
-        (*(int*)((byte*)b + 12)) = 0;
-        (*(int*)((byte*)b + 16)) = 1;
-        (*(int*)((byte*)b + 20)) = 1;
-        (*(int*)((byte*)b + 24)) = 0x0;
-        (*(int*)((byte*)b + 28)) = 200;
-        (*(int*)((byte*)b + 32)) = -1;
-        (*(int*)((byte*)b + 36)) = -1;
-        (*(int*)((byte*)b + 40)) = -1;
-        (*(int*)((byte*)b + 44)) = -1;
-        (*(int*)((byte*)b + 48)) = -1;
-        return b;
+        (*(int*)info) = 0;
+        (*(int*)((byte*)info + 4)) = 1;
+        (*(int*)((byte*)info + 8)) = 1;
+        (*(int*)((byte*)info + 12)) = 0;
+        (*(int*)((byte*)info + 16)) = 1;
+        (*(int*)((byte*)info + 20)) = 1;
+        (*(int*)((byte*)info + 24)) = 0x0;
+        (*(int*)((byte*)info + 28)) = 200;
+        (*(int*)((byte*)info + 32)) = -1;
+        (*(int*)((byte*)info + 36)) = -1;
+        (*(int*)((byte*)info + 40)) = -1;
+        (*(int*)((byte*)info + 44)) = -1;
+        (*(int*)((byte*)info + 48)) = -1;
+        return info;
     }
 
     /// <summary>
@@ -437,7 +437,7 @@ internal partial class Module1
         return GetDocumentClass();
     }
 
-    internal static unsafe AFX_MSGMAP* GetDocumentMessageMap(CGFrcDoc* b)
+    internal static unsafe AFX_MSGMAP* GetDocumentMessageMap(CGFrcDoc* doc)
     {
         return GetDocumentThisMessageMap();
     }
@@ -445,24 +445,24 @@ internal partial class Module1
     /// <summary>
     /// Resets the document through ResetDocument and always reports success, whatever the path is.
     /// </summary>
-    internal static unsafe int DocumentOnOpenDocument(CGFrcDoc* b, char* lpszPathName)
+    internal static unsafe int DocumentOnOpenDocument(CGFrcDoc* doc, char* lpszPathName)
     {
-        ResetDocument(b);
+        ResetDocument(doc);
         return 1;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool SaveDocumentResource(CGFrcDoc* b, ATL.CString* resFileName)
+    internal static unsafe bool SaveDocumentResource(CGFrcDoc* doc, ATL.CString* resFileName)
     {
-        return WriteResourceToFile((*(int*)((byte*)b + 216)), resFileName);
+        return WriteResourceToFile((*(int*)((byte*)doc + 216)), resFileName);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool HasDocumentResource(CGFrcDoc* b)
+    internal static unsafe bool HasDocumentResource(CGFrcDoc* doc)
     {
         // A resource id of zero, or a null ResourceModule, counts as success without checking the
         // resource.
-        uint resId = (uint)(*(int*)((byte*)b + 216));
+        uint resId = (uint)(*(int*)((byte*)doc + 216));
         if (resId == 0 || ResourceModule == null)
         {
             return true;
@@ -474,54 +474,54 @@ internal partial class Module1
     /// <summary>
     /// Records the save/copy flag and then calls UpdateAllViews with three zero arguments.
     /// </summary>
-    internal static unsafe void SetSaveAndCopyFlag(CGFrcDoc* b, SaveAndCopyFlags flag)
+    internal static unsafe void SetSaveAndCopyFlag(CGFrcDoc* doc, SaveAndCopyFlags flag)
     {
-        (*(int*)((byte*)b + 228)) = (int)flag;
-        UpdateAllViews((CDocument*)b, 0, 0, 0);
+        (*(int*)((byte*)doc + 228)) = (int)flag;
+        UpdateAllViews((CDocument*)doc, 0, 0, 0);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool IsSaveRequested(CGFrcDoc* b)
+    internal static unsafe bool IsSaveRequested(CGFrcDoc* doc)
     {
-        var flag = (*(int*)((byte*)b + 228));
+        var flag = (*(int*)((byte*)doc + 228));
         // Only flag values 1 and 3 count as true; every other value, including 0 after
         // ClearSaveAndCopyFlag, counts as false.
         return (flag == 1) || (flag == 3);
     }
 
-    internal static unsafe SaveAndCopyFlags GetSaveAndCopyFlag(CGFrcDoc* b)
+    internal static unsafe SaveAndCopyFlags GetSaveAndCopyFlag(CGFrcDoc* doc)
     {
-        return (SaveAndCopyFlags)(*(int*)((byte*)b + 228));
+        return (SaveAndCopyFlags)(*(int*)((byte*)doc + 228));
     }
 
-    internal static unsafe void ClearSaveAndCopyFlag(CGFrcDoc* b)
+    internal static unsafe void ClearSaveAndCopyFlag(CGFrcDoc* doc)
     {
-        (*(int*)((byte*)b + 228)) = 0;
+        (*(int*)((byte*)doc + 228)) = 0;
     }
 
-    internal static unsafe void DestroyTree(std.Tree* b)
+    internal static unsafe void DestroyTree(std.Tree* tree)
     {
-        TidyTree(b);
+        TidyTree(tree);
     }
 
     /// <summary>
     /// Move constructor: takes over _Right's two fields and leaves _Right empty. A self-move leaves
     /// both fields zero.
     /// </summary>
-    internal static unsafe std.SharedPtr* MoveSharedPtr(std.SharedPtr* b, std.SharedPtr* _Right)
+    internal static unsafe std.SharedPtr* MoveSharedPtr(std.SharedPtr* ptr, std.SharedPtr* _Right)
     {
-        (*(int*)b) = 0;
-        (*(int*)((byte*)b + 4)) = 0;
-        if (b != _Right)
+        (*(int*)ptr) = 0;
+        (*(int*)((byte*)ptr + 4)) = 0;
+        if (ptr != _Right)
         {
-            (*(int*)((byte*)b + 4)) = (*(int*)((byte*)_Right + 4));
+            (*(int*)((byte*)ptr + 4)) = (*(int*)((byte*)_Right + 4));
             (*(int*)((byte*)_Right + 4)) = 0;
-            var _Stemp = (*(int*)b);
-            (*(int*)b) = (*(int*)_Right);
+            var _Stemp = (*(int*)ptr);
+            (*(int*)ptr) = (*(int*)_Right);
             (*(int*)_Right) = _Stemp;
         }
 
-        return b;
+        return ptr;
     }
 
     /// <summary>
@@ -529,20 +529,20 @@ internal partial class Module1
     /// the memory is freed too. The returned pointer is no longer valid once the memory has been
     /// freed.
     /// </summary>
-    internal static unsafe void* DeleteNodes(CNodes* b, uint __flags)
+    internal static unsafe void* DeleteNodes(CNodes* nodes, uint __flags)
     {
-        DestroyNodes(b);
+        DestroyNodes(nodes);
         if ((__flags & 1) != 0)
         {
-            delete(b);
+            delete(nodes);
         }
 
-        return b;
+        return nodes;
     }
 
-    internal static unsafe void bzq(std.hh* b)
+    internal static unsafe void bzq(std.hh* holder)
     {
-        var _Tmp = (CNodes*)(*(int*)((byte*)b + 12));
+        var _Tmp = (CNodes*)(*(int*)((byte*)holder + 12));
         if (_Tmp != null)
         {
             DestroyNodes(_Tmp);
@@ -551,78 +551,78 @@ internal partial class Module1
 
     }
 
-    internal static unsafe void caa(std.hi* b, CView** __formal0)
+    internal static unsafe void caa(std.hi* function, CView** view)
     {
-        GraphicsFormRedraw((CGraphicsForm*)(*(int*)__formal0));
+        GraphicsFormRedraw((CGraphicsForm*)(*(int*)view));
     }
 
-    internal static unsafe void* cac(std.hi* b)
+    internal static unsafe void* cac(std.hi* function)
     {
-        return (void*)((byte*)b + 4);
+        return (void*)((byte*)function + 4);
     }
 
-    internal static unsafe void cah(std.hj* b, CView** __formal0)
+    internal static unsafe void cah(std.hj* function, CView** view)
     {
-        UpdateTablesView((*(int*)__formal0));
+        UpdateTablesView((*(int*)view));
     }
 
-    internal static unsafe void* caj(std.hj* b)
+    internal static unsafe void* caj(std.hj* function)
     {
-        return (void*)((byte*)b + 4);
+        return (void*)((byte*)function + 4);
     }
 
-    internal static unsafe void cao(std.hk* b, CView** __formal0)
+    internal static unsafe void cao(std.hk* function, CView** view)
     {
-        GraphicsFormRedraw((CGraphicsForm*)(*(int*)__formal0));
+        GraphicsFormRedraw((CGraphicsForm*)(*(int*)view));
     }
 
-    internal static unsafe void* caq(std.hk* b)
+    internal static unsafe void* caq(std.hk* function)
     {
-        return (void*)((byte*)b + 4);
+        return (void*)((byte*)function + 4);
     }
 
-    internal static unsafe void cav(CDocument* b)
-    {
-    }
-
-    internal static unsafe void caw(CDocument* b)
+    internal static unsafe void cav(CDocument* doc)
     {
     }
 
-    internal static unsafe void cax(CDocument* b)
+    internal static unsafe void caw(CDocument* doc)
     {
     }
 
-    internal static unsafe void cay(CDocument* b)
+    internal static unsafe void cax(CDocument* doc)
     {
     }
 
-    internal static unsafe void caz(CDocument* b)
+    internal static unsafe void cay(CDocument* doc)
     {
     }
 
-    internal static unsafe void cbg(CDocument* b)
+    internal static unsafe void caz(CDocument* doc)
     {
     }
 
-    internal static unsafe void* cbp(CDocument.CDocumentAdapter* b)
+    internal static unsafe void cbg(CDocument* doc)
     {
-        return (void*)(*(int*)((byte*)b + 8));
     }
 
-    internal static unsafe int AddRefDocument(ATL.IDocument* b)
+    internal static unsafe void* cbp(CDocument.CDocumentAdapter* adapter)
     {
-        return InterlockedIncrement((int*)((byte*)b + 4));
+        return (void*)(*(int*)((byte*)adapter + 8));
     }
 
-    internal static unsafe int IsDocumentModified(CDocument* b)
+    internal static unsafe int AddRefDocument(ATL.IDocument* doc)
     {
-        return (*(int*)((byte*)b + 72));
+        return InterlockedIncrement((int*)((byte*)doc + 4));
     }
 
-    internal static unsafe void SetDocumentModified(CDocument* b, int bModified)
+    internal static unsafe int IsDocumentModified(CDocument* doc)
     {
-        (*(int*)((byte*)b + 72)) = bModified;
+        return (*(int*)((byte*)doc + 72));
+    }
+
+    internal static unsafe void SetDocumentModified(CDocument* doc, int bModified)
+    {
+        (*(int*)((byte*)doc + 72)) = bModified;
     }
 
     /// <summary>
@@ -662,71 +662,71 @@ internal partial class Module1
         return GetFormViewClass();
     }
 
-    internal static unsafe void GraphicsFormDoDataExchange(CGraphicsForm* b, CDataExchange* pDX)
+    internal static unsafe void GraphicsFormDoDataExchange(CGraphicsForm* form, CDataExchange* pDX)
     {
-        DDX_Control(pDX, 1006, (CWnd*)((byte*)b + 192));
-        DDX_Control(pDX, 1009, (CWnd*)((byte*)b + 308));
+        DDX_Control(pDX, 1006, (CWnd*)((byte*)form + 192));
+        DDX_Control(pDX, 1009, (CWnd*)((byte*)form + 308));
     }
 
-    internal static unsafe AFX_MSGMAP* GetGraphicsFormMessageMap(CGraphicsForm* b)
+    internal static unsafe AFX_MSGMAP* GetGraphicsFormMessageMap(CGraphicsForm* form)
     {
         return GetGraphicsFormThisMessageMap();
     }
 
-    internal static unsafe void GraphicsFormUpdate(CGraphicsForm* b)
+    internal static unsafe void GraphicsFormUpdate(CGraphicsForm* form)
     {
         // TCM_GETCURSEL (0x130B) asks the tab control whose handle is at offset 224 for its current
         // selection index. Only indices 0 to 4 map to a graphic type; -1 (no selection) becomes a
         // large value as uint and is skipped.
-        var nIndex = SendMessageW((*(int*)((byte*)b + 224)), 0x130B, 0, 0);
+        var nIndex = SendMessageW((*(int*)((byte*)form + 224)), 0x130B, 0, 0);
         if ((uint)nIndex <= 4)
         {
-            SetGraphicType((Controls.CGraphicCtrl*)((byte*)b + 308), (Controls.CGraphicCtrl.GraphicType)nIndex);
+            SetGraphicType((Controls.CGraphicCtrl*)((byte*)form + 308), (Controls.CGraphicCtrl.GraphicType)nIndex);
         }
 
         // Flags 0x105 invalidate and erase the graph window, and redraw it at once.
-        RedrawWindow((*(int*)((byte*)b + 340)), 0, 0, 0x105);
+        RedrawWindow((*(int*)((byte*)form + 340)), 0, 0, 0x105);
     }
 
-    internal static unsafe void GraphicsFormRedraw(CGraphicsForm* b)
+    internal static unsafe void GraphicsFormRedraw(CGraphicsForm* form)
     {
-        RedrawWindow((*(int*)((byte*)b + 340)), 0, 0, 0x105);
+        RedrawWindow((*(int*)((byte*)form + 340)), 0, 0, 0x105);
     }
 
-    internal static unsafe void GraphicsFormOnTabChanged(CGraphicsForm* b, tagNMHDR* pNMHDR, int* pResult)
+    internal static unsafe void GraphicsFormOnTabChanged(CGraphicsForm* form, tagNMHDR* pNMHDR, int* pResult)
     {
-        var nIndex = SendMessageW((*(int*)((byte*)b + 224)), 0x130B, 0, 0);
+        var nIndex = SendMessageW((*(int*)((byte*)form + 224)), 0x130B, 0, 0);
         if ((uint)nIndex <= 4)
         {
-            SetGraphicType((Controls.CGraphicCtrl*)((byte*)b + 308), (Controls.CGraphicCtrl.GraphicType)nIndex);
+            SetGraphicType((Controls.CGraphicCtrl*)((byte*)form + 308), (Controls.CGraphicCtrl.GraphicType)nIndex);
         }
 
         (*pResult) = 0;
     }
 
-    internal static unsafe int FormViewAccHitTest(CFormView* b, int xLeft, int yTop, tagVARIANT* pvarChild)
+    internal static unsafe int FormViewAccHitTest(CFormView* view, int xLeft, int yTop, tagVARIANT* pvarChild)
     {
-        return WndAccHitTest((CWnd*)b, xLeft, yTop, pvarChild);
+        return WndAccHitTest((CWnd*)view, xLeft, yTop, pvarChild);
     }
 
-    internal static unsafe int FormViewAccLocation(CFormView* b, int* pxLeft, int* pyTop, int* pcxWidth, int* pcyHeight, tagVARIANT varChild)
+    internal static unsafe int FormViewAccLocation(CFormView* view, int* pxLeft, int* pyTop, int* pcxWidth, int* pcyHeight, tagVARIANT varChild)
     {
-        return WndAccLocation((CWnd*)b, varChild, pxLeft, pyTop, pcxWidth, pcyHeight);
+        return WndAccLocation((CWnd*)view, varChild, pxLeft, pyTop, pcxWidth, pcyHeight);
     }
 
-    internal static unsafe int FormViewGetAccName(CFormView* b, tagVARIANT varChild, char** pszName)
+    internal static unsafe int FormViewGetAccName(CFormView* view, tagVARIANT varChild, char** pszName)
     {
-        return WndGetAccName((CWnd*)b, varChild, pszName);
+        return WndGetAccName((CWnd*)view, varChild, pszName);
     }
 
-    internal static unsafe int FormViewGetAccChild(CFormView* b, tagVARIANT varChild, IDispatch** ppdispChild)
+    internal static unsafe int FormViewGetAccChild(CFormView* view, tagVARIANT varChild, IDispatch** ppdispChild)
     {
-        return WndGetAccChild((CWnd*)b, varChild, ppdispChild);
+        return WndGetAccChild((CWnd*)view, varChild, ppdispChild);
     }
 
-    internal static unsafe int FormViewGetAccChildCount(CFormView* b, int* pcountChildren)
+    internal static unsafe int FormViewGetAccChildCount(CFormView* view, int* pcountChildren)
     {
-        *pcountChildren = WndGetAccChildCount((CWnd*)b);
+        *pcountChildren = WndGetAccChildCount((CWnd*)view);
         return 0;
     }
 
@@ -735,191 +735,191 @@ internal partial class Module1
         return GetDialogExClass();
     }
 
-    internal static unsafe void HelpDlgDoDataExchange(CHelpDlg* b, CDataExchange* pDX)
+    internal static unsafe void HelpDlgDoDataExchange(CHelpDlg* dialog, CDataExchange* pDX)
     {
     }
 
-    internal static unsafe void DestroyPointsTooltip(Helper.CGraphicPointsTooltip* b)
+    internal static unsafe void DestroyPointsTooltip(Helper.CGraphicPointsTooltip* tooltip)
     {
-        TidyList((std.List*)((byte*)b + 4));
-    }
-
-    [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool cdj(Helper.GraphicPointDescription* b)
-    {
-        return (*(byte*)((byte*)b + 16)) != 0;
-    }
-
-    internal static unsafe void cdm(std.hz* b)
-    {
-        delete((*(int*)b));
+        TidyList((std.List*)((byte*)tooltip + 4));
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool ListIteratorsEqual(std.hy* b, std.hy* _Right)
+    internal static unsafe bool cdj(Helper.GraphicPointDescription* point)
     {
-        return (*(int*)b) == (*(int*)_Right);
+        return (*(byte*)((byte*)point + 16)) != 0;
     }
 
-    internal static unsafe std.hw* ConstructListIterator(std.hw* b, std.ia* _Pnode, std.ic* _Plist)
+    internal static unsafe void cdm(std.hz* storage)
     {
-        (*(int*)b) = (int)_Pnode;
-        return b;
-    }
-
-    [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool LegendIsSelected(Helper.CLegengOfGraph* b)
-    {
-        return (*(byte*)((byte*)b + 20)) != 0;
+        delete((*(int*)storage));
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool LegendIsMoving(Helper.CLegengOfGraph* b)
+    internal static unsafe bool ListIteratorsEqual(std.hy* iterator, std.hy* _Right)
     {
-        return (*(byte*)((byte*)b + 21)) != 0;
+        return (*(int*)iterator) == (*(int*)_Right);
     }
 
-    internal static unsafe void LegendSetSelected(Helper.CLegengOfGraph* b, [MarshalAs(UnmanagedType.U1)] bool sel)
+    internal static unsafe std.hw* ConstructListIterator(std.hw* iterator, std.ia* _Pnode, std.ic* _Plist)
     {
-        (*(bool*)((byte*)b + 20)) = sel;
+        (*(int*)iterator) = (int)_Pnode;
+        return iterator;
     }
 
-    internal static unsafe void LegendSetMoving(Helper.CLegengOfGraph* b, [MarshalAs(UnmanagedType.U1)] bool move)
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool LegendIsSelected(Helper.CLegengOfGraph* legend)
     {
-        (*(bool*)((byte*)b + 21)) = move;
+        return (*(byte*)((byte*)legend + 20)) != 0;
     }
 
-    internal static unsafe tagLOGFONTW* LegendGetFont(Helper.CLegengOfGraph* b)
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool LegendIsMoving(Helper.CLegengOfGraph* legend)
     {
-        return (tagLOGFONTW*)((byte*)b + 32);
+        return (*(byte*)((byte*)legend + 21)) != 0;
     }
 
-    internal static unsafe void LegendMove(Helper.CLegengOfGraph* b, int dX, int dY)
+    internal static unsafe void LegendSetSelected(Helper.CLegengOfGraph* legend, [MarshalAs(UnmanagedType.U1)] bool sel)
     {
-        (*(int*)((byte*)b + 24)) = (*(int*)((byte*)b + 24)) + dX;
-        (*(int*)((byte*)b + 28)) = (*(int*)((byte*)b + 28)) + dY;
+        (*(bool*)((byte*)legend + 20)) = sel;
     }
 
-    internal static unsafe void LegendSetRect(Helper.CLegengOfGraph* b, int left, int top, int right, int bottom)
+    internal static unsafe void LegendSetMoving(Helper.CLegengOfGraph* legend, [MarshalAs(UnmanagedType.U1)] bool move)
     {
-        SetRect((tagRECT*)((byte*)b + 4), left, top, right, bottom);
+        (*(bool*)((byte*)legend + 21)) = move;
+    }
+
+    internal static unsafe tagLOGFONTW* LegendGetFont(Helper.CLegengOfGraph* legend)
+    {
+        return (tagLOGFONTW*)((byte*)legend + 32);
+    }
+
+    internal static unsafe void LegendMove(Helper.CLegengOfGraph* legend, int dX, int dY)
+    {
+        (*(int*)((byte*)legend + 24)) = (*(int*)((byte*)legend + 24)) + dX;
+        (*(int*)((byte*)legend + 28)) = (*(int*)((byte*)legend + 28)) + dY;
+    }
+
+    internal static unsafe void LegendSetRect(Helper.CLegengOfGraph* legend, int left, int top, int right, int bottom)
+    {
+        SetRect((tagRECT*)((byte*)legend + 4), left, top, right, bottom);
     }
 
     /// <summary>
     /// The line style word packs style in bits 0 to 3, thickness in bits 8 to 11 and marker in bits
     /// 16 to 31. This getter returns the style nibble.
     /// </summary>
-    internal static unsafe uint LineGetStyle(Helper.CItemLineParam* b)
+    internal static unsafe uint LineGetStyle(Helper.CItemLineParam* line)
     {
-        return (uint)((*(int*)((byte*)b + 4)) & 15);
+        return (uint)((*(int*)((byte*)line + 4)) & 15);
     }
 
-    internal static unsafe uint LineGetColor(Helper.CItemLineParam* b)
+    internal static unsafe uint LineGetColor(Helper.CItemLineParam* line)
     {
-        return (uint)(*(int*)((byte*)b + 8));
+        return (uint)(*(int*)((byte*)line + 8));
     }
 
-    internal static unsafe uint LineGetThickness(Helper.CItemLineParam* b)
+    internal static unsafe uint LineGetThickness(Helper.CItemLineParam* line)
     {
-        return (uint)(((*(int*)((byte*)b + 4)) >> 8) & 15);
+        return (uint)(((*(int*)((byte*)line + 4)) >> 8) & 15);
     }
 
-    internal static unsafe uint LineGetMarker(Helper.CItemLineParam* b)
+    internal static unsafe uint LineGetMarker(Helper.CItemLineParam* line)
     {
         // Marker, taken from the upper 16 bits of the style word.
-        return (*(ushort*)((byte*)b + 6));
+        return (*(ushort*)((byte*)line + 6));
     }
 
-    internal static unsafe uint LineGetStyles(Helper.CItemLineParam* b)
+    internal static unsafe uint LineGetStyles(Helper.CItemLineParam* line)
     {
-        return (uint)(*(int*)((byte*)b + 4));
+        return (uint)(*(int*)((byte*)line + 4));
     }
 
-    internal static unsafe void LineClearFlag(Helper.CItemLineParam* b)
+    internal static unsafe void LineClearFlag(Helper.CItemLineParam* line)
     {
-        (*(sbyte*)((byte*)b + 12)) = 0;
+        (*(sbyte*)((byte*)line + 12)) = 0;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool LineGetFlag(Helper.CItemLineParam* b)
+    internal static unsafe bool LineGetFlag(Helper.CItemLineParam* line)
     {
-        return (*(byte*)((byte*)b + 12)) != 0;
+        return (*(byte*)((byte*)line + 12)) != 0;
     }
 
     /// <summary>
     /// Clears the low byte only; a new_style wider than 8 bits would overwrite the thickness bits.
     /// </summary>
-    internal static unsafe void LineSetStyle(Helper.CItemLineParam* b, uint new_style)
+    internal static unsafe void LineSetStyle(Helper.CItemLineParam* line, uint new_style)
     {
-        (*(int*)((byte*)b + 4)) = ((*(int*)((byte*)b + 4)) & unchecked((int)0xFFFFFF00)) | (int)new_style;
+        (*(int*)((byte*)line + 4)) = ((*(int*)((byte*)line + 4)) & unchecked((int)0xFFFFFF00)) | (int)new_style;
     }
 
-    internal static unsafe void LineSetColor(Helper.CItemLineParam* b, uint new_color)
+    internal static unsafe void LineSetColor(Helper.CItemLineParam* line, uint new_color)
     {
-        (*(int*)((byte*)b + 8)) = (int)new_color;
+        (*(int*)((byte*)line + 8)) = (int)new_color;
     }
 
     /// <summary>
     /// Places the thickness in bits 8 to 15; the getter LineGetThickness reads back only the low 4
     /// of those bits, so 15 is the highest value that round-trips.
     /// </summary>
-    internal static unsafe void LineSetThickness(Helper.CItemLineParam* b, uint new_thickness)
+    internal static unsafe void LineSetThickness(Helper.CItemLineParam* line, uint new_thickness)
     {
-        (*(int*)((byte*)b + 4)) = ((*(int*)((byte*)b + 4)) & unchecked((int)0xFFFF00FF)) | (int)(new_thickness << 8);
+        (*(int*)((byte*)line + 4)) = ((*(int*)((byte*)line + 4)) & unchecked((int)0xFFFF00FF)) | (int)(new_thickness << 8);
     }
 
     /// <summary>
     /// Replaces the upper 16 bits with the marker and keeps style and thickness.
     /// </summary>
-    internal static unsafe void LineSetMarker(Helper.CItemLineParam* b, uint new_marker)
+    internal static unsafe void LineSetMarker(Helper.CItemLineParam* line, uint new_marker)
     {
-        (*(int*)((byte*)b + 4)) = (int)(new_marker << 16) | ((*(int*)((byte*)b + 4)) & 0xFFFF);
+        (*(int*)((byte*)line + 4)) = (int)(new_marker << 16) | ((*(int*)((byte*)line + 4)) & 0xFFFF);
     }
 
-    internal static unsafe void LineSetStyles(Helper.CItemLineParam* b, uint newStyles)
+    internal static unsafe void LineSetStyles(Helper.CItemLineParam* line, uint newStyles)
     {
-        (*(int*)((byte*)b + 4)) = (int)newStyles;
+        (*(int*)((byte*)line + 4)) = (int)newStyles;
     }
 
-    internal static unsafe void LineSetFlag(Helper.CItemLineParam* b, [MarshalAs(UnmanagedType.U1)] bool flag)
+    internal static unsafe void LineSetFlag(Helper.CItemLineParam* line, [MarshalAs(UnmanagedType.U1)] bool flag)
     {
-        (*(bool*)((byte*)b + 12)) = flag;
-    }
-
-    [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool cfp(Helper.CStartParameters* b)
-    {
-        return (*(byte*)((byte*)b + 4)) != 0;
+        (*(bool*)((byte*)line + 12)) = flag;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool cfr(Helper.CStartParameters* b)
+    internal static unsafe bool cfp(Helper.CStartParameters* parameters)
     {
-        return (*(byte*)((byte*)b + 32)) != 0;
-    }
-
-    internal static unsafe void cfs(Helper.CStartParameters* b)
-    {
-        (*(sbyte*)((byte*)b + 32)) = 0;
+        return (*(byte*)((byte*)parameters + 4)) != 0;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool cft(Helper.CStartParameters* b)
+    internal static unsafe bool cfr(Helper.CStartParameters* parameters)
     {
-        return !CStringIsEmpty((ATL.CSimpleString*)((byte*)b + 24));
+        return (*(byte*)((byte*)parameters + 32)) != 0;
     }
 
-    internal static unsafe std.il* ConstructTree(std.il* b)
+    internal static unsafe void cfs(Helper.CStartParameters* parameters)
     {
-        (*(int*)b) = 0;
-        (*(int*)((byte*)b + 4)) = 0;
-        (*(int*)b) = (int)NewTreeHead((std.TreeVal*)b, 0, null);
-        return b;
+        (*(sbyte*)((byte*)parameters + 32)) = 0;
     }
 
-    internal static unsafe void cfw(std.io* b)
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool cft(Helper.CStartParameters* parameters)
     {
-        delete((*(int*)b));
+        return !CStringIsEmpty((ATL.CSimpleString*)((byte*)parameters + 24));
+    }
+
+    internal static unsafe std.il* ConstructTree(std.il* tree)
+    {
+        (*(int*)tree) = 0;
+        (*(int*)((byte*)tree + 4)) = 0;
+        (*(int*)tree) = (int)NewTreeHead((std.TreeVal*)tree, 0, null);
+        return tree;
+    }
+
+    internal static unsafe void cfw(std.io* storage)
+    {
+        delete((*(int*)storage));
     }
 
     internal static unsafe CRuntimeClass* GetLineStyleDialogRuntimeClass()
@@ -927,18 +927,18 @@ internal partial class Module1
         return GetDialogExClass();
     }
 
-    internal static unsafe void LineStyleDialogDoDataExchange(CLineStyleSettingDialog* b, CDataExchange* pDX)
+    internal static unsafe void LineStyleDialogDoDataExchange(CLineStyleSettingDialog* dialog, CDataExchange* pDX)
     {
-        DDX_Control(pDX, 1035, (CWnd*)((byte*)b + 152));
-        DDX_Control(pDX, 1036, (CWnd*)((byte*)b + 2268));
-        DDX_Control(pDX, 1037, (CWnd*)((byte*)b + 2396));
-        DDX_CBIndex(pDX, 1036, (int*)((byte*)b + 2528));
-        DDX_CBIndex(pDX, 1037, (int*)((byte*)b + 2532));
-        DDX_Control(pDX, 1034, (CWnd*)((byte*)b + 2140));
-        DDX_CBIndex(pDX, 1034, (int*)((byte*)b + 2524));
+        DDX_Control(pDX, 1035, (CWnd*)((byte*)dialog + 152));
+        DDX_Control(pDX, 1036, (CWnd*)((byte*)dialog + 2268));
+        DDX_Control(pDX, 1037, (CWnd*)((byte*)dialog + 2396));
+        DDX_CBIndex(pDX, 1036, (int*)((byte*)dialog + 2528));
+        DDX_CBIndex(pDX, 1037, (int*)((byte*)dialog + 2532));
+        DDX_Control(pDX, 1034, (CWnd*)((byte*)dialog + 2140));
+        DDX_CBIndex(pDX, 1034, (int*)((byte*)dialog + 2524));
     }
 
-    internal static unsafe AFX_MSGMAP* GetLineStyleDialogMessageMap(CLineStyleSettingDialog* b)
+    internal static unsafe AFX_MSGMAP* GetLineStyleDialogMessageMap(CLineStyleSettingDialog* dialog)
     {
         return GetLineStyleDialogThisMessageMap();
     }
@@ -947,35 +947,35 @@ internal partial class Module1
     /// Redraw is switched off while the three combo boxes repaint and switched back on afterwards,
     /// which avoids flicker between them.
     /// </summary>
-    internal static unsafe void LineStyleDialogOnColorChanged(CLineStyleSettingDialog* b)
+    internal static unsafe void LineStyleDialogOnColorChanged(CLineStyleSettingDialog* dialog)
     {
-        UpdateData((CWnd*)b, 1);
-        RedrawWindow((*(int*)((byte*)b + 2300)), 0, 0, 0x105);
-        RedrawWindow((*(int*)((byte*)b + 2428)), 0, 0, 0x105);
-        RedrawWindow((*(int*)((byte*)b + 2172)), 0, 0, 0x105);
-        UpdateData((CWnd*)b, 0);
+        UpdateData((CWnd*)dialog, 1);
+        RedrawWindow((*(int*)((byte*)dialog + 2300)), 0, 0, 0x105);
+        RedrawWindow((*(int*)((byte*)dialog + 2428)), 0, 0, 0x105);
+        RedrawWindow((*(int*)((byte*)dialog + 2172)), 0, 0, 0x105);
+        UpdateData((CWnd*)dialog, 0);
     }
 
     /// <summary>
     /// Copies the dialog's choices into the line parameter, then closes the dialog through
     /// DialogOnOK.
     /// </summary>
-    internal static unsafe void LineStyleDialogOnOK(CLineStyleSettingDialog* b)
+    internal static unsafe void LineStyleDialogOnOK(CLineStyleSettingDialog* dialog)
     {
-        UpdateData((CWnd*)b, 1);
-        var node = (std.NodePtr*)((byte*)b + 2536);
+        UpdateData((CWnd*)dialog, 1);
+        var node = (std.NodePtr*)((byte*)dialog + 2536);
         var _Vec = EditLineParam((CNode*)(*(int*)node));
-        LineSetColor(_Vec, (uint)(*(int*)((byte*)b + 2056)));
-        var _Val16 = SendMessageW((*(int*)((byte*)b + 2172)), 0x147, 0, 0);
+        LineSetColor(_Vec, (uint)(*(int*)((byte*)dialog + 2056)));
+        var _Val16 = SendMessageW((*(int*)((byte*)dialog + 2172)), 0x147, 0, 0);
         // Combo index 0 means thickness 1, since 1 is added to the index. A selection of -1 (none)
         // gives 0.
         LineSetThickness(_Vec, (uint)(_Val16 + 1));
-        var _Val1 = SendMessageW((*(int*)((byte*)b + 2300)), 0x147, 0, 0);
+        var _Val1 = SendMessageW((*(int*)((byte*)dialog + 2300)), 0x147, 0, 0);
         LineSetStyle(_Vec, (uint)_Val1);
-        var _Val3 = SendMessageW((*(int*)((byte*)b + 2428)), 0x147, 0, 0);
+        var _Val3 = SendMessageW((*(int*)((byte*)dialog + 2428)), 0x147, 0, 0);
         LineSetMarker(_Vec, (uint)_Val3);
         ReleaseNodePtr(node);
-        DialogOnOK((CDialog*)b);
+        DialogOnOK((CDialog*)dialog);
     }
 
     internal static unsafe CObject* CreateMainFrame()
@@ -1011,14 +1011,14 @@ internal partial class Module1
         return GetFrameWndExClass();
     }
 
-    internal static unsafe AFX_MSGMAP* GetMainFrameMessageMap(CMainFrame* b)
+    internal static unsafe AFX_MSGMAP* GetMainFrameMessageMap(CMainFrame* frame)
     {
         return GetMainFrameThisMessageMap();
     }
 
-    internal static unsafe int MainFramePreCreateWindow(CMainFrame* b, tagCREATESTRUCTW* cs)
+    internal static unsafe int MainFramePreCreateWindow(CMainFrame* frame, tagCREATESTRUCTW* cs)
     {
-        return FrameWndExPreCreateWindow((CFrameWndEx*)b, cs) != 0 ? 1 : 0;
+        return FrameWndExPreCreateWindow((CFrameWndEx*)frame, cs) != 0 ? 1 : 0;
     }
 
     internal static unsafe HBITMAP__* LoadColorBitmap(char* lpszResourceName, HINSTANCE__* hInst, int* pNumcol)
@@ -1089,38 +1089,38 @@ internal partial class Module1
         return null;
     }
 
-    internal static unsafe int MainFrameDrawImage(CMainFrame* b, HDC__* dc, CRect* rt, int index)
+    internal static unsafe int MainFrameDrawImage(CMainFrame* frame, HDC__* dc, CRect* rt, int index)
     {
         // The image list handle is at offset 4628.
-        if (ImageList_GetImageCount((*(int*)((byte*)b + 4628))) >= index)
+        if (ImageList_GetImageCount((*(int*)((byte*)frame + 4628))) >= index)
         {
             var bottom = (*(int*)((byte*)rt + 12));
             var left = (*(int*)rt);
             // Centres an 18x18 image in rt: x = left + (width - 18) / 2, y = top + (height - 18) /
             // 2. For a rect 0,0,40,30 the image lands at 11,6.
-            ImageList_Draw((*(int*)((byte*)b + 4628)), (index - 1), dc, ((((*(int*)((byte*)rt + 8)) - left) - 18) / 2 + left), (((bottom - (*(int*)((byte*)rt + 4))) - 18) / 2 + (*(int*)((byte*)rt + 4))), 1);
+            ImageList_Draw((*(int*)((byte*)frame + 4628)), (index - 1), dc, ((((*(int*)((byte*)rt + 8)) - left) - 18) / 2 + left), (((bottom - (*(int*)((byte*)rt + 4))) - 18) / 2 + (*(int*)((byte*)rt + 4))), 1);
             return 1;
         }
 
         return 0;
     }
 
-    internal static unsafe int MainFramePreTranslateMessage(CMainFrame* b, tagMSG* pMsg)
+    internal static unsafe int MainFramePreTranslateMessage(CMainFrame* frame, tagMSG* pMsg)
     {
-        return FrameWndExPreTranslateMessage((CFrameWndEx*)b, pMsg);
+        return FrameWndExPreTranslateMessage((CFrameWndEx*)frame, pMsg);
     }
 
-    internal static unsafe void MainFrameOnSize(CMainFrame* b, uint nType, int cx, int cy)
+    internal static unsafe void MainFrameOnSize(CMainFrame* frame, uint nType, int cx, int cy)
     {
-        FrameWndExOnSize((CFrameWndEx*)b, nType, cx, cy);
-        var hWnd = (uint)(*(int*)((byte*)b + 32));
+        FrameWndExOnSize((CFrameWndEx*)frame, nType, cx, cy);
+        var hWnd = (uint)(*(int*)((byte*)frame + 32));
         // The counter at offset 5160 goes up on every resize that has a window handle and a
         // non-zero client area; only the first such resize starts the 500 ms timer, and later ones
         // only count.
         if (hWnd != 0 && cx > 0 && cy > 0)
         {
-            var count = (*(int*)((byte*)b + 5160));
-            (*(int*)((byte*)b + 5160)) = count + 1;
+            var count = (*(int*)((byte*)frame + 5160));
+            (*(int*)((byte*)frame + 5160)) = count + 1;
             if (count == 0)
             {
                 SetTimer(hWnd, 19770307, 500, 0);
@@ -1130,65 +1130,65 @@ internal partial class Module1
 
     }
 
-    internal static unsafe int chs(CFrameWndEx* b, CDockablePane* __formal0)
+    internal static unsafe int chs(CFrameWndEx* frame, CDockablePane* pane)
     {
         return 1;
     }
 
-    internal static unsafe int cht(CFrameWndEx* b, CPaneFrameWnd* __formal0)
+    internal static unsafe int cht(CFrameWndEx* frame, CPaneFrameWnd* paneFrame)
     {
         return 1;
     }
 
-    internal static unsafe int chu(CFrameWndEx* b, CMFCPopupMenu* __formal0, CPane* __formal1)
+    internal static unsafe int chu(CFrameWndEx* frame, CMFCPopupMenu* menu, CPane* pane)
     {
         return 1;
     }
 
-    internal static unsafe void chv(CFrameWndEx* b, CDC* __formal0, CMFCPopupMenu* __formal1, CRect* __formal2)
+    internal static unsafe void chv(CFrameWndEx* frame, CDC* dc, CMFCPopupMenu* menu, CRect* rect)
     {
     }
 
-    internal static unsafe int chw(CFrameWndEx* b, CMFCToolBarButton* __formal0, ATL.CString* __formal1)
+    internal static unsafe int chw(CFrameWndEx* frame, CMFCToolBarButton* button, ATL.CString* text)
     {
         return 0;
     }
 
-    internal static unsafe int chx(CFrameWndEx* b, CMFCToolBarButton* __formal0, tagTOOLINFOW* __formal1)
+    internal static unsafe int chx(CFrameWndEx* frame, CMFCToolBarButton* button, tagTOOLINFOW* toolInfo)
     {
         return 0;
     }
 
-    internal static unsafe int MainFrameOnShowCustomizePane(CFrameWndEx* b, CMFCPopupMenu* pMenuPane, uint uiToolbarID)
+    internal static unsafe int MainFrameOnShowCustomizePane(CFrameWndEx* frame, CMFCPopupMenu* pMenuPane, uint uiToolbarID)
     {
-        FrameImplAddDefaultButtonsToCustomizePane((CFrameImpl*)((byte*)b + 292), pMenuPane, uiToolbarID);
+        FrameImplAddDefaultButtonsToCustomizePane((CFrameImpl*)((byte*)frame + 292), pMenuPane, uiToolbarID);
         return 1;
     }
 
-    internal static unsafe uint chz(CFrameWnd* b)
+    internal static unsafe uint chz(CFrameWnd* frame)
     {
-        return (uint)(*(int*)((byte*)b + 200));
+        return (uint)(*(int*)((byte*)frame + 200));
     }
 
     /// <summary>
     /// Frees the BSTR and the buffer at offset 4 and zeroes both fields, so a second call does
     /// nothing.
     /// </summary>
-    internal static unsafe void FreeBstrData(_bstr_t.Data_t* b)
+    internal static unsafe void FreeBstrData(_bstr_t.Data_t* data)
     {
         uint _Tx;
-        var _Tmp = (uint)(*(int*)b);
+        var _Tmp = (uint)(*(int*)data);
         if (_Tmp != 0)
         {
             SysFreeString(_Tmp);
-            (*(int*)b) = 0;
+            (*(int*)data) = 0;
         }
 
-        _Tx = (uint)(*(int*)((byte*)b + 4));
+        _Tx = (uint)(*(int*)((byte*)data + 4));
         if (_Tx != 0)
         {
             DeleteArray(_Tx);
-            (*(int*)((byte*)b + 4)) = 0;
+            (*(int*)((byte*)data + 4)) = 0;
         }
 
     }
@@ -1197,15 +1197,15 @@ internal partial class Module1
     /// Drops one reference and frees the data block when the count reaches zero. The count returned
     /// is the value after the decrement.
     /// </summary>
-    internal static unsafe uint ReleaseBstrData(_bstr_t.Data_t* b)
+    internal static unsafe uint ReleaseBstrData(_bstr_t.Data_t* data)
     {
-        var _Tmp = (uint)InterlockedDecrement((int*)((byte*)b + 8));
+        var _Tmp = (uint)InterlockedDecrement((int*)((byte*)data + 8));
         if (_Tmp == 0)
         {
-            if (b != null)
+            if (data != null)
             {
-                FreeBstrData(b);
-                delete(b);
+                FreeBstrData(data);
+                delete(data);
             }
 
         }
@@ -1213,18 +1213,18 @@ internal partial class Module1
         return _Tmp;
     }
 
-    internal static unsafe void ReleaseBstr(_bstr_t* b)
+    internal static unsafe void ReleaseBstr(_bstr_t* bstr)
     {
-        var _Tmp = (uint)(*(int*)b);
+        var _Tmp = (uint)(*(int*)bstr);
         if (_Tmp != 0)
         {
             ReleaseBstrData((_bstr_t.Data_t*)_Tmp);
-            (*(int*)b) = 0;
+            (*(int*)bstr) = 0;
         }
 
     }
 
-    internal static unsafe _bstr_t* ConstructBstr(_bstr_t* b, char* s)
+    internal static unsafe _bstr_t* ConstructBstr(_bstr_t* bstr, char* s)
     {
         _bstr_t.Data_t* _Tmp;
         // The 12-byte block holds the BSTR, a second buffer pointer and a reference count starting
@@ -1263,13 +1263,13 @@ internal partial class Module1
                 delete(_Ptr);
             }
         }
-        (*(int*)b) = (int)_Tmp;
+        (*(int*)bstr) = (int)_Tmp;
         if (_Tmp == null)
         {
             _com_issue_error(-2147024882);
         }
 
-        return b;
+        return bstr;
     }
 
     internal static unsafe CRuntimeClass* GetNodeDialogRuntimeClass()

@@ -9,47 +9,47 @@ internal partial class Module1
     private static unsafe char* EmptyChars;
 
     /// <summary>CString assignment: a copy of the source's characters replaces the old ones.</summary>
-    internal static unsafe ATL.CString* CStringAssign(ATL.CString* b, ATL.CString* source)
+    internal static unsafe ATL.CString* CStringAssign(ATL.CString* str, ATL.CString* source)
     {
-        if (b != source)
-            SetCString(b, (char*)*(int*)source);
-        return b;
+        if (str != source)
+            SetCString(str, (char*)*(int*)source);
+        return str;
     }
 
-    internal static unsafe void SetCString(ATL.CString* b, char* chars)
+    internal static unsafe void SetCString(ATL.CString* str, char* chars)
     {
-        int old = *(int*)b;
-        *(int*)b = chars == null || *chars == 0 ? 0 : (int)ArenaString(new string(chars));
+        int old = *(int*)str;
+        *(int*)str = chars == null || *chars == 0 ? 0 : (int)ArenaString(new string(chars));
         delete(old);
     }
 
-    internal static unsafe string ManagedString(ATL.CString* b) => *(int*)b == 0 ? "" : new string((char*)*(int*)b);
+    internal static unsafe string ManagedString(ATL.CString* str) => *(int*)str == 0 ? "" : new string((char*)*(int*)str);
 
-    internal static unsafe char* CStringGetString(ATL.CSimpleString* b)
+    internal static unsafe char* CStringGetString(ATL.CSimpleString* str)
     {
-        if (*(int*)b != 0)
-            return (char*)*(int*)b;
+        if (*(int*)str != 0)
+            return (char*)*(int*)str;
         if (EmptyChars == null)
             EmptyChars = ArenaString("");
         return EmptyChars;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool CStringIsEmpty(ATL.CSimpleString* b) => *(int*)b == 0;
+    internal static unsafe bool CStringIsEmpty(ATL.CSimpleString* str) => *(int*)str == 0;
 
-    internal static unsafe int CStringGetLength(ATL.CSimpleString* b) => *(int*)b == 0 ? 0 : new string((char*)*(int*)b).Length;
+    internal static unsafe int CStringGetLength(ATL.CSimpleString* str) => *(int*)str == 0 ? 0 : new string((char*)*(int*)str).Length;
 
     /// <summary>CString copy construction.</summary>
-    internal static unsafe ATL.CString* CStringCopy(ATL.CString* b, ATL.CString* source)
+    internal static unsafe ATL.CString* CStringCopy(ATL.CString* str, ATL.CString* source)
     {
-        *(int*)b = 0;
-        return CStringAssign(b, source);
+        *(int*)str = 0;
+        return CStringAssign(str, source);
     }
 
-    internal static unsafe void CStringDestroy(ATL.CString* b)
+    internal static unsafe void CStringDestroy(ATL.CString* str)
     {
-        delete(*(int*)b);
-        *(int*)b = 0;
+        delete(*(int*)str);
+        *(int*)str = 0;
     }
 
     internal static unsafe void DeleteArray(uint p) => delete((int)p);

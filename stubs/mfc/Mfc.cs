@@ -240,19 +240,19 @@ internal partial class Module1
     internal static unsafe CRuntimeClass* GetFrameWndExClass() => RuntimeClass("CFrameWndEx");
 
     // Base-class members the program's classes call.
-    internal static unsafe void DestroyDialogEx(CDialogEx* b) => DestroyHostWindow((CWnd*)b);
-    internal static unsafe void ButtonOnLButtonUp(CMFCButton* b, uint flags, CPoint point) { }
-    internal static unsafe void DestroyCommandLineInfo(CCommandLineInfo* b) { }
+    internal static unsafe void DestroyDialogEx(CDialogEx* dialog) => DestroyHostWindow((CWnd*)dialog);
+    internal static unsafe void ButtonOnLButtonUp(CMFCButton* button, uint flags, CPoint point) { }
+    internal static unsafe void DestroyCommandLineInfo(CCommandLineInfo* info) { }
     private const int E_NOTIMPL = unchecked((int)0x80004001);
-    internal static unsafe int WndAccHitTest(CWnd* b, int x, int y, tagVARIANT* child) => E_NOTIMPL;
-    internal static unsafe int WndAccLocation(CWnd* b, tagVARIANT child, int* x, int* y, int* cx, int* cy) => E_NOTIMPL;
-    internal static unsafe int WndGetAccName(CWnd* b, tagVARIANT child, char** name) => E_NOTIMPL;
-    internal static unsafe int WndGetAccChild(CWnd* b, tagVARIANT child, IDispatch** dispatch) => E_NOTIMPL;
-    internal static unsafe int WndGetAccChildCount(CWnd* b) => 0;
-    internal static unsafe int FrameWndExPreCreateWindow(CFrameWndEx* b, tagCREATESTRUCTW* cs) => 1;
-    internal static unsafe int FrameWndExPreTranslateMessage(CFrameWndEx* b, tagMSG* msg) => 0;
-    internal static unsafe void FrameWndExOnSize(CFrameWndEx* b, uint type, int cx, int cy) { }
-    internal static unsafe void FrameImplAddDefaultButtonsToCustomizePane(CFrameImpl* b, CMFCPopupMenu* menu, uint toolbarId) { }
+    internal static unsafe int WndAccHitTest(CWnd* wnd, int x, int y, tagVARIANT* child) => E_NOTIMPL;
+    internal static unsafe int WndAccLocation(CWnd* wnd, tagVARIANT child, int* x, int* y, int* cx, int* cy) => E_NOTIMPL;
+    internal static unsafe int WndGetAccName(CWnd* wnd, tagVARIANT child, char** name) => E_NOTIMPL;
+    internal static unsafe int WndGetAccChild(CWnd* wnd, tagVARIANT child, IDispatch** dispatch) => E_NOTIMPL;
+    internal static unsafe int WndGetAccChildCount(CWnd* wnd) => 0;
+    internal static unsafe int FrameWndExPreCreateWindow(CFrameWndEx* frame, tagCREATESTRUCTW* cs) => 1;
+    internal static unsafe int FrameWndExPreTranslateMessage(CFrameWndEx* frame, tagMSG* msg) => 0;
+    internal static unsafe void FrameWndExOnSize(CFrameWndEx* frame, uint type, int cx, int cy) { }
+    internal static unsafe void FrameImplAddDefaultButtonsToCustomizePane(CFrameImpl* impl, CMFCPopupMenu* menu, uint toolbarId) { }
 
     // Documents and views.
     internal static unsafe void AddView(CDocument* doc, CView* view)
@@ -297,17 +297,17 @@ internal partial class Module1
     private sealed class ExchangeFailed : Exception { }
 
     /// <summary>UpdateData: the object's DoDataExchange; false when a value did not pass.</summary>
-    internal static unsafe int UpdateData(CWnd* b, int save)
+    internal static unsafe int UpdateData(CWnd* wnd, int save)
     {
-        var cls = ClassOf(b);
+        var cls = ClassOf(wnd);
         if (cls == null || cls->DoDataExchange == null)
             return 1;
         var dx = (int*)@new(16);
         dx[0] = save;
-        dx[1] = (int)b;
+        dx[1] = (int)wnd;
         try
         {
-            ((delegate*<void*, CDataExchange*, void>)cls->DoDataExchange)(b, (CDataExchange*)dx);
+            ((delegate*<void*, CDataExchange*, void>)cls->DoDataExchange)(wnd, (CDataExchange*)dx);
             return 1;
         }
         catch (ExchangeFailed)

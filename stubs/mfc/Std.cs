@@ -29,61 +29,61 @@ internal partial class Module1
         v[2] = (int)(buffer + newCapacity * elementSize);
     }
 
-    internal static unsafe void GrowStringVector(std.StringVector* b, uint count) => GrowVector(b, count, 4);
-    internal static unsafe void GrowUIntVector(std.UIntVector* b, uint count) => GrowVector(b, count, 4);
-    internal static unsafe void GrowIntVector(std.IntVector* b, uint count) => GrowVector(b, count, 4);
-    internal static unsafe void GrowNodePtrVector(std.NodePtrVector* b, uint count) => GrowVector(b, count, 8);
+    internal static unsafe void GrowStringVector(std.StringVector* vector, uint count) => GrowVector(vector, count, 4);
+    internal static unsafe void GrowUIntVector(std.UIntVector* vector, uint count) => GrowVector(vector, count, 4);
+    internal static unsafe void GrowIntVector(std.IntVector* vector, uint count) => GrowVector(vector, count, 4);
+    internal static unsafe void GrowNodePtrVector(std.NodePtrVector* vector, uint count) => GrowVector(vector, count, 8);
 
-    private static unsafe char* StringChars(std.wstring* b) => 8 <= *(uint*)((byte*)b + 20) ? (char*)*(int*)b : (char*)b;
+    private static unsafe char* StringChars(std.wstring* text) => 8 <= *(uint*)((byte*)text + 20) ? (char*)*(int*)text : (char*)text;
 
     /// <summary>wstring tidy: frees a heap buffer (keeping newSize characters inline) and empties the capacity to 7.</summary>
-    internal static unsafe void TidyWString(std.wstring* b, bool built, uint newSize)
+    internal static unsafe void TidyWString(std.wstring* text, bool built, uint newSize)
     {
-        if (built && 8 <= *(uint*)((byte*)b + 20))
+        if (built && 8 <= *(uint*)((byte*)text + 20))
         {
-            char* heap = (char*)*(int*)b;
+            char* heap = (char*)*(int*)text;
             if (newSize > 0)
-                memmove(b, heap, newSize * 2);
+                memmove(text, heap, newSize * 2);
             delete(heap);
         }
-        *(int*)((byte*)b + 20) = 7;
-        SetWStringSize(b, newSize);
+        *(int*)((byte*)text + 20) = 7;
+        SetWStringSize(text, newSize);
     }
 
     /// <summary>wstring grow: room for newSize characters; false when the result is empty.</summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool GrowWString(std.wstring* b, uint newSize, [MarshalAs(UnmanagedType.U1)] bool trim)
+    internal static unsafe bool GrowWString(std.wstring* text, uint newSize, [MarshalAs(UnmanagedType.U1)] bool trim)
     {
         if (newSize > 0x7FFFFFFE)
             ThrowLengthError();
-        uint capacity = *(uint*)((byte*)b + 20), size = *(uint*)((byte*)b + 16);
+        uint capacity = *(uint*)((byte*)text + 20), size = *(uint*)((byte*)text + 16);
         if (capacity < newSize)
         {
             uint newCapacity = Math.Max(newSize | 7, capacity + capacity / 2);
             var heap = (char*)@new((newCapacity + 1) * 2);
-            memmove(heap, StringChars(b), size * 2);
+            memmove(heap, StringChars(text), size * 2);
             if (8 <= capacity)
-                delete(*(int*)b);
-            *(int*)b = (int)heap;
-            *(int*)((byte*)b + 20) = (int)newCapacity;
-            SetWStringSize(b, size);
+                delete(*(int*)text);
+            *(int*)text = (int)heap;
+            *(int*)((byte*)text + 20) = (int)newCapacity;
+            SetWStringSize(text, size);
         }
         else if (trim && newSize < 8)
-            TidyWString(b, true, Math.Min(newSize, size));
+            TidyWString(text, true, Math.Min(newSize, size));
         else if (newSize == 0)
-            SetWStringSize(b, 0);
+            SetWStringSize(text, 0);
         return newSize > 0;
     }
 
     /// <summary>wstring assign of count characters.</summary>
-    internal static unsafe std.wstring* AssignWString(std.wstring* b, char* source, uint count)
+    internal static unsafe std.wstring* AssignWString(std.wstring* text, char* source, uint count)
     {
-        if (GrowWString(b, count, false))
+        if (GrowWString(text, count, false))
         {
-            memmove(StringChars(b), source, count * 2);
-            SetWStringSize(b, count);
+            memmove(StringChars(text), source, count * 2);
+            SetWStringSize(text, count);
         }
-        return b;
+        return text;
     }
 
     internal static unsafe PointF* CopyPoints(PointF* first, PointF* last, PointF* dest, std.PointAllocator* allocator, std._Nonscalar_ptr_iterator_tag tag)
@@ -98,21 +98,21 @@ internal partial class Module1
     internal static void ThrowLengthError() => throw new InvalidOperationException("vector<T> too long");
 
     /// <summary>shared_ptr copy: one more use.</summary>
-    internal static unsafe void CopyPtr(std.PtrBase* b, std.PtrBase* right)
+    internal static unsafe void CopyPtr(std.PtrBase* ptr, std.PtrBase* right)
     {
-        *(int*)b = *(int*)right;
-        *(int*)((byte*)b + 4) = *(int*)((byte*)right + 4);
-        if (*(int*)((byte*)b + 4) != 0)
-            InterlockedIncrement((int*)(*(int*)((byte*)b + 4) + 4));
+        *(int*)ptr = *(int*)right;
+        *(int*)((byte*)ptr + 4) = *(int*)((byte*)right + 4);
+        if (*(int*)((byte*)ptr + 4) != 0)
+            InterlockedIncrement((int*)(*(int*)((byte*)ptr + 4) + 4));
     }
 
     /// <summary>shared_ptr release: at no uses the object goes, at no weaks the count block.</summary>
-    internal static unsafe void ReleaseNodePtr(std.NodePtr* b)
+    internal static unsafe void ReleaseNodePtr(std.NodePtr* ptr)
     {
-        int block = *(int*)((byte*)b + 4);
-        void* obj = (void*)*(int*)b;
-        *(int*)b = 0;
-        *(int*)((byte*)b + 4) = 0;
+        int block = *(int*)((byte*)ptr + 4);
+        void* obj = (void*)*(int*)ptr;
+        *(int*)ptr = 0;
+        *(int*)((byte*)ptr + 4) = 0;
         if (block == 0 || InterlockedDecrement((int*)(block + 4)) != 0)
             return;
         DestroyObject(obj);
@@ -121,7 +121,7 @@ internal partial class Module1
     }
 
     /// <summary>List head node, linked to itself.</summary>
-    internal static unsafe int NewListHead(std.ListVal* b)
+    internal static unsafe int NewListHead(std.ListVal* list)
     {
         var head = (int*)AllocateListNodes(1, null);
         head[0] = head[1] = (int)head;
@@ -129,7 +129,7 @@ internal partial class Module1
     }
 
     // Tree nodes: left +0, parent +4, right +8, colour +12, is-nil +13.
-    internal static unsafe void* NewTreeHead(std.TreeVal* b, int unused, void* value)
+    internal static unsafe void* NewTreeHead(std.TreeVal* tree, int unused, void* value)
     {
         var head = (byte*)@new(16);
         *(int*)head = *(int*)(head + 4) = *(int*)(head + 8) = (int)head;
@@ -147,19 +147,19 @@ internal partial class Module1
         delete(node);
     }
 
-    internal static unsafe void TidyTree(std.Tree* b)
+    internal static unsafe void TidyTree(std.Tree* tree)
     {
-        var head = (byte*)*(int*)b;
+        var head = (byte*)*(int*)tree;
         if (head == null)
             return;
         FreeTree((byte*)*(int*)(head + 4));
         delete(head);
-        *(int*)b = *(int*)((byte*)b + 4) = 0;
+        *(int*)tree = *(int*)((byte*)tree + 4) = 0;
     }
 
-    internal static unsafe void TidyList(std.List* b)
+    internal static unsafe void TidyList(std.List* list)
     {
-        int head = *(int*)b;
+        int head = *(int*)list;
         if (head == 0)
             return;
         for (int node = *(int*)head; node != head;)
@@ -169,7 +169,7 @@ internal partial class Module1
             node = next;
         }
         delete(head);
-        *(int*)b = *(int*)((byte*)b + 4) = 0;
+        *(int*)list = *(int*)((byte*)list + 4) = 0;
     }
 
     private static unsafe void FreeVector(int* v)
@@ -178,32 +178,32 @@ internal partial class Module1
         v[0] = v[1] = v[2] = 0;
     }
 
-    internal static unsafe void FreeBleedAreas(std.BleedAreaVector* b) => FreeVector((int*)b);
-    internal static unsafe void FreeVectorStorage(std.kd* b) => FreeVector((int*)b);
+    internal static unsafe void FreeBleedAreas(std.BleedAreaVector* vector) => FreeVector((int*)vector);
+    internal static unsafe void FreeVectorStorage(std.kd* vector) => FreeVector((int*)vector);
 
     // Iterator debugging is off: nothing to orphan or swap.
-    internal static unsafe void OrphanAll(std._Container_base0* b) { }
-    internal static unsafe void SwapAll(std._Container_base0* b, std._Container_base0* right) { }
+    internal static unsafe void OrphanAll(std._Container_base0* container) { }
+    internal static unsafe void SwapAll(std._Container_base0* container, std._Container_base0* right) { }
 
     // Wide stream buffer: eback +4, gptr +8, egptr +12, pbase +16, pptr +20, epptr +24.
-    internal static unsafe char* Eback(std.wstreambuf* b) => (char*)*(int*)((byte*)b + 4);
-    internal static unsafe char* Gptr(std.wstreambuf* b) => (char*)*(int*)((byte*)b + 8);
-    internal static unsafe char* Egptr(std.wstreambuf* b) => (char*)*(int*)((byte*)b + 12);
-    internal static unsafe char* Pptr(std.wstreambuf* b) => (char*)*(int*)((byte*)b + 20);
-    internal static unsafe char* Epptr(std.wstreambuf* b) => (char*)*(int*)((byte*)b + 24);
-    internal static unsafe void Gbump(std.wstreambuf* b, int count) => *(int*)((byte*)b + 8) += count * 2;
+    internal static unsafe char* Eback(std.wstreambuf* buffer) => (char*)*(int*)((byte*)buffer + 4);
+    internal static unsafe char* Gptr(std.wstreambuf* buffer) => (char*)*(int*)((byte*)buffer + 8);
+    internal static unsafe char* Egptr(std.wstreambuf* buffer) => (char*)*(int*)((byte*)buffer + 12);
+    internal static unsafe char* Pptr(std.wstreambuf* buffer) => (char*)*(int*)((byte*)buffer + 20);
+    internal static unsafe char* Epptr(std.wstreambuf* buffer) => (char*)*(int*)((byte*)buffer + 24);
+    internal static unsafe void Gbump(std.wstreambuf* buffer, int count) => *(int*)((byte*)buffer + 8) += count * 2;
 
-    internal static unsafe void Setg(std.wstreambuf* b, char* first, char* next, int last)
+    internal static unsafe void Setg(std.wstreambuf* buffer, char* first, char* next, int last)
     {
-        *(int*)((byte*)b + 4) = (int)first;
-        *(int*)((byte*)b + 8) = (int)next;
-        *(int*)((byte*)b + 12) = last;
+        *(int*)((byte*)buffer + 4) = (int)first;
+        *(int*)((byte*)buffer + 8) = (int)next;
+        *(int*)((byte*)buffer + 12) = last;
     }
 
-    internal static unsafe void Setp(std.wstreambuf* b, char* first, char* last)
+    internal static unsafe void Setp(std.wstreambuf* buffer, char* first, char* last)
     {
-        *(int*)((byte*)b + 16) = *(int*)((byte*)b + 20) = (int)first;
-        *(int*)((byte*)b + 24) = (int)last;
+        *(int*)((byte*)buffer + 16) = *(int*)((byte*)buffer + 20) = (int)first;
+        *(int*)((byte*)buffer + 24) = (int)last;
     }
 }
 

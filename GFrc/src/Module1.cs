@@ -234,17 +234,17 @@ internal partial class Module1
     internal static unsafe void SetWStringSize(std.wstring* text, uint _Newsize)
     {
         (*(int*)((byte*)text + 16)) = (int)_Newsize;
-        char* _Tmp;
+        char* chars;
         if (8 <= (uint)(*(int*)((byte*)text + 20)))
         {
-            _Tmp = (char*)(*(int*)text);
+            chars = (char*)(*(int*)text);
         }
         else
         {
-            _Tmp = (char*)text;
+            chars = (char*)text;
         }
 
-        *(short*)((byte*)_Tmp + _Newsize * 2) = 0;
+        *(short*)((byte*)chars + _Newsize * 2) = 0;
     }
 
     internal static unsafe AFX_MSGMAP* GetAppMessageMap(CGFrcApp* app)
@@ -406,18 +406,18 @@ internal partial class Module1
     /// </summary>
     internal static unsafe CObject* CreateDocument()
     {
-        CGFrcDoc* _Tmp;
-        var _Ptr = (CGFrcDoc*)@new(236);
+        CGFrcDoc* doc;
+        var memory = (CGFrcDoc*)@new(236);
         var constructed = false;
         try
         {
-            if (_Ptr != null)
+            if (memory != null)
             {
-                _Tmp = ConstructDocument(_Ptr);
+                doc = ConstructDocument(memory);
             }
             else
             {
-                _Tmp = null;
+                doc = null;
             }
 
             constructed = true;
@@ -426,10 +426,10 @@ internal partial class Module1
         {
             if (!constructed)
             {
-                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&DeleteBlock), _Ptr);
+                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&DeleteBlock), memory);
             }
         }
-        return (CObject*)_Tmp;
+        return (CObject*)doc;
     }
 
     internal static unsafe CRuntimeClass* GetDocumentRuntimeClass()
@@ -540,13 +540,13 @@ internal partial class Module1
         return nodes;
     }
 
-    internal static unsafe void bzq(std.hh* holder)
+    internal static unsafe void DestroyCountedNodes(std.NodesRefCount* count)
     {
-        var _Tmp = (CNodes*)(*(int*)((byte*)holder + 12));
-        if (_Tmp != null)
+        var nodes = (CNodes*)(*(int*)((byte*)count + 12));
+        if (nodes != null)
         {
-            DestroyNodes(_Tmp);
-            delete(_Tmp);
+            DestroyNodes(nodes);
+            delete(nodes);
         }
 
     }
@@ -631,18 +631,18 @@ internal partial class Module1
     /// </summary>
     internal static unsafe CObject* CreateGraphicsForm()
     {
-        CGraphicsForm* _Tmp;
-        var _Ptr = (CGraphicsForm*)@new(1876);
+        CGraphicsForm* form;
+        var memory = (CGraphicsForm*)@new(1876);
         var constructed = false;
         try
         {
-            if (_Ptr != null)
+            if (memory != null)
             {
-                _Tmp = ConstructGraphicsForm(_Ptr);
+                form = ConstructGraphicsForm(memory);
             }
             else
             {
-                _Tmp = null;
+                form = null;
             }
 
             constructed = true;
@@ -651,10 +651,10 @@ internal partial class Module1
         {
             if (!constructed)
             {
-                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&DeleteBlock), _Ptr);
+                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&DeleteBlock), memory);
             }
         }
-        return (CObject*)_Tmp;
+        return (CObject*)form;
     }
 
     internal static unsafe CRuntimeClass* GetGraphicsFormRuntimeClass()
@@ -980,18 +980,18 @@ internal partial class Module1
 
     internal static unsafe CObject* CreateMainFrame()
     {
-        CMainFrame* _Tmp;
-        var _Ptr = (CMainFrame*)@new(5164);
+        CMainFrame* frame;
+        var memory = (CMainFrame*)@new(5164);
         var constructed = false;
         try
         {
-            if (_Ptr != null)
+            if (memory != null)
             {
-                _Tmp = ConstructMainFrame(_Ptr);
+                frame = ConstructMainFrame(memory);
             }
             else
             {
-                _Tmp = null;
+                frame = null;
             }
 
             constructed = true;
@@ -1000,10 +1000,10 @@ internal partial class Module1
         {
             if (!constructed)
             {
-                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&DeleteBlock), _Ptr);
+                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&DeleteBlock), memory);
             }
         }
-        return (CObject*)_Tmp;
+        return (CObject*)frame;
     }
 
     internal static unsafe CRuntimeClass* GetMainFrameRuntimeClass()
@@ -1176,18 +1176,18 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void FreeBstrData(_bstr_t.Data_t* data)
     {
-        uint _Tx;
-        var _Tmp = (uint)(*(int*)data);
-        if (_Tmp != 0)
+        uint buffer;
+        var str = (uint)(*(int*)data);
+        if (str != 0)
         {
-            SysFreeString(_Tmp);
+            SysFreeString(str);
             (*(int*)data) = 0;
         }
 
-        _Tx = (uint)(*(int*)((byte*)data + 4));
-        if (_Tx != 0)
+        buffer = (uint)(*(int*)((byte*)data + 4));
+        if (buffer != 0)
         {
-            DeleteArray(_Tx);
+            DeleteArray(buffer);
             (*(int*)((byte*)data + 4)) = 0;
         }
 
@@ -1199,8 +1199,8 @@ internal partial class Module1
     /// </summary>
     internal static unsafe uint ReleaseBstrData(_bstr_t.Data_t* data)
     {
-        var _Tmp = (uint)InterlockedDecrement((int*)((byte*)data + 8));
-        if (_Tmp == 0)
+        var count = (uint)InterlockedDecrement((int*)((byte*)data + 8));
+        if (count == 0)
         {
             if (data != null)
             {
@@ -1210,15 +1210,15 @@ internal partial class Module1
 
         }
 
-        return _Tmp;
+        return count;
     }
 
     internal static unsafe void ReleaseBstr(_bstr_t* bstr)
     {
-        var _Tmp = (uint)(*(int*)bstr);
-        if (_Tmp != 0)
+        var data = (uint)(*(int*)bstr);
+        if (data != 0)
         {
-            ReleaseBstrData((_bstr_t.Data_t*)_Tmp);
+            ReleaseBstrData((_bstr_t.Data_t*)data);
             (*(int*)bstr) = 0;
         }
 
@@ -1226,32 +1226,32 @@ internal partial class Module1
 
     internal static unsafe _bstr_t* ConstructBstr(_bstr_t* bstr, char* s)
     {
-        _bstr_t.Data_t* _Tmp;
+        _bstr_t.Data_t* data;
         // The 12-byte block holds the BSTR, a second buffer pointer and a reference count starting
         // at 1.
-        var _Ptr = (_bstr_t.Data_t*)@new(12);
+        var memory = (_bstr_t.Data_t*)@new(12);
         var constructed = false;
         try
         {
-            if (_Ptr != null)
+            if (memory != null)
             {
-                (*(int*)((byte*)_Ptr + 4)) = 0;
-                (*(int*)((byte*)_Ptr + 8)) = 1;
-                var _Tmp3 = SysAllocString(s);
-                (*(int*)_Ptr) = (int)_Tmp3;
+                (*(int*)((byte*)memory + 4)) = 0;
+                (*(int*)((byte*)memory + 8)) = 1;
+                var str = SysAllocString(s);
+                (*(int*)memory) = (int)str;
                 // A null result from a non-null string means the allocation failed; a null s
                 // legitimately gives a null BSTR.
-                if (_Tmp3 == null && s != null)
+                if (str == null && s != null)
                 {
                     // Raises the COM out-of-memory error, E_OUTOFMEMORY.
                     _com_issue_error(-2147024882);
                 }
 
-                _Tmp = _Ptr;
+                data = memory;
             }
             else
             {
-                _Tmp = null;
+                data = null;
             }
 
             constructed = true;
@@ -1260,11 +1260,11 @@ internal partial class Module1
         {
             if (!constructed)
             {
-                delete(_Ptr);
+                delete(memory);
             }
         }
-        (*(int*)bstr) = (int)_Tmp;
-        if (_Tmp == null)
+        (*(int*)bstr) = (int)data;
+        if (data == null)
         {
             _com_issue_error(-2147024882);
         }

@@ -230,7 +230,7 @@ namespace std
     // lists, trees, their nodes, iterators and allocators
     [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct gf { }
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct Tree { }
-    [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct hh { }
+    [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct NodesRefCount { }
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct hi { }
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct hj { }
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct hk { }

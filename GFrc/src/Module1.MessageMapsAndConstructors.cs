@@ -85,8 +85,8 @@ internal partial class Module1
     {
         return s_nodeDialogMessageMap != null ? s_nodeDialogMessageMap : s_nodeDialogMessageMap = AFX_MSGMAP.Make(
             AFX_MSGMAP.OnCommand<CNodeParametersDialog>(CBN_SELCHANGE, 1015, &NodeDialogOnPhaseChanged),
-            AFX_MSGMAP.OnCommand<CNodeParametersDialog>(CBN_SELCHANGE, 1018, &NodeDialogOnRuptureTypeChanged),
-            AFX_MSGMAP.OnCommand<CNodeParametersDialog>(CBN_SELCHANGE, 1019, &NodeDialogOnRuptureTypeChanged),
+            AFX_MSGMAP.OnCommand<CNodeParametersDialog>(CBN_SELCHANGE, 1018, &NodeDialogOnRuptureTypeOrLimiterChanged),
+            AFX_MSGMAP.OnCommand<CNodeParametersDialog>(CBN_SELCHANGE, 1019, &NodeDialogOnRuptureTypeOrLimiterChanged),
             AFX_MSGMAP.OnCommand<CNodeParametersDialog>(BN_CLICKED, IDOK, &NodeDialogOnOK),
             AFX_MSGMAP.OnCommand<CNodeParametersDialog>(BN_CLICKED, 1033, &NodeDialogOnAutoAreaClicked),
             AFX_MSGMAP.OnCommand<CNodeParametersDialog>(EN_CHANGE, 1011, &NodeDialogOnDiameterChanged),

@@ -81,7 +81,7 @@ internal partial class Module1
 		EnableWindow((CWnd*)((nint)dialog + 2804), enableSecond);
 	}
 
-	internal static unsafe void NodeDialogOnRuptureTypeChanged(CNodeParametersDialog* dialog)
+	internal static unsafe void NodeDialogOnRuptureTypeOrLimiterChanged(CNodeParametersDialog* dialog)
 	{
 		UpdateData((CWnd*)dialog, 1);
 		// Only rupture-type index 1 enables the type-specific fields; the limiter-dependent ones
@@ -753,9 +753,9 @@ internal partial class Module1
 		return impact;
 	}
 
-	internal static unsafe void DestroyBleedAreas(std.BleedAreaVector* vector)
+	internal static unsafe void DestroyBleedAreas(std.BleedAreaVector* owner)
 	{
-		std.BleedAreaVector* bleedAreas = (std.BleedAreaVector*)((nint)vector + 104);
+		std.BleedAreaVector* bleedAreas = (std.BleedAreaVector*)((nint)owner + 104);
 		FreeBleedAreas(bleedAreas);
 		FreeVectorStorage((std.kd*)bleedAreas);
 	}
